@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class GarageCamera : MonoBehaviour 
+{
+	public static GarageCamera self;
+	
+	void Awake()
+	{
+		self = this;
+	}
+}

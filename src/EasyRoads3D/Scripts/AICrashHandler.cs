@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class AICrashHandler : MonoBehaviour {
+
+	public AIHandler SelfAIHandler;
+
+	void OnCollisionEnter(Collision Obj)
+	{
+	}
+}

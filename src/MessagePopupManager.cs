@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class MessagePopupManager : MonoBehaviour {
+
+	void Start () {
+	}
+	
+	void Update () {
+	}
+}

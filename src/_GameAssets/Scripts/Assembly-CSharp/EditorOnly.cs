@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class EditorOnly : MonoBehaviour {
+	
+	private void Start () {
+		
+		
+		DestroyImmediate(gameObject);
+		
+	}
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class EditorPlayOnly : MonoBehaviour {
+
+	
+	private void Start () {
+		
+		
+		if(Application.platform != RuntimePlatform.WindowsEditor){
+			DestroyImmediate(gameObject);
+		}
+		
+	}
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+public class sirenButton : MonoBehaviour {
+	
+	UISprite spritey;
+	void Awake(){
+		spritey = GetComponent<UISprite>();
+	}
+	
+	void LateUpdate(){
+		float to = (policeSirens.Instance != null)? 1 : 0;
+		if(spritey.alpha != to) spritey.alpha = to;
+	}
+	
+	void OnPress (bool state){
+		
+		if(state && policeSirens.Instance != null){
+			policeSirens.Instance.ToggleSirens();
+		}
+		
+	}
+}
