@@ -212,7 +212,7 @@ public class LevelManager : MonoBehaviour
 			NetplayDispatcher.resetStatics ();
 		}
 		
-    Game_Race.updateSets(false, false);
+    Game_Race.updateSets(false);
     if (Game_Scavenge.active || Game_Race.active) {
       CollectableManager.hideAllPickups();
     }

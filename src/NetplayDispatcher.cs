@@ -789,7 +789,7 @@ public class NetplayDispatcher : Photon.MonoBehaviour
                         int collectedList = Game_Scavenge.collectedCoin(coinID,photonView.ownerId,false);
                     }
                     if(isRace){
-                        int collectedList = Game_Race.collectedCoin(coinID,photonView.ownerId,false,isIntList);
+                        int collectedList = Game_Race.collectedCoin(coinID,photonView.ownerId,false);
                     }
                 }
             }
@@ -810,7 +810,7 @@ public class NetplayDispatcher : Photon.MonoBehaviour
                             Game_Scavenge.collectedCoin(i,0,false);
                         }
                         if(isRace){
-                            Game_Race.collectedCoin(i,0,false,false);
+                            Game_Race.collectedCoin(i,0,false);
                         }
                     }
                 }

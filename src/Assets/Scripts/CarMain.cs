@@ -764,7 +764,7 @@ public class CarMain : MonoBehaviour
 
         if (RaceManager.currentRace != null)
         {
-            if (RaceManager.currentRace.myState == RaceHandler.RaceState.INTRO || RaceManager.currentRace.myState == RaceHandler.RaceState.WAITING)
+            if (RaceManager.currentRace.myState == RaceHandler.RaceState.INTRO || RaceManager.currentRace.myState == RaceHandler.RaceState.INIT)
             {
                 UP = 0f;
                 DOWN = 0f;

@@ -60,7 +60,7 @@ public class VehicleManager : MonoBehaviour
 	{
 		int compareVal = inVal;
 		if(inController == null) return false;
-		if(inController.myUnlockType == Motorcycle_Controller.UNLOCKTYPE.NONE) return true;
+		if(inController.myUnlockType == Motorcycle_Controller.UNLOCKTYPE.ALWAYS) return true;
 
 		if (inController.myUnlockType == Motorcycle_Controller.UNLOCKTYPE.DISTANCE)
 		{
@@ -90,7 +90,7 @@ public class VehicleManager : MonoBehaviour
 	public static string vehicleUnlockString(Motorcycle_Controller inController)
 	{
 		if(inController == null) return "Vehicle identification error.";
-		if(inController.myUnlockType == Motorcycle_Controller.UNLOCKTYPE.NONE) return "This one's a freebie!";
+		if(inController.myUnlockType == Motorcycle_Controller.UNLOCKTYPE.ALWAYS) return "This one's a freebie!";
 		
 		if (inController.myUnlockType == Motorcycle_Controller.UNLOCKTYPE.DISTANCE)
 		{

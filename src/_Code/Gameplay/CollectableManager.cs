@@ -184,7 +184,7 @@ public class CollectableManager : MonoBehaviour
 	{
 		return getCollCache((int)inGroup);
 	}
-	public static int getCollCache(int inGroup)
+	public static int getCollCache(int inGroup = 0)
 	{
 		if ( collectedCache.Length == 0 ) {
 			collectedCache = new int[numTypes];

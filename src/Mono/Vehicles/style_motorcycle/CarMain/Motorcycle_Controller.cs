@@ -761,6 +761,7 @@ public class Motorcycle_Controller : MonoBehaviour
             colourRenderer.materials = allMaterials;
         }
 
+        if (remoteNetworkVehicle) return;      //another player's colour is not this player's saved paint.
         savedColor = diffuse;
         hasSavedColour = true;
     }

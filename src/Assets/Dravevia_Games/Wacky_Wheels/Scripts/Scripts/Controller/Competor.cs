@@ -570,12 +570,12 @@ Competitor : MonoBehaviour {
 						{
 							if (currentWeapon == WeaponType.weapon_stopsign)
 							{
-								SoundHandler.randomClip(SoundHandler.Sounds.weap_stopsign);
+								source_weapon.clip = SoundHandler.randomClip(SoundHandler.Sounds.weap_stopsign);
 								source_weapon.Play();
 							}
 							else
 							{
-								SoundHandler.randomClip(SoundHandler.Sounds.weap_oil);
+								source_weapon.clip = SoundHandler.randomClip(SoundHandler.Sounds.weap_oil);
 								source_weapon.Play();
 							}
 						}
@@ -586,12 +586,12 @@ Competitor : MonoBehaviour {
 						{
 							if (currentWeapon == WeaponType.weapon_missile)
 							{
-								SoundHandler.randomClip(SoundHandler.Sounds.weap_missile);
+								source_weapon.clip = SoundHandler.randomClip(SoundHandler.Sounds.weap_missile);
 								source_weapon.Play();
 							}
 							else
 							{
-								SoundHandler.randomClip(SoundHandler.Sounds.weap_cannon);
+								source_weapon.clip = SoundHandler.randomClip(SoundHandler.Sounds.weap_cannon);
 								source_weapon.Play();
 							}
 						}
@@ -1600,7 +1600,7 @@ Competitor : MonoBehaviour {
 
 
 
-		myController.setValues (wantSpeed, wantAngle, wantBrake, wantHand);
+		myController.setValues (wantSpeed, wantAngle, wantBrake, wantHand, 0);
 	}
 
 	void OnCollisionEnter(Collision coll)

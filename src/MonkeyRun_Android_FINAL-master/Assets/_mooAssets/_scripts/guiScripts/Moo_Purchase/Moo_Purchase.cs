@@ -356,7 +356,7 @@ public class Moo_Purchase : MooMenu {
 		//
 		pendingSelection = true;
 		//
-		previewCar = VehicleManager.spawnAndEnableCar(VehicleManager.self.availableVehicles[currentCarID],true,false,false);
+		previewCar = VehicleManager.spawnAndEnableCar(VehicleManager.self.availableVehicles[currentCarID],true,false,false,false,false,currentCarID);
 		previewCar.transform.parent = null;
 		previewCar.transform.position = spawnPoint.position;
 		previewCar.transform.localScale = Vector3.one;
