@@ -733,7 +733,7 @@ public class NetplayDispatcher : Photon.MonoBehaviour
                     int[] collectedList = Game_Gather.getCollectedCoinList();
                     stream.SendNext(collectedList);
                 }
-                if(isRace){
+                if(!isScavenge && !isGather){
                     int[] collectedList = new int[0];
                     stream.SendNext(collectedList);
                 }

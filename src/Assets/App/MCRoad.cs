@@ -779,8 +779,8 @@ namespace MeshCore {
 			{
 				int numSidewalk = left ? numSegs_SidewalkLeft : numSegs_SidewalkRight;
 				float sidewalk_percent_complete = 0; // Sub object?
-				if( numSegs_SidewalkLeft > 0 ) {
-					sidewalk_percent_complete = (float)(hLine+1) / numSegs_SidewalkLeft; // last one will always become zero anyway
+				if( numSidewalk > 0 ) {
+					sidewalk_percent_complete = (float)(hLine+1) / numSidewalk; // last one will always become zero anyway
 				}
 				if( left )
 				{

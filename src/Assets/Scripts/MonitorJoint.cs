@@ -111,6 +111,7 @@ public class MonitorJoint : MonoBehaviour
         frameCount = 0;
 
         gameObject.SetActive(true);
+        enabled = true;
         if (_renderer) _renderer.enabled = true;
 
         CObject co = GetComponent<CObject>();

@@ -22,7 +22,7 @@ public class SetDetail : MooBase {
 	
 	void FixedUpdate() {
 		if(isList) {
-			label.text = popupList.items[detailLevel];
+			label.text = popupList.items[Moo_Detect.detailLevel];
 		} else {
 			if(detailLevel == Moo_Detect.detailLevel) {
 				setEnabledText();

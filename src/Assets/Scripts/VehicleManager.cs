@@ -105,7 +105,7 @@ public class VehicleManager : MonoBehaviour
 		{
 			int unVal = inController.nosUnlockValue;
 			string unlockFlag = TT.blue("" + unVal);
-			string curVal = TT.blue(""+CollectableManager.getCollCache(0));
+			string curVal = TT.blue(""+CollectableManager.getCollCache((int)inController.collectableUnlockType));
 			if(unVal == 0) curVal = TT.blue("0.00");
 			return "Collect " + unlockFlag + TT.yellow(" ") + CollectableManager.nameForCollectableType(inController.collectableUnlockType) + " to unlock. (" + curVal + "/" + unlockFlag + ")";            
 		}

@@ -485,7 +485,7 @@ public class RaceHandler : MonoBehaviour {
 					int vehicleIndex = RaceManager.isTutorialRace ? 
 						VehicleManager.self.availableVehicles.Count - 1 : 
 						VehicleManager.selectedVehicle;
-					newMC = VehicleManager.spawnAndEnableCar(VehicleManager.self.availableVehicles[vehicleIndex], isLod, true, false, false, false, vehicleIndex).GetComponent<Motorcycle_Controller>();
+					newMC = VehicleManager.spawnAndEnableCar(VehicleManager.self.availableVehicles[vehicleIndex], isLod, false, false, false, false, vehicleIndex).GetComponent<Motorcycle_Controller>();
 				}
 				else
 				{

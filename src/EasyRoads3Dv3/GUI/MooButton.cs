@@ -39,7 +39,7 @@ public class MooButton : MooBase {
                 if (useString) {
                     go.SendMessage(functionString, buttonString, SendMessageOptions.DontRequireReceiver);
                 } else {
-                    go.SendMessage(functionString, intVal, SendMessageOptions.DontRequireReceiver);
+                    go.SendMessage(intFunctionString, intVal, SendMessageOptions.DontRequireReceiver);
                 }
             } else {
                 if (go.transform.parent != null) {

@@ -176,7 +176,7 @@ public class Moo_NetEval : MooMenu{
 				txt_position.text = "Play others to win! \n"+TT.blue(""+wins)+" wins!";
 			} else if (playerWon){
 				wins++;
-				txt_position.text = "Winner! \n"+TT.blue(""+wins)+"wins!";
+				txt_position.text = "Winner! \n"+TT.blue(""+wins)+" wins!";
 				PlayerPrefs.SetInt("raceWins",wins);
 
 				GoogleAnalytics.Instance.LogEvent("Endgame", "Player Won Race Mode.",wins);
@@ -215,7 +215,7 @@ public class Moo_NetEval : MooMenu{
 				GoogleAnalytics.Instance.LogEvent("Endgame", "Player Won Scavenger Mode (SOLO)",wins);
 			} else if (playerWon){
 				wins++;
-				txt_position.text = "Winner! \n"+TT.blue(""+wins)+"wins!";
+				txt_position.text = "Winner! \n"+TT.blue(""+wins)+" wins!";
 				PlayerPrefs.SetInt("numWins",wins);
 				GoogleAnalytics.Instance.LogEvent("Endgame", "Player Won Scavenger Mode.",wins);
 				

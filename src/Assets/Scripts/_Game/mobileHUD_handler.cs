@@ -112,13 +112,13 @@ public class mobileHUD_handler : MonoBehaviour
                     if ((Input.GetKeyDown("joystick 1 button 1")) || ((Input.GetKeyDown("joystick 2 button 1")) || ((Input.GetKeyDown("joystick 3 button 1")) || ((Input.GetKeyDown("joystick 4 button 1"))))))
                     {
 						if (CarMain.Instance) {
-							CarMain.Instance.setKey("NOS",false,true);
+							CarMain.Instance.setKey("NOS",true,true);
 						}
 					}
                     if ((Input.GetKeyDown("joystick 1 button 2")) || ((Input.GetKeyDown("joystick 2 button 2")) || ((Input.GetKeyDown("joystick 3 button 2")) || ((Input.GetKeyDown("joystick 4 button 2"))))))
                     {
 						if (CarMain.Instance) {
-							CarMain.Instance.setKey("NOS",false,true);
+							CarMain.Instance.setKey("NOS",true,true);
 						}
 					}
 				}
@@ -161,7 +161,7 @@ public class mobileHUD_handler : MonoBehaviour
 				}
                 if (Motorcycle_Controller.playerCar)
                 {
-                    myUILabel.text = (Motorcycle_Controller.playerCar.speedPercentClampedAbs*3.6f).ToString("#.##") + "km/h";
+                    myUILabel.text = (Motorcycle_Controller.playerCar.speedPercentClampedAbs*100f*3.6f).ToString("#.##") + "km/h";
                 }
 				break;
 			
@@ -236,7 +236,7 @@ public class mobileHUD_handler : MonoBehaviour
         changeState(state);
         if (double_notify != null)
         {
-            externalNotify(state, this);
+            double_notify.externalNotify(state, this);
         }
     }
 

@@ -229,7 +229,6 @@ public class MissionStarter : MonoBehaviour {
                 goTimer = -1f;
                 goSprite.gameObject.SetActive(false);
             } else {
-                goTimer += Time.deltaTime;
                 if (goTimer > justify) {
                     float newTimer = (goTimer - justify) / 4f;
                     float curveX = goXCurve.Evaluate(newTimer);

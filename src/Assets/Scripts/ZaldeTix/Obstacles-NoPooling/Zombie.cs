@@ -556,7 +556,7 @@ public class CZombie : CObject
 
 		if( coll.relativeVelocity.magnitude > 4.4f )
 		{
-			xOnTriggerEnter( null );
+			xOnTriggerEnter( coll.collider );
 		}
 		else if( coll.relativeVelocity.magnitude > 2 )
 		{

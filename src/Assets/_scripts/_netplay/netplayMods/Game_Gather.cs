@@ -16,32 +16,7 @@ public static class Game_Gather
     {
         get
         {
-            if (!StateManager.networkClear)
-            {
-                return false;
-            }
-
-            if (!NetplayManager.onlineMode)
-            {
-                return false;
-            }
-
-            if (!PhotonNetwork.connected)
-            {
-                return false;
-            }
-
-            if (PhotonNetwork.room == null)
-            {
-                return false;
-            }
-
-            if (!PhotonNetwork.room.customProperties.ContainsKey("isGather"))
-            {
-                return false;
-            }
-
-            return (bool)PhotonNetwork.room.customProperties["isGather"];
+            return Game_Scavenge.isRoomFlagged("isGather");
         }
     }
 
@@ -80,24 +55,12 @@ public static class Game_Gather
         Debug.Log("Gathered coin id " + objectID + " local? " + local);
         checkRoom();
 
-        if (objectID < 0 || CollectableManager.self == null || CollectableManager.self.allColls == null)
+        if (!Game_Scavenge.isCollectableID(objectID))
         {
             return 0;
         }
 
-        if (objectID >= CollectableManager.self.allColls.Length)
-        {
-            return 0;
-        }
-
-        Collectable coll = null;
-        foreach (Collectable c in CollectableManager.self.allColls)
-        {
-            if (c.networkID == objectID)
-            {
-                coll = c;
-            }
-        }
+        Collectable coll = Game_Scavenge.findCollectable(objectID);
 
         if (coll == null)
         {

@@ -22,32 +22,7 @@ public static class Game_Race
     {
         get
         {
-            if (!StateManager.networkClear)
-            {
-                return false;
-            }
-
-            if (!NetplayManager.onlineMode)
-            {
-                return false;
-            }
-
-            if (!PhotonNetwork.connected)
-            {
-                return false;
-            }
-
-            if (PhotonNetwork.room == null)
-            {
-                return false;
-            }
-
-            if (!PhotonNetwork.room.customProperties.ContainsKey("isRace"))
-            {
-                return false;
-            }
-
-            return (bool)PhotonNetwork.room.customProperties["isRace"];
+            return Game_Scavenge.isRoomFlagged("isRace");
         }
     }
 
@@ -151,24 +126,12 @@ public static class Game_Race
     {
         Debug.Log("Race box id " + objectID + " local? " + local);
 
-        if (objectID < 0 || CollectableManager.self == null || CollectableManager.self.allColls == null)
+        if (!Game_Scavenge.isCollectableID(objectID))
         {
             return 0;
         }
 
-        if (objectID >= CollectableManager.self.allColls.Length)
-        {
-            return 0;
-        }
-
-        Collectable coll = null;
-        foreach (Collectable c in CollectableManager.self.allColls)
-        {
-            if (c.networkID == objectID)
-            {
-                coll = c;
-            }
-        }
+        Collectable coll = Game_Scavenge.findCollectable(objectID);
 
         if (coll == null || !raceSet.Contains(objectID))
         {

@@ -180,41 +180,47 @@ public class Game_Scavenge : MonoBehaviour
     {
         byte bitPos = (byte)(inBit % 32);
         int result = inVal & (1 << bitPos);
-        return (result > 0);
+        return (result != 0);
+    }
+
+    // whether we are online in a room whose custom property roomFlag is set (the room's game mode)
+    public static bool isRoomFlagged(string roomFlag)
+    {
+        if (!StateManager.networkClear)
+        {
+            return false;
+        }
+
+        if (!NetplayManager.onlineMode)
+        {
+            return false;
+        }
+
+        if (!PhotonNetwork.connected)
+        {
+            return false;
+        }
+
+        if (PhotonNetwork.room == null)
+        {
+            return false;
+        }
+
+        if (!PhotonNetwork.room.customProperties.ContainsKey(roomFlag))
+        {
+            return false;
+        }
+
+        bool output = (bool)PhotonNetwork.room.customProperties[roomFlag];
+
+        return output;
     }
 
     public static bool active
     {
         get
         {
-            if (!StateManager.networkClear)
-            {
-                return false;
-            }
-
-            if (!NetplayManager.onlineMode)
-            {
-                return false;
-            }
-
-            if (!PhotonNetwork.connected)
-            {
-                return false;
-            }
-
-            if (PhotonNetwork.room == null)
-            {
-                return false;
-            }
-
-            if (!PhotonNetwork.room.customProperties.ContainsKey("isScavenger"))
-            {
-                return false;
-            }
-
-            bool output = (bool)PhotonNetwork.room.customProperties["isScavenger"];
-
-            return output;
+            return isRoomFlagged("isScavenger");
         }
     }
 
@@ -347,14 +353,7 @@ public class Game_Scavenge : MonoBehaviour
 
         int collPoints = 0;
 
-        Collectable coll = null;
-        foreach (Collectable c in CollectableManager.self.allColls)
-        {
-            if (c.networkID == objectID)
-            {
-                coll = c;
-            }
-        }
+        Collectable coll = findCollectable(objectID);
 
         if (coll != null)
         {
@@ -388,6 +387,30 @@ public class Game_Scavenge : MonoBehaviour
         NetplayChatBox.addLine(broadcastString);
 
         return collPoints;
+    }
+
+    // whether objectID is in the range of the level's collectables
+    public static bool isCollectableID(int objectID)
+    {
+        if (objectID < 0 || CollectableManager.self == null || CollectableManager.self.allColls == null)
+        {
+            return false;
+        }
+        return objectID < CollectableManager.self.allColls.Length;
+    }
+
+    // the level's collectable with that network ID (the last, if more have it), or null
+    public static Collectable findCollectable(int objectID)
+    {
+        Collectable coll = null;
+        foreach (Collectable c in CollectableManager.self.allColls)
+        {
+            if (c.networkID == objectID)
+            {
+                coll = c;
+            }
+        }
+        return coll;
     }
 
     public static void setPlayerScore(int inPlayer, int inScore, bool initOverride = false)

@@ -43,7 +43,7 @@ public class NetplayButtons : MonoBehaviour
         {
             if (!NetplayManager.roomBelongsToThisGame(allRooms[i]))
             {
-                return false;
+                continue;
             }
 
             // instantiate an exact copy

@@ -2,13 +2,9 @@ using UnityEngine;
 
 //A skidmark behind one wheel (VehicleManager.WheelTrailPrefab): it follows the wheel, and its trail's
 //length and alpha follow the car's skidValue.
-public class WheelTrail : MonoBehaviour
+public class WheelTrail : CarTrail
 {
-    public Motorcycle_Controller myController;
     public Transform wheel;
-
-    private TrailRenderer trail;
-    private float fullTime;
 
     public static WheelTrail addTo(Motorcycle_Controller inController, Transform inWheel)
     {
@@ -17,27 +13,10 @@ public class WheelTrail : MonoBehaviour
             return null;
         }
 
-        GameObject go = Instantiate(VehicleManager.self.WheelTrailPrefab);
-        go.transform.parent = inController.transform;
-        go.transform.position = inWheel.position;
-
-        WheelTrail wt = go.GetComponent<WheelTrail>();
-        if (wt == null)
-        {
-            wt = go.AddComponent<WheelTrail>();
-        }
-        wt.myController = inController;
+        WheelTrail wt = spawn<WheelTrail>(VehicleManager.self.WheelTrailPrefab, inController, inController.transform);
+        wt.transform.position = inWheel.position;
         wt.wheel = inWheel;
         return wt;
-    }
-
-    void Start()
-    {
-        trail = GetComponentInChildren<TrailRenderer>();
-        if (trail != null)
-        {
-            fullTime = trail.time;
-        }
     }
 
     void LateUpdate()

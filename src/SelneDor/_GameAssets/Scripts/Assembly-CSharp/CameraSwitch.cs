@@ -18,6 +18,7 @@ public class CameraSwitch : MonoBehaviour {
 			Debug.Log("CameraSwitch: CamSmoothFollow is not yet ready");
 		}
 		CamSmoothFollow.targetIndex = inIndex;
+		curCamID = CamSmoothFollow._targetIndex;
 		
 		if(curCamID == 0 && logPlayerClick){
 			GoogleAnalytics.Instance.LogEvent("Interior", "User chose Exterior", 0);	
@@ -39,7 +40,7 @@ public class CameraSwitch : MonoBehaviour {
 		int goTo = CamSmoothFollow.targetIndex;
 		goTo ++;
 		
-		setCameraIndex(goTo);
+		setCameraIndex(goTo, logPlayerClick);
 		
 		
 	}
