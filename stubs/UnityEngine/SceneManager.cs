@@ -99,6 +99,6 @@ namespace UnityEngine.SceneManagement
 			builders[index].Value();
 			sceneLoaded?.Invoke(active, LoadSceneMode.Single);
 		}
-		internal static void Reset() { active = new Scene { name = "", buildIndex = -1 }; sceneLoaded = null; }
+		internal static void Reset() { builders.Clear(); active = new Scene { name = "", buildIndex = -1 }; sceneLoaded = null; }
 	}
 }

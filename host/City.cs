@@ -1,0 +1,222 @@
+// The city scenes that Screen_Manager loads (scene_TheCrazy, the stunt city; scene_TheCity, the drift city): the
+// level's managers, the camera, the ground and a road, the respawn and start points, the garage, the pickups, a
+// mission, a race and the traffic.
+using System.Collections.Generic;
+using UnityEngine;
+using static Build;
+
+public static partial class World
+{
+	static void BuildCity(bool stunt)
+	{
+		BuildLevelManagers();
+		BuildCamera();
+		BuildGround(stunt);
+		BuildGarage();
+		BuildPickups();
+		BuildMission();
+		BuildRace();
+		BuildTraffic();
+		Wake();
+	}
+
+	static void BuildLevelManagers()
+	{
+		GameObject m = Root("LevelManagers");
+		Add<LevelManager>(m);
+		Add<CObjectManager>(m);
+		Add<CollectableManager>(m);
+		Add<MissionManager>(m);
+		Add<RaceManager>(m);
+		Add<MinimapManager>(m);
+		Add<RaceSelectorManager>(m);
+		GameObject gps = Node("PlayerGPS", m);
+		PlayerGPSHandler g = Add<PlayerGPSHandler>(gps);
+		g.GPSTrail = Add<LineRenderer>(gps);
+	}
+
+	// The game's camera: CamSmoothFollow moves its kinematic body after the car; CamEffects sets its field of view.
+	static void BuildCamera()
+	{
+		GameObject sun = Root("Sun", new Vector3(0f, 100f, 0f));
+		sun.transform.eulerAngles = new Vector3(50f, -30f, 0f);
+		Light light = Add<Light>(sun);
+		light.shadows = LightShadows.Hard;
+
+		GameObject cam = Root("Main Camera", new Vector3(0f, 5f, -10f));
+		cam.tag = "MainCamera";
+		Camera c = Add<Camera>(cam);
+		c.fieldOfView = 54.4f;
+		c.farClipPlane = 600f;
+		Rigidbody body = Add<Rigidbody>(cam);
+		body.isKinematic = true;
+		body.useGravity = false;
+		Add<CamSmoothFollow>(cam);
+		CamEffects fx = Add<CamEffects>(cam);
+		fx.medQualityScripts = new Behaviour[] { light };
+		Add<CameraSwitch>(cam);
+	}
+
+	// A large flat ground tagged Road, a road on it built by MCRoad, the start points and the respawn points.
+	static void BuildGround(bool stunt)
+	{
+		GameObject ground = Root("ground", new Vector3(0f, -0.5f, 0f));
+		ground.tag = "Road";
+		ground.isStatic = true;
+		Box(ground, Vector3.zero, new Vector3(2000f, 1f, 2000f));
+		Shape("ground_mesh", ground.transform, PrimitiveType.Plane, new Vector3(0f, 0.5f, 0f), new Vector3(200f, 1f, 200f));
+
+		GameObject road = Root("road_main", new Vector3(0f, 0f, 0f));
+		road.tag = "Road";
+		MeshCore.MCRoad rd = Add<MeshCore.MCRoad>(road);
+		rd.endPos = new Vector3(0f, 0f, 120f);
+		rd.handle1Pos = new Vector3(0f, 0f, 40f);
+		rd.handle2Pos = new Vector3(0f, 0f, 80f);
+		Add<MeshFilter>(road);
+		Add<MeshRenderer>(road).sharedMaterial = Material("road");
+		rd.updateAll();
+
+		Root("start_stunt", new Vector3(0f, 0f, 10f));
+		Root("start_drift", new Vector3(0f, 0f, 60f));
+		Vector3[] respawns = { new Vector3(0f, 0f, 5f), new Vector3(0f, 0f, 100f), new Vector3(100f, 0f, 100f), new Vector3(-100f, 0f, 0f) };
+		for (int i = 0; i < respawns.Length; i++) Root("respawn_" + i, respawns[i]).tag = "Respawn";
+		if (!stunt) Root("drift_zone", new Vector3(0f, 0f, 60f));
+	}
+
+	// The garage: its set (turned on while the garage shows), the turntable that the preview car stands on, its camera.
+	static void BuildGarage()
+	{
+		GameObject garage = Root("xx_named_Garage_Container", new Vector3(300f, 0f, -300f));
+		GameObject set = Node("garage_set", garage);
+		Shape("turntable", set.transform, PrimitiveType.Cylinder, new Vector3(0f, -0.05f, 0f), new Vector3(8f, 0.05f, 8f));
+		Node("named_turntable_spawnpoint", set, new Vector3(0f, 0.05f, 0f));
+		GameObject cam = Node("GarageCamera", garage, new Vector3(0f, 2f, -6f));
+		Add<Camera>(cam).enabled = false;
+		Add<GarageCamera>(cam);
+	}
+
+	// Packages to collect: a row across the road in front of the start (a car that drives straight on meets one),
+	// and more along the road and off it.
+	static void BuildPickups()
+	{
+		List<Vector3> places = new List<Vector3>();
+		for (int i = 0; i < 4; i++) places.Add(new Vector3(i * 3f, 0f, 40f));
+		places.Add(new Vector3(-3f, 0f, 90f));
+		places.Add(new Vector3(40f, 0f, 110f));
+		places.Add(new Vector3(-100f, 0f, 20f));
+		for (int i = 0; i < places.Count; i++)
+		{
+			GameObject p = Root("pickup_" + i, places[i]);
+			Box(p, new Vector3(0f, 1f, 0f), new Vector3(2f, 2f, 2f), true);
+			Collectable c = Add<Collectable>(p);
+			c.myGroup = 0;
+			c.myName = "city_package_" + i;
+		}
+	}
+
+	// A mission: a fare to pick up (the start player), the contraband at its pickup places, and the place to take it.
+	static void BuildMission()
+	{
+		GameObject mission = Root("mission_0", new Vector3(-60f, 0f, 40f));
+		Transform t = mission.transform;
+		MissionHandler mh = Add<MissionHandler>(mission);
+		mh.missionNumber = 0;
+		mh.missionTitle = "Special Delivery";
+		mh.missionText = "Grab the package and take it to the flag before they do!";
+		mh.timeLimit = 120f;
+		mh.starts_friendly = new[] { Node("start_friendly_0", t, new Vector3(0f, 0f, 0f)), Node("start_friendly_1", t, new Vector3(4f, 0f, 0f)) };
+		mh.starts_enemy = new[] { Node("start_enemy_0", t, new Vector3(-4f, 0f, 0f)) };
+		mh.pickup_locations = new GameObject[2];
+		for (int i = 0; i < 2; i++)
+		{
+			GameObject pick = Node("pickup_location_" + i, t, new Vector3(0f, 0f, 40f + i * 40f));
+			Box(pick, new Vector3(0f, 1f, 0f), new Vector3(4f, 2f, 4f), true);
+			Add<TriggerUp>(pick);
+			mh.pickup_locations[i] = pick;
+		}
+		GameObject end = Node("mission_end", t, new Vector3(0f, 0f, -40f));
+		Box(end, new Vector3(0f, 1f, 0f), new Vector3(6f, 2f, 6f), true);
+		Add<TriggerUp>(end);
+		GameObject drop = Node("drop_target", end);
+		Shape("flag", drop.transform, PrimitiveType.Cylinder, new Vector3(0f, 2f, 0f), new Vector3(0.2f, 2f, 0.2f));
+		Add<MissionTarget>(drop).isDummyItem = true;
+		mh.endObject = end;
+		GameObject contra = Node("contraband", t, new Vector3(0f, 1f, 40f));
+		Add<MeshFilter>(contra).sharedMesh = Mesh(PrimitiveType.Cube);
+		Add<MeshRenderer>(contra).sharedMaterial = Material("contraband");
+		Box(contra, Vector3.zero, Vector3.one * 1.5f, true);
+		mh.contrabandTarget = Add<MissionTarget>(contra);
+
+		// the fare who offers the mission
+		GameObject fare = Root("mission_0_start_player", new Vector3(-55f, 0f, 40f));
+		CapsuleCollider cap = Add<CapsuleCollider>(fare);
+		cap.isTrigger = true;
+		cap.radius = 3f;
+		Animation anim = Add<Animation>(fare);
+		foreach (string clip in new[] { "idle", "female_Idle", "female_dance happy", "female_ahoy!!", "female_talk1", "female_fright" })
+			anim.AddClip(new AnimationClip { name = clip, length = 1f, wrapMode = clip == "female_fright" ? WrapMode.Once : WrapMode.Loop }, clip);
+		CStartPlayer sp = Add<CStartPlayer>(fare);
+		sp.myMission = mh;
+		sp.m_alwaysEnabled = true;
+		sp.spinnyBit = Shape("spinny", fare.transform, PrimitiveType.Cylinder, new Vector3(0f, 0.05f, 0f), new Vector3(3f, 0.02f, 3f)).gameObject;
+		sp.SMRenderer = Add<SkinnedMeshRenderer>(Node("fare_body", fare));
+		sp.SMRenderer.sharedMesh = Mesh(PrimitiveType.Capsule);
+	}
+
+	// A race round a loop: the start positions, the waypoints that the racers steer for, and the "x_race_" triggers
+	// that count the laps (under sub_triggers, which the race turns on).
+	static void BuildRace()
+	{
+		GameObject race = Root("race_0", new Vector3(0f, 0f, 0f));
+		Transform t = race.transform;
+		RaceHandler rh = Add<RaceHandler>(race);
+		rh.raceNumber = 0;
+		rh.myName = "race_city_loop";
+		rh.raceTitle = "City Loop";
+		rh.raceDescription = "Three laps round the block. Top three gets the stars!";
+		rh.myBonusType = RaceHandler.BONUSTYPE.NOSBOOSTx5;
+		rh.introPostarget = Node("intro_cam", t, new Vector3(10f, 6f, -10f));
+		rh.previewPosTarget = Node("preview_cam", t, new Vector3(0f, 10f, -20f));
+		rh.levelBits = Node("level_bits", t, Vector3.zero, false);
+		rh.startPositions = new GameObject[3];
+		for (int i = 0; i < rh.startPositions.Length; i++) rh.startPositions[i] = Node("start_position_" + i, t, new Vector3((i - 1) * 4f, 0f, 20f - (i % 2) * 6f));
+
+		Vector3[] loop = { new Vector3(0f, 0f, 50f), new Vector3(0f, 0f, 110f), new Vector3(80f, 0f, 110f), new Vector3(80f, 0f, 0f), new Vector3(0f, 0f, 0f) };
+		GameObject waypoints = Node("waypoints", t);
+		GameObject triggers = Node("sub_triggers", t, Vector3.zero, false);
+		for (int i = 0; i < loop.Length; i++)
+		{
+			Vector3 next = loop[(i + 1) % loop.Length];
+			Vector3 side = Vector3.Cross(Vector3.up, (next - loop[i]).normalized) * 4f;
+			Waypoint(waypoints.transform, rh, i, loop[i] - side, RaceWaypoint.WaypointLocation.loc_left);
+			Waypoint(waypoints.transform, rh, i, loop[i], RaceWaypoint.WaypointLocation.loc_center);
+			Waypoint(waypoints.transform, rh, i, loop[i] + side, RaceWaypoint.WaypointLocation.loc_right);
+			GameObject trig = Node("x_race_" + i, triggers.transform, loop[i]);
+			Box(trig, new Vector3(0f, 2f, 0f), new Vector3(16f, 4f, 16f), true);
+			RaceWaypointTrigger rwt = Add<RaceWaypointTrigger>(trig);
+			rwt.myIndex = i;
+			rwt.myName = "race_city_loop_" + i;
+		}
+	}
+
+	static void Waypoint(Transform parent, RaceHandler race, int index, Vector3 position, RaceWaypoint.WaypointLocation where)
+	{
+		RaceWaypoint w = Add<RaceWaypoint>(Node("waypoint_" + index + "_" + where, parent, position));
+		w.m_Index = index;
+		w.m_Location = where;
+		w.myParent = race;
+	}
+
+	// Traffic: a loop of waypoints beside the road, and the car that drives it.
+	static void BuildTraffic()
+	{
+		GameObject traffic = Root("traffic");
+		SimpleTrafficSpawner sts = Add<SimpleTrafficSpawner>(traffic);
+		GameObject route = Node("route_0", traffic);
+		Vector3[] points = { new Vector3(-30f, 0f, 0f), new Vector3(-30f, 0f, 140f), new Vector3(-100f, 0f, 140f), new Vector3(-100f, 0f, 0f) };
+		for (int i = 0; i < points.Length; i++) Node("waypoint_" + i, route, points[i]);
+		sts.waypointGroups = new[] { route.transform };
+		sts.trafficPrefabs = new[] { TrafficPrefab() };
+		sts.carsPerGroup = 2;
+	}
+}
