@@ -17,6 +17,10 @@ public static partial class World
 		BuildMission();
 		BuildRace();
 		BuildTraffic();
+		BuildWater();
+		BuildBarrier();
+		BuildStreetObjects();
+		BuildBillboards();
 		Wake();
 	}
 
@@ -138,6 +142,7 @@ public static partial class World
 		Box(end, new Vector3(0f, 1f, 0f), new Vector3(6f, 2f, 6f), true);
 		Add<TriggerUp>(end);
 		GameObject drop = Node("drop_target", end);
+		Box(drop, new Vector3(0f, 1f, 0f), new Vector3(4f, 2f, 4f), true);
 		Shape("flag", drop.transform, PrimitiveType.Cylinder, new Vector3(0f, 2f, 0f), new Vector3(0.2f, 2f, 0.2f));
 		Add<MissionTarget>(drop).isDummyItem = true;
 		mh.endObject = end;
@@ -218,5 +223,141 @@ public static partial class World
 		sts.waypointGroups = new[] { route.transform };
 		sts.trafficPrefabs = new[] { TrafficPrefab() };
 		sts.carsPerGroup = 2;
+	}
+
+	// A house-ad billboard beside the road (its picture from IAS_Manager; a car driving through it knocks it down for
+	// a while), and a flat picture that keeps facing the camera, turned by BillboardManager.
+	static void BuildBillboards()
+	{
+		Add<BillboardManager>(Root("BillboardManager"));
+		GameObject board = Root("billboard_ad", new Vector3(12f, 0f, 30f));
+		MeshRenderer face = Shape("billboard_face", board.transform, PrimitiveType.Quad, new Vector3(0f, 3f, 0f), new Vector3(6f, 3f, 1f));
+		GameObject f = face.gameObject;
+		Box(f, Vector3.zero, new Vector3(1f, 1f, 1f), true);
+		Add<BillboardTrigger>(f);
+		Add<IAS_Billboard>(f).myMaterial = face.material;
+		GameObject tree = Root("tree_picture", new Vector3(-12f, 0f, 30f));
+		Shape("tree_face", tree.transform, PrimitiveType.Quad, new Vector3(0f, 2f, 0f), new Vector3(2f, 4f, 1f));
+		Add<Billboarder>(tree);
+	}
+
+	// The grid-culled street objects: a fence and trees beside the road (one tree far out of town), a lane at x = 40
+	// with a boost pad and a cone, one at x = 60 with a portal whose exit faces east, a flashing help sign with its minimap icon, and a
+	// side wall that keeps abreast of the car.
+	static void BuildStreetObjects()
+	{
+		GameObject fence = Root("fence_0", new Vector3(16f, 0f, 20f));
+		Piece(fence, PrimitiveType.Cube, new Vector3(0f, 0.9f, 0f), new Vector3(5f, 1.8f, 0.3f), false);
+		Add<Rigidbody>(fence);
+		FenceCollider fc = Add<FenceCollider>(fence);
+		fc.highDetailMesh = Mesh(PrimitiveType.Cube);
+		fc.lowDetailMesh = Mesh(PrimitiveType.Quad);
+		foreach (Vector3 at in new[] { new Vector3(-16f, 0f, 24f), new Vector3(-400f, 0f, 20f) })
+		{
+			GameObject tree = Root(at.x < -100f ? "tree_far" : "tree_0", at);
+			Piece(tree, PrimitiveType.Cylinder, new Vector3(0f, 2f, 0f), new Vector3(0.6f, 4f, 0.6f), false);
+			Add<FenceCollider>(tree).isTree = true;
+		}
+
+		GameObject pad = Root("boost_pad_0", new Vector3(40f, 0f, 40f));
+		Piece(pad, PrimitiveType.Quad, new Vector3(0f, 0.5f, 0f), new Vector3(4f, 1f, 4f), true);
+		Add<CGroundBoost>(pad);
+		GameObject cone = Root("cone_0", new Vector3(40f, 0f, 60f));
+		Piece(cone, PrimitiveType.Cylinder, new Vector3(0f, 0.5f, 0f), new Vector3(0.6f, 1f, 0.6f), true);
+		Add<CGroundBoost>(cone).isCone = true;
+		GameObject exit = Root("portal_exit", new Vector3(200f, 0f, 40f));
+		exit.transform.eulerAngles = new Vector3(0f, 90f, 0f);
+		Piece(exit, PrimitiveType.Cylinder, new Vector3(0f, 2f, 0f), new Vector3(4f, 0.1f, 4f), false);
+		CPortal outPortal = Add<CPortal>(exit);
+		outPortal.minimum_forcedExitSpeed = 20f;
+		GameObject portal = Root("portal_0", new Vector3(60f, 0f, 90f));
+		Piece(portal, PrimitiveType.Cylinder, new Vector3(0f, 2f, 0f), new Vector3(4f, 4f, 1f), true);
+		CPortal inPortal = Add<CPortal>(portal);
+		inPortal.isStart = true;
+		inPortal.target = outPortal;
+		inPortal.mySource = Add<AudioSource>(portal);
+		inPortal.mySource.clip = Clip("portal");
+
+		GameObject sign = Root("help_sign", new Vector3(-6f, 3f, 14f));
+		Add<MeshFilter>(sign).sharedMesh = Mesh(PrimitiveType.Quad);
+		Add<MeshRenderer>(sign).sharedMaterial = Material("help_sign");
+		Add<MeshFlasher>(sign).flashMeshes = new[] { Mesh(PrimitiveType.Quad), Mesh(PrimitiveType.Plane) };
+		Add<MinimapIcon>(sign);
+
+		// a zombie that carries a package of its group
+		GameObject carrier = Root("zombie_pickup_0", new Vector3(-12f, 0f, 100f));
+		Box(carrier, new Vector3(0f, 1f, 0f), new Vector3(2f, 2f, 2f), true);
+		Collectable zc = Add<Collectable>(carrier);
+		zc.myGroup = ZombieGroup;
+		zc.myName = "city_zombie_0";
+		zc.spawnZombie = true;
+
+		GameObject wall = Root("side_wall", new Vector3(-24f, 0f, 0f));
+		Shape("wall", wall.transform, PrimitiveType.Cube, new Vector3(0f, 2f, 0f), new Vector3(0.5f, 4f, 20f));
+		SidePortal side = Add<SidePortal>(wall);
+		side.matchX = true;
+		side.offsetVector = Vector3.zero;
+	}
+
+	// A street object's own mesh and box (the CObject shows and hides its own renderer).
+	static void Piece(GameObject go, PrimitiveType type, Vector3 center, Vector3 size, bool trigger)
+	{
+		Add<MeshFilter>(go).sharedMesh = Mesh(type);
+		Add<MeshRenderer>(go).sharedMaterial = Material(go.name);
+		Box(go, center, size, trigger);
+	}
+
+	// A pond south-east of the start, away from the road, the race and the traffic: a car that drives into it is put
+	// back on land (Motorcycle_Controller's "Water" trigger).
+	static void BuildWater()
+	{
+		GameObject pond = Root("pond", new Vector3(50f, 0f, -50f));
+		pond.tag = "Water";
+		Box(pond, new Vector3(0f, 0.5f, 0f), new Vector3(20f, 1f, 20f), true);
+		Shape("water", pond.transform, PrimitiveType.Plane, new Vector3(0f, 0.05f, 0f), new Vector3(2f, 1f, 2f));
+	}
+
+	// A concrete crash barrier across the far end of the road, north of the race's loop: a racer that runs straight
+	// into it crashes hard.
+	static void BuildBarrier()
+	{
+		GameObject barrier = Root("barrier_north", new Vector3(0f, 0f, 160f));
+		barrier.isStatic = true;
+		Box(barrier, new Vector3(0f, 1f, 0f), new Vector3(30f, 2f, 1f));
+		Shape("concrete", barrier.transform, PrimitiveType.Cube, new Vector3(0f, 1f, 0f), new Vector3(30f, 2f, 1f));
+	}
+
+	// The green packages are carried by zombies: a new one is a zombie with the package, its feelers three wheel
+	// colliders (the ground under it, the ground a step ahead, and what stands in its way at chest height).
+	const int ZombieGroup = 2;
+	static void Zombie(GameObject p)
+	{
+		p.transform.Find("box").localPosition = new Vector3(0f, 1.2f, 0.4f);
+		Rigidbody body = Add<Rigidbody>(p);
+		body.isKinematic = true;
+		body.useGravity = false;
+		CapsuleCollider cap = Add<CapsuleCollider>(p);
+		cap.center = new Vector3(0f, 0.9f, 0f);
+		cap.radius = 0.4f;
+		cap.height = 1.8f;
+		Add<AudioSource>(p).clip = Clip("zombie_bang");
+		Animation anim = Add<Animation>(p);
+		foreach (string clip in new[] { "Idle", "Walk", "Shamble", "Attack01", "Attack02", "Hit_Light", "Hit_Win", "Last_Frame" })
+			anim.AddClip(new AnimationClip { name = clip, length = 1f, wrapMode = clip.StartsWith("Hit") ? WrapMode.Once : WrapMode.Loop }, clip);
+		SkinnedMeshRenderer skin = Add<SkinnedMeshRenderer>(Node("zombie_body", p));
+		skin.sharedMesh = Mesh(PrimitiveType.Capsule);
+		CZombie z = Add<CZombie>(p);
+		z.materialList = new[] { Material("zombie_0"), Material("zombie_1"), Material("zombie_2"), Material("zombie_big"), Material("zombie_boss") };
+		z.wheel_down = Feeler(p, "feel_down", new Vector3(0f, 0.4f, 0f));
+		z.wheel_proj = Feeler(p, "feel_step", new Vector3(0f, 0.4f, 0.8f));
+		z.wheel_forwards = Feeler(p, "feel_ahead", new Vector3(0f, 1.6f, 0.9f));
+	}
+
+	static WheelCollider Feeler(GameObject p, string name, Vector3 at)
+	{
+		WheelCollider w = Add<WheelCollider>(Node(name, p, at));
+		w.radius = 0.2f;
+		w.suspensionDistance = 0.4f;
+		return w;
 	}
 }

@@ -19,15 +19,20 @@ public static partial class World
 	}
 
 	// ---- the managers, kept from scene to scene with GameManager ---------------------------------------------
+	// Screen_Manager's object: the target of the HUD's level-end button
+	static GameObject screenManager;
+
 	static void BuildManagers()
 	{
 		GameObject gm = Root("GameManager");
 		Add<GameManager>(gm);
-		Add<Screen_Manager>(Node("Screen_Manager", gm));
+		screenManager = Node("Screen_Manager", gm);
+		Add<Screen_Manager>(screenManager);
 		Add<FrameTicker>(Node("FrameTicker", gm));
 		Add<LeechManager>(Node("LeechManager", gm));
 		Add<TiltQuat>(Node("TiltQuat", gm));
 		Add<CheevieManager>(Node("CheevieManager", gm));
+		Add<ClearSettings>(Node("ClearSettings", gm));
 
 		GameObject sound = Node("SoundHandler", gm);
 		AudioSource source = Add<AudioSource>(sound);
@@ -46,6 +51,7 @@ public static partial class World
 
 		NetplayManager nm = Add<NetplayManager>(Node("NetplayManager", gm));
 		nm.prefab_NetplayLabel = NetplayLabelPrefab();
+		Add<Game_Scavenge>(Node("Game_Scavenge", gm));
 		PhotonNetwork.RegisterPrefab(nm.dispatcherPrefabName, DispatcherPrefab(nm.dispatcherPrefabName));
 	}
 
@@ -78,6 +84,9 @@ public static partial class World
 		IAB_Manager iab = Add<IAB_Manager>(Root("IAB_Manager"));
 		// one store item a car, in the garage's order (Moo_Purchase reads it by car id)
 		for (int i = 0; i < Cars.Length; i++) iab.ItemDetailsList.Add(new IAB_Manager.ItemDetails { ProductID = "bought_car_" + i });
+
+		// the on-screen log, hidden until its tap code
+		Add<DebugLogger>(Root("DebugLogger"));
 	}
 
 	// ---- NGUI: the root, its camera, MooManager and the menus -------------------------------------------------
@@ -240,6 +249,8 @@ public static partial class World
 		GameObject grid = Node("grid", t);
 		ButtonSpacer spacer = Add<ButtonSpacer>(grid);
 		MooButton first = IntButton(grid.transform, "vs0", 0, "01");
+		// anchored to the grid: the copies' anchors are this one's, moved a cell along
+		first.GetComponent<UISprite>().SetAnchor(grid, -80, -80, 80, 80);
 		ClickyUnlocky cu = Add<ClickyUnlocky>(first.gameObject);
 		cu.isLevelButton = true;
 		cu.myCarID = 0;
@@ -252,7 +263,7 @@ public static partial class World
 			cu.offStars.Add(Sprite(cu.subObject.transform, "star_off_" + i).gameObject);
 		}
 		cu.icons.Add(Sprite(first.transform, "icon_race").gameObject);
-		cu.icons.Add(Sprite(first.transform, "icon_mission").gameObject);
+		cu.icons.Add(Sprite(first.transform, "icon_mission", false).gameObject);
 		spacer.initialButton = cu;
 		Texture[] textures = new Texture[LevelManager.maxLevels];
 		for (int i = 0; i < textures.Length; i++) textures[i] = Texture("level_" + i);

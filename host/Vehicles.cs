@@ -57,7 +57,7 @@ public static partial class World
 		Rigidbody body = Add<Rigidbody>(p);
 		body.mass = 1000f;
 		body.centerOfMass = new Vector3(0f, 0.5f, 0f);
-		Box(p, new Vector3(0f, 0.95f, 0f), new Vector3(1.8f, 0.9f, 4f));
+		Box(Node("Collider", t), new Vector3(0f, 0.95f, 0f), new Vector3(1.8f, 0.9f, 4f));
 
 		MeshRenderer paint = Shape("body", t, PrimitiveType.Cube, new Vector3(0f, 0.95f, 0f), new Vector3(1.8f, 0.9f, 4f));
 		paint.sharedMaterial.SetColor("_DiffuseColor", car.Paint);
@@ -80,6 +80,10 @@ public static partial class World
 		Add<EVP.VehicleDamage>(p);
 		EVP.VehicleVisuals visuals = Add<EVP.VehicleVisuals>(p);
 		visuals.steeringWheel = Shape("steering_wheel", t, PrimitiveType.Cylinder, new Vector3(-0.4f, 1.3f, 0.5f), new Vector3(0.35f, 0.02f, 0.35f)).transform;
+		// the brake light: a part that breaks off on a hard hit in a race (MonitorJoint), glowing while the car brakes
+		GameObject brakeLight = Shape("light_brake", t, PrimitiveType.Cube, new Vector3(0f, 1.1f, -2.02f), new Vector3(1.2f, 0.15f, 0.05f)).gameObject;
+		Add<MonitorJoint>(brakeLight);
+		Add<LensFlare>(Node("flare", brakeLight)).brightness = 0.6f;
 
 		Motorcycle_Controller mc = Add<Motorcycle_Controller>(p);
 		mc.colourRenderer = paint;
@@ -113,6 +117,7 @@ public static partial class World
 		cv.m_alwaysEnabled = true;
 		Add<PhotonView>(p);
 		CarSync sync = Add<CarSync>(p);
+		sync.smoothingOnFixedUpdate = true;     // a remote car's body is eased toward what its owner sent
 
 		// the player's car is set up by VehicleManager.configureVehicleStartup; a traffic car runs as the scene holds it
 		agent.enabled = traffic;
@@ -136,7 +141,19 @@ public static partial class World
 	static GameObject TrafficPrefab()
 	{
 		Car car = new Car { Name = "traffic_sedan", Title = "Sedan", Paint = new Color(0.6f, 0.6f, 0.6f), Power = 6000f };
-		return CarPrefab(car, true);
+		GameObject p = CarPrefab(car, true);
+		// its looks (CVehicle picks one of them, never the last) in high and low detail: the full body and cabin near
+		// the player, one plain block further off
+		CVehicle cv = p.GetComponent<CVehicle>();
+		Transform body = p.transform.Find("body");
+		MeshRenderer lod = Shape("body_lod", p.transform, PrimitiveType.Cube, new Vector3(0f, 1.1f, 0f), new Vector3(1.8f, 1.3f, 4f));
+		cv.hiMeshFilters = new[] { body.GetComponent<MeshFilter>() };
+		cv.loMeshFilters = new[] { lod.GetComponent<MeshFilter>() };
+		cv.hiSharedMeshes = new[] { Mesh(PrimitiveType.Cube), Mesh(PrimitiveType.Capsule), Mesh(PrimitiveType.Cylinder) };
+		cv.loSharedMeshes = new[] { Mesh(PrimitiveType.Cube), Mesh(PrimitiveType.Capsule), Mesh(PrimitiveType.Cylinder) };
+		cv.highQualityObjects = new[] { body.gameObject, p.transform.Find("cabin").gameObject };
+		cv.lowQualityObjects = new[] { lod.gameObject };
+		return p;
 	}
 
 	static GameObject TrailPrefab(string name, System.Type script)
@@ -197,6 +214,7 @@ public static partial class World
 			{
 				GameObject pack = Prefab("package_" + g + state);
 				Shape("box", pack.transform, PrimitiveType.Cube, Vector3.zero, Vector3.one * 0.8f);
+				if (g == ZombieGroup && state == "_new") Zombie(pack);
 				pools.Add(pack);
 			}
 		}

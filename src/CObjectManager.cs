@@ -183,7 +183,7 @@ public class CObjectManager : MonoBehaviour
 					isOn = true;
 				}
 				if(refreshVisibleGrids) {gridStateChanged = true;}
-				if(gridStateChanged) {
+				if(gridStateChanged || isOn) {
 					enableGrid(gridNumber,isOn,isOn,gridStateChanged);
 				}
 			}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -77,13 +76,12 @@ public class SceneUtilityTests : WorldTest
 	[Fact]
 	public void DontDestroyOnLoadKeepsItsObjectAcrossASceneLoad()
 	{
-		SceneManager.Register("level", () => new GameObject("built"));
-		GameObject kept = new GameObject("kept", typeof(DontDestroyOnLoad));
-		GameObject dropped = new GameObject("dropped");
-		SceneManager.LoadScene("level");
-		Assert.True(kept != null);
-		Assert.True(dropped == null);
-		Assert.NotNull(GameObject.Find("built"));
+		World.Boot();
+		World.Run(1);
+		Assert.NotNull(GameObject.Find("scene_start"));
+		Assert.True(World.RunUntil(() => Moo_Detect.self != null));
+		Assert.NotNull(GameObject.Find("UI Root").GetComponent<DontDestroyOnLoad>());
+		Assert.Null(GameObject.Find("scene_start"));
 	}
 
 	[Fact]

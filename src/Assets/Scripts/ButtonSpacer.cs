@@ -54,7 +54,7 @@ public class ButtonSpacer : MonoBehaviour {
 
             for (int j = 0; j < myClicky.icons.Count; j++)
             {
-                myClicky.icons[j].SetActive(false);
+                myClicky.icons[j].SetActive(j == iconNum);
             }
 
 

@@ -27,6 +27,7 @@ public class Collectable : MonoBehaviour
 		if ( subObject != null )
 		{
 			PoolManager.unMake(subObject);
+			subObject = null;
 		}
 
 		if ( !spawnZombie )

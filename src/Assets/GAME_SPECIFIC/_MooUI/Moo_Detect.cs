@@ -72,7 +72,7 @@ public class Moo_Detect : MooMenu {
 				if (myFPS > 48) {
 					if (Application.platform == RuntimePlatform.WindowsPlayer)
 						Debug.Log("EDITOR: SLOW FPS " + totalTimeTaken + "|" + (framesCounted / totalTimeTaken));
-					GoogleAnalytics.Instance.LogEvent("FPS", "SLOW", (int)myFPS);
+					GoogleAnalytics.Instance.LogEvent("FPS", "HIGH", (int)myFPS);
 					detectedHi.SetActive(false);
 					detectedMed.SetActive(false);
 					detectedLow.SetActive(false);
@@ -96,7 +96,7 @@ public class Moo_Detect : MooMenu {
 				} else {
 					if (Application.platform == RuntimePlatform.WindowsPlayer)
 						Debug.Log("EDITOR: SLOW FPS " + totalTimeTaken + "|" + (framesCounted / totalTimeTaken));
-					GoogleAnalytics.Instance.LogEvent("FPS", "HIGH", (int)myFPS);
+					GoogleAnalytics.Instance.LogEvent("FPS", "SLOW", (int)myFPS);
 					detectedHi.SetActive(false);
 					detectedMed.SetActive(false);
 					detectedLow.SetActive(false);

@@ -418,6 +418,15 @@ public class MissionHandler : MonoBehaviour {
 		star2EndState = false;
 		star3EndState = false;
 		star4EndState = false;
+
+		// the HUD and the eval's retry follow the mission that runs, from its giver or from the level grid
+		CStartPlayer giver = null;
+		foreach(CStartPlayer sp in FindObjectsOfType<CStartPlayer>())
+		{
+			if(sp.myMission == this)
+				giver = sp;
+		}
+		MissionStarter.SetCurrent(giver, this);
 	}
 
 	public void end(bool wasCancelled = false)

@@ -70,7 +70,7 @@ public class Moo_Eval : MooMenu {
 		img_eval.transform.localPosition += (img_eval_end.transform.localPosition - img_eval.transform.localPosition) * Time.deltaTime * img_eval_speed;
 		img_eval.transform.localEulerAngles += (img_eval_end.transform.localEulerAngles - img_eval.transform.localEulerAngles) * Time.deltaTime * img_eval_speed;
 
-		bonusText.text = RaceHandler.stringForBonusType (RaceManager.lastRace.myBonusType);
+		bonusText.text = RaceManager.lastRace != null ? RaceHandler.stringForBonusType (RaceManager.lastRace.myBonusType) : string.Empty;
 
 		evalTime += Time.deltaTime;
 
@@ -226,7 +226,7 @@ public class Moo_Eval : MooMenu {
 
 
 
-		doingRaceEval = (RaceManager.currentRace != null);
+		doingRaceEval = (RaceManager.currentRace != null || MissionManager.currentMission != null);
 		self = this;
 		GameManager.Instance.hideAllPrefabs ();
 		if (policeSirens.Instance != null

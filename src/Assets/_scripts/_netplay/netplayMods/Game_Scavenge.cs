@@ -261,7 +261,7 @@ public class Game_Scavenge : MonoBehaviour
         retVal = new int[CollectableManager.self.allColls.Length];
         for (int i = 0; i < CollectableManager.self.allColls.Length; i++)
         {
-            retVal[i] = i;
+            retVal[i] = collectedIDs.Contains(CollectableManager.self.allColls[i].networkID) ? 1 : 0;
         }
         return retVal;
     }
@@ -271,6 +271,7 @@ public class Game_Scavenge : MonoBehaviour
         lastGameNumber = inGameNumber;
         currentGameNumber = inGameNumber;
         resetPlayerScores();
+        collectedIDs.Clear();
 
         int randomNumber = getShiftedInt(currentGameNumber);
 
@@ -360,6 +361,7 @@ public class Game_Scavenge : MonoBehaviour
             Debug.Log(" Despawning coin " + coll);
             collPoints = (int)coll.networkValue;
             coll.despawnRespawn(true, false);
+            collectedIDs.Add(objectID);
         }
         else
         {
@@ -543,6 +545,9 @@ public class Game_Scavenge : MonoBehaviour
     }
 
     public static Dictionary<int, int> playerScores = new Dictionary<int, int>();
+
+    // the boxes collected this round, by network ID (sent as flags to players who join)
+    static HashSet<int> collectedIDs = new HashSet<int>();
 
     public static Dictionary<int, float> playerTimes = new Dictionary<int, float>();
 }

@@ -1294,6 +1294,18 @@ public class Motorcycle_Controller : MonoBehaviour
 
         if (competitor == null) {
             competitor = gameObject.AddComponent<Competitor>();
+            // the competitor drives a racer, not the traffic AI
+            AIHandler trafficAI = GetComponent<AIHandler>();
+            if (trafficAI != null) {
+                trafficAI.enabled = false;
+            }
+            // added at runtime, so its weapon parts are made here
+            competitor.weapon_spawn_point = weapon_spawn_point;
+            competitor.weapon_spawn_point_rear = weapon_spawn_point_rear;
+            competitor.weapon_detail_rocketlauncher = addSub("weapon_detail_rocketlauncher", Vector3.up * 1.4f);
+            competitor.weapon_detail_cannon = addSub("weapon_detail_cannon", Vector3.up * 1.4f);
+            competitor.weapon_detail_stopsign = addSub("weapon_detail_stopsign", Vector3.forward * -2.0f);
+            competitor.weapon_detail_oilslick = addSub("weapon_detail_oilslick", Vector3.forward * -2.0f);
 
             GameObject tmp = Instantiate(VehicleManager.self.CarHudPrefab);
             hudObject = tmp.GetComponent<CarHud>();

@@ -770,6 +770,8 @@ Competitor : MonoBehaviour {
 
 		dumpPeakVelocity ();
 
+		updateRandomWeapon ();
+
 		if (isPlayerVehicle)
 		{
 			updateTutorial();
