@@ -284,13 +284,16 @@ public static partial class World
 		Add<MeshFlasher>(sign).flashMeshes = new[] { Mesh(PrimitiveType.Quad), Mesh(PrimitiveType.Plane) };
 		Add<MinimapIcon>(sign);
 
-		// a zombie that carries a package of its group
+		// a zombie that carries a package of its group, a fence piece beside it
 		GameObject carrier = Root("zombie_pickup_0", new Vector3(-12f, 0f, 100f));
 		Box(carrier, new Vector3(0f, 1f, 0f), new Vector3(2f, 2f, 2f), true);
 		Collectable zc = Add<Collectable>(carrier);
 		zc.myGroup = ZombieGroup;
 		zc.myName = "city_zombie_0";
 		zc.spawnZombie = true;
+		GameObject zfence = Root("fence_1", new Vector3(-12.8f, 0f, 100f));
+		Piece(zfence, PrimitiveType.Cube, new Vector3(0f, 0.9f, 0f), new Vector3(0.3f, 1.8f, 2f), false);
+		Add<FenceCollider>(zfence);
 
 		GameObject wall = Root("side_wall", new Vector3(-24f, 0f, 0f));
 		Shape("wall", wall.transform, PrimitiveType.Cube, new Vector3(0f, 2f, 0f), new Vector3(0.5f, 4f, 20f));
@@ -350,14 +353,14 @@ public static partial class World
 		z.materialList = new[] { Material("zombie_0"), Material("zombie_1"), Material("zombie_2"), Material("zombie_big"), Material("zombie_boss") };
 		z.wheel_down = Feeler(p, "feel_down", new Vector3(0f, 0.4f, 0f));
 		z.wheel_proj = Feeler(p, "feel_step", new Vector3(0f, 0.4f, 0.8f));
-		z.wheel_forwards = Feeler(p, "feel_ahead", new Vector3(0f, 1.6f, 0.9f));
+		z.wheel_forwards = Feeler(p, "feel_ahead", new Vector3(0f, 2f, 0.9f), 0.3f, 0.5f);
 	}
 
-	static WheelCollider Feeler(GameObject p, string name, Vector3 at)
+	static WheelCollider Feeler(GameObject p, string name, Vector3 at, float radius = 0.2f, float travel = 0.4f)
 	{
 		WheelCollider w = Add<WheelCollider>(Node(name, p, at));
-		w.radius = 0.2f;
-		w.suspensionDistance = 0.4f;
+		w.radius = radius;
+		w.suspensionDistance = travel;
 		return w;
 	}
 }

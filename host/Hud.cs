@@ -48,6 +48,7 @@ public static partial class World
 		HudButton(t, "btn_exit", mobileHUD_handler.hudButtons.exit);
 		HudButton(t, "btn_camera", mobileHUD_handler.hudButtons.camera);
 		HudButton(t, "btn_controls", mobileHUD_handler.hudButtons.changecontrols);
+		Add<sirenButton>(Sprite(t, "btn_siren").gameObject);
 		// the level-end button asks Screen_Manager (its target) to confirm; the races button opens the level select
 		Button(t, "btn_levelend", "btn_levelend", "Garage").targetObject = screenManager;
 		Button(t, "btn_select", "global_select", "Races");

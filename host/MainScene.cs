@@ -406,6 +406,12 @@ public static partial class World
 		m.txt_name_3 = Label(t, "txt_name_3");
 		Button(t, "btn_continue", "btn_continue", "Continue");
 		ChatBox(t, true);
+		// the end-of-round phrases ("Good Game!")
+		UIPopupList chat = Popup(t, "popup_chat_end", new string[0], "Chat...");
+		NetplayChat nc = Add<NetplayChat>(chat.gameObject);
+		nc.endGameMode = true;
+		nc.uiList = chat;
+		chat.onChange.Add(new EventDelegate(nc, "listUpdated"));
 	}
 
 	/// <summary>The chat lines: one box in the HUD, one in the online evaluation (isMenuInstance).</summary>

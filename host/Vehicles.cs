@@ -153,6 +153,14 @@ public static partial class World
 		cv.loSharedMeshes = new[] { Mesh(PrimitiveType.Cube), Mesh(PrimitiveType.Capsule), Mesh(PrimitiveType.Cylinder) };
 		cv.highQualityObjects = new[] { body.gameObject, p.transform.Find("cabin").gameObject };
 		cv.lowQualityObjects = new[] { lod.gameObject };
+		// a patrol car: the light bar's two lamps flash by turns, on from the start (policeSirens)
+		policeSirens sirens = Add<policeSirens>(Node("light_bar", p, new Vector3(0f, 1.9f, -0.3f)));
+		sirens.vehicleID = 1;
+		sirens.startEnabled = true;
+		sirens.Sirens.Add(Add<LensFlare>(Node("lamp_blue", sirens.gameObject, new Vector3(-0.4f, 0f, 0f))));
+		LensFlare red = Add<LensFlare>(Node("lamp_red", sirens.gameObject, new Vector3(0.4f, 0f, 0f)));
+		red.brightness = 0f;
+		sirens.Sirens.Add(red);
 		return p;
 	}
 

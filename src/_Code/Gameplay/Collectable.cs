@@ -66,7 +66,7 @@ public class Collectable : MonoBehaviour
 				subObject.transform.parent = CollectableManager.CollectablesParent;
 				subObject.transform.position = transform.position + Vector3.up*1.0f;
 			} else {
-				GetComponent<Collider>().enabled = false;
+				if ( GetComponent<Collider>() ) { GetComponent<Collider>().enabled = false; }
 				subObject = PoolManager.make("package_"+myGroup+"_new");
 				subObject.transform.parent = CollectableManager.CollectablesParent;
 				subObject.transform.position = transform.position + Vector3.up*1.0f;

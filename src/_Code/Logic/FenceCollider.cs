@@ -166,13 +166,13 @@ public class FenceCollider : CObject
 		
 		if ( isFalling ) { return; }
 		
-		Motorcycle_Controller mc = Motorcycle_Controller.getMCFromParent(c.gameObject);
-		if ( mc == null || (mc != null && mc.isAI) ) { return; }
+		Motorcycle_Controller mc = ( c == null ) ? null : Motorcycle_Controller.getMCFromParent(c.gameObject);
+		if ( c != null && ( mc == null || (mc != null && mc.isAI) ) ) { return; }
 		
-		Rigidbody crigid = c.gameObject.GetComponent<Rigidbody>();
+		Rigidbody crigid = ( c == null ) ? null : c.gameObject.GetComponent<Rigidbody>();
 
 		
-		if ( !isFalling && crigid != null )
+		if ( !isFalling && ( c == null || crigid != null ) )
 		{
 			bool do_hit = false;
 			
@@ -184,7 +184,7 @@ public class FenceCollider : CObject
 			
 			if ( do_hit )
 			{
-				if ( !mc.remoteNetworkVehicle ) {
+				if ( mc != null && !mc.remoteNetworkVehicle ) {
 					pendingHit = true;
 				}
 				

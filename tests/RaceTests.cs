@@ -1,0 +1,285 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class RaceTests : WorldTest
+{
+	// From a new world through the garage to the level grid, where the first race is chosen.
+	static void ToRace()
+	{
+		World.Boot();
+		Assert.True(World.ToGarage());
+		World.Click("btn_selectcar");
+		World.Run(60);
+		World.Click("btn_gotoraces");
+		World.Run(30);
+		World.Click("btn_races");
+		World.Click("vs0");
+		World.Run(1);
+	}
+
+	static bool Playing()
+	{
+		return RaceManager.currentRace != null && RaceManager.currentRace.myState == RaceHandler.RaceState.PLAYING && !Moo_MissionStart.doingIntro;
+	}
+
+	// The instructor's lines that showed while the frames ran.
+	readonly HashSet<string> lines = new HashSet<string>();
+
+	void Frame()
+	{
+		World.Run(1);
+		foreach (string n in new[] { "lbl_line1", "lbl_line2", "lbl_line3" })
+		{
+			string t = World.LabelText(n);
+			if (!string.IsNullOrEmpty(t)) lines.Add(t);
+		}
+	}
+
+	bool RunUntil(System.Func<bool> done, int maxFrames)
+	{
+		for (int i = 0; i < maxFrames && !done(); i++) Frame();
+		return done();
+	}
+
+	// The player's hands on the keys: accelerator down, steering for the next waypoint, until done (at most maxFrames).
+	bool Drive(System.Func<bool> done, int maxFrames)
+	{
+		World.Key("up", true);
+		for (int i = 0; i < maxFrames && !done(); i++)
+		{
+			Motorcycle_Controller car = World.PlayerCar;
+			Vector3 to = car.transform.InverseTransformPoint(car.competitor.nextWaypoint.transform.position);
+			float angle = Mathf.Atan2(to.x, to.z) * Mathf.Rad2Deg;
+			World.Key("left", angle < -5f);
+			World.Key("right", angle > 5f);
+			Frame();
+		}
+		World.Key("up", false);
+		World.Key("left", false);
+		World.Key("right", false);
+		return done();
+	}
+
+	[Fact]
+	public void ARaceChosenInTheLevelGridSpawnsTheRacersCountsDownAndPlays()
+	{
+		ToRace();
+		Assert.Equal("moo_missionstart", World.CurrentMenu.name);
+		Assert.Equal("[ffff88]01[-] : City Loop!", World.LabelText("lbl_title"));
+		List<Motorcycle_Controller> cars = RaceManager.currentRace.spawnedCars;
+		Assert.Equal(3, cars.Count);
+		Assert.Same(World.PlayerCar, cars[0]);
+		Assert.False(cars[0].isAI);
+		Assert.True(cars.Skip(1).All(c => c.isAI && !c.GetComponent<AIHandler>().enabled));
+		Assert.Equal(new[] { 0, 1, 2 }, cars.Select(c => c.competitor.myID));
+		for (int i = 0; i < 3; i++) Assert.Equal(RaceManager.currentRace.startPositions[i].transform.position.x, cars[i].transform.position.x, 1);
+
+		Assert.True(RunUntil(Playing, 1200));
+		Assert.Contains("[F83636]3[-]", lines);
+		Assert.Contains("[F83636]1[-]", lines);
+		Assert.Contains("GO", lines);
+		World.Run(10);
+		Assert.Equal("LAP 1/3", World.LabelText("lbl_right"));
+		Assert.NotEqual(MooMenu.stateType.state_up, World.CurrentMenu.state);
+	}
+
+	[Fact]
+	public void TheWaypointTriggersCountTheLapsAndTheHudShowsLapPositionAndTheLastLap()
+	{
+		ToRace();
+		Assert.True(World.RunUntil(Playing, 1200));
+		Competitor me = World.PlayerCar.competitor;
+		Assert.True(Drive(() => me.currentLap == 1, 3600));
+		World.Run(2);
+		Assert.Equal("LAP 2/3", World.LabelText("lbl_right"));
+		Assert.Equal(RaceManager.currentRace.highestWaypointIndex, me.currentID);
+		Assert.True(Drive(() => me.currentLap == 2, 3600));
+		World.Run(2);
+		Assert.Equal("LAP 3/3", World.LabelText("lbl_right"));
+		Assert.Contains("[F83636]LAST LAP![-]", lines);
+		Assert.Equal("POS " + (RaceManager.getPositionForCompetitor(0) + 1) + "/6", World.LabelText("lbl_left"));
+	}
+
+	[Fact]
+	public void FinishingTheThirdLapKeepsTheStarsUnlocksTheNextRaceAndRetryStartsItAgain()
+	{
+		ToRace();
+		Assert.True(World.RunUntil(Playing, 1200));
+		Assert.True(Drive(() => World.CurrentMenu is Moo_Eval, 9000));
+		World.Run(300);
+		for (int i = 0; i < 3; i++)
+		{
+			Assert.Equal(1, PlayerPrefs.GetInt("race_race_city_loop_starx_" + i));
+			Assert.True(World.Find("star_on_" + i) != null);
+		}
+		Assert.Equal(0, PlayerPrefs.GetInt("race_race_city_loop_starx_3"));
+		Assert.True(World.Find("star_off_3") != null);
+		Assert.Equal(1, PlayerPrefs.GetInt("raceunlockedx_1"));
+		Assert.Equal("Bonus: Collect + Use [ffff60]5x NOS[-]", World.LabelText("lbl_bonus"));
+
+		World.Click("btn_eval_retry");
+		World.Run(1);
+		Assert.Equal("moo_missionstart", World.CurrentMenu.name);
+		Assert.Equal(3, RaceManager.currentRace.spawnedCars.Count);
+		Assert.Same(World.PlayerCar, RaceManager.currentRace.spawnedCars[0]);
+		Assert.True(World.RunUntil(Playing, 1200));
+		Assert.Equal(0, World.PlayerCar.competitor.currentLap);
+	}
+
+	[Fact]
+	public void TheAICompetitorsDriveTheRaceLoopOnTheirOwnWhileThePlayerWaits()
+	{
+		ToRace();
+		Assert.True(World.RunUntil(Playing, 1200));
+		List<Motorcycle_Controller> ai = RaceManager.currentRace.spawnedCars.Skip(1).ToList();
+		float leftmost = 0f;
+		for (int s = 0; s < 30; s++)
+		{
+			Engine.Run(1f);
+			leftmost = Mathf.Min(leftmost, ai.Min(c => c.transform.position.x));
+		}
+		// round the loop (x 0..80), never sent off to the traffic's waypoints (x -30..-100)
+		Assert.True(ai.All(c => c.competitor.currentLap >= 1));
+		Assert.True(leftmost > -30f);
+		Assert.Equal(0, World.PlayerCar.competitor.currentID);
+		Assert.Equal("POS 6/6", World.LabelText("lbl_left"));
+	}
+
+	[Fact]
+	public void CancellingARaceFromTheHudShowsTheEvaluationWithoutStarsOrUnlock()
+	{
+		ToRace();
+		Assert.True(World.RunUntil(Playing, 1200));
+		Drive(() => false, 600);
+		World.Press("btn_exit");
+		World.Run(60);
+		Assert.Equal("moo_eval", World.CurrentMenu.name);
+		Assert.Null(RaceManager.currentRace);
+		for (int i = 0; i < 4; i++) Assert.Equal(0, PlayerPrefs.GetInt("race_race_city_loop_starx_" + i, 0));
+		Assert.False(PlayerPrefs.HasKey("raceunlockedx_1"));
+	}
+
+	[Fact]
+	public void PositionsRankTheRacersByDistanceTheHigherSlotWinningATie()
+	{
+		RaceManager.resetVehicle();
+		float[] distances = { 2.5f, 7f, 2.5f, 0f, 9f, 1f };
+		for (int i = 0; i < distances.Length; i++) RaceManager.registerDistanceForCompetitor(i, distances[i]);
+		RaceManager.recalculatePositions();
+		Assert.Equal(new[] { 3, 1, 2, 5, 0, 4 }, Enumerable.Range(0, 6).Select(RaceManager.getPositionForCompetitor));
+		Assert.Equal("4th", RaceManager.stringFromPosition(RaceManager.getPositionForCompetitor(0)));
+		Assert.Equal(5, RaceManager.getPositionForCompetitor(-1));
+	}
+
+	[Fact]
+	public void TheFirstRacesLeadingAIRacersGetTheirEarlyRubberBandBoost()
+	{
+		ToRace();
+		Assert.True(World.RunUntil(Playing, 1200));
+		World.Run(2);
+		foreach (Motorcycle_Controller car in RaceManager.currentRace.spawnedCars.Skip(1))
+		{
+			float power = World.Cars.First(c => car.name.Contains(c.Name)).Power;
+			Assert.Equal(power * 2.6f, car.GetComponent<EVP.VehicleController>().maxDriveForce, 1);
+		}
+	}
+
+	[Fact]
+	public void TheTargetConeFindsTheRacersWithinItsAngleAndDistance()
+	{
+		ToRace();
+		List<Motorcycle_Controller> cars = RaceManager.currentRace.spawnedCars;
+		GameObject from = cars[1].gameObject;
+		// the second racer starts 6 m behind the others, 4 m to each side of them
+		Assert.Equal(2, TargetLocator.checkConeOfInfluence(from, Vector3.forward, 45f, 0f, 100f).Count);
+		Assert.NotNull(TargetLocator.most_central_target);
+		Assert.Empty(TargetLocator.checkConeOfInfluence(from, Vector3.forward, 30f, 0f, 100f));
+		Assert.Empty(TargetLocator.checkConeOfInfluence(from, Vector3.forward, 45f, 8f, 100f));
+		Assert.Empty(TargetLocator.checkConeOfInfluence(from, -Vector3.forward, 45f, 0f, 100f));
+		Assert.Null(TargetLocator.most_central_target);
+		Assert.Single(TargetLocator.checkConeOfInfluence(from, new Vector3(0.5f, 0f, 1f).normalized, 45f, 0f, 100f));
+		Assert.Same(cars[2], TargetLocator.most_central_target);
+	}
+
+	[Fact]
+	public void AWeaponGivenToARacerIsHeldShownAndTheAIFiresItARandomOneSettles()
+	{
+		ToRace();
+		Assert.True(World.RunUntil(Playing, 1200));
+		Competitor me = World.PlayerCar.competitor;
+		me.setWeapon(Competitor.WeaponType.weapon_oilslick);
+		Assert.True(RunUntil(() => lines.Contains("Tap or shake to deploy weapon!"), 10));
+		Assert.True(me.myHud.weaponIcons[(int)Competitor.WeaponType.weapon_oilslick].activeSelf);
+		Assert.True(me.weapon_detail_oilslick.activeSelf);
+		Assert.Equal(1, PlayerPrefs.GetInt("didShowWeaponMessage"));
+
+		Competitor racer = RaceManager.currentRace.spawnedCars[2].competitor;
+		racer.setWeapon(Competitor.WeaponType.weapon_missile);
+		Assert.Equal(Competitor.WeaponType.weapon_missile, racer.currentWeapon);
+		Missile missile = racer.weapon_spawn_point.GetComponentInChildren<Missile>(true);
+		Assert.NotNull(missile);
+		Assert.True(racer.weapon_detail_rocketlauncher.activeSelf);
+		// nobody in its cone: it fires anyway once it has held the missile too long
+		Assert.True(World.RunUntil(() => racer.currentWeapon == Competitor.WeaponType.weapon_none, 600));
+		Assert.Null(missile.transform.parent);
+		Assert.True(missile.GetComponent<TrailRenderer>().enabled);
+		Vector3 fired = missile.transform.position;
+		World.Run(30);
+		Assert.True((missile.transform.position - fired).magnitude > 10f);
+
+		// a random weapon flickers through the kinds, then settles on one
+		Competitor other = RaceManager.currentRace.spawnedCars[1].competitor;
+		other.setRandomWeapon();
+		World.Run(30);
+		Assert.Equal(Competitor.WeaponType.weapon_none, other.currentWeapon);
+		Assert.True(World.RunUntil(() => other.currentWeapon != Competitor.WeaponType.weapon_none, 120));
+	}
+
+	[Fact]
+	public void ACannonFiredAtTheRacerAheadHitsItAndSpinsItOut()
+	{
+		ToRace();
+		Assert.True(World.RunUntil(Playing, 1200));
+		World.Run(90);
+		Competitor me = World.PlayerCar.competitor;
+		me.setWeapon(Competitor.WeaponType.weapon_cannon);
+		Missile cannon = me.weapon_spawn_point.GetComponentInChildren<Missile>(true);
+		World.Run(30);
+		// the tap that deploys it
+		me.launchCurrentWeapon();
+		Motorcycle_Controller target = TargetLocator.most_central_target;
+		Assert.NotNull(target);
+		Assert.NotSame(World.PlayerCar, target);
+		Assert.Equal(Competitor.WeaponType.weapon_none, me.currentWeapon);
+		float speed = target.body.velocity.magnitude;
+		Assert.True(World.RunUntil(() => target.competitor.weaponSpinoutTime > Time.time, 60));
+		Assert.False(cannon.gameObject.activeSelf);
+		Assert.True(speed > 5f && target.body.velocity.magnitude < 1f);
+		Vector3 turning = target.body.angularVelocity;
+		World.Run(20);
+		Assert.True(target.body.angularVelocity.magnitude > turning.magnitude);
+	}
+
+	[Fact]
+	public void AnOilSlickSkidsTheCarThatMeetsIt()
+	{
+		ToRace();
+		Assert.True(World.RunUntil(Playing, 1200));
+		Competitor me = World.PlayerCar.competitor;
+		me.setWeapon(Competitor.WeaponType.weapon_oilslick);
+		World.Run(30);
+		me.launchCurrentWeapon();
+		Stopper slick = Object.FindObjectsOfType<Stopper>().Single(x => x.isOilSlick && x.gameObject.activeInHierarchy);
+		Assert.True(slick.transform.position.z < World.PlayerCar.transform.position.z - 2f);
+		World.Run(30);
+		Assert.False(me.weaponSkidTime > Time.time);
+		// backing over it
+		World.Key("down", true);
+		Assert.True(World.RunUntil(() => me.weaponSkidTime > Time.time, 180));
+		World.Key("down", false);
+		Assert.False(slick.gameObject.activeSelf);
+		Assert.True(me.weaponSpinoutTime > Time.time);
+	}
+}
