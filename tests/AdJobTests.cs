@@ -4,13 +4,6 @@ using Xunit;
 
 public class AdJobTests : WorldTest
 {
-	static List<string> Log()
-	{
-		List<string> lines = new List<string>();
-		Application.logMessageReceived += (text, stack, type) => lines.Add(text);
-		return lines;
-	}
-
 	[Fact]
 	public void AdInitialiserShowsItsInterstitialOnceLoaded()
 	{

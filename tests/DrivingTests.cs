@@ -9,12 +9,7 @@ public class DrivingTests : WorldTest
 	// From a new world to free play with the first car, the HUD up.
 	static Motorcycle_Controller FreePlay()
 	{
-		World.Boot();
-		Assert.True(World.ToGarage());
-		World.Click("btn_selectcar");
-		World.Run(60);
-		World.Click("btn_play");
-		World.Run(60);
+		NewWorldToFreePlay();
 		Assert.NotNull(World.PlayerCar);
 		return World.PlayerCar;
 	}
@@ -26,19 +21,6 @@ public class DrivingTests : WorldTest
 		World.Press("btn_forward");
 		World.Run(240);
 		return car;
-	}
-
-	// From a new world through the garage and the level grid into the first race.
-	static void ToRace()
-	{
-		World.Boot();
-		Assert.True(World.ToGarage());
-		World.Click("btn_selectcar");
-		World.Run(60);
-		World.Click("btn_gotoraces");
-		World.Run(30);
-		World.Click("btn_races");
-		World.Click("vs0");
 	}
 
 	static bool Racing()
@@ -295,10 +277,7 @@ public class DrivingTests : WorldTest
 	[Fact]
 	public void ASecondFlipPressWithinFiveSecondsCancelsTheMissionInsteadOfMovingTheCar()
 	{
-		World.Boot();
-		Assert.True(World.ToGarage());
-		World.Click("btn_selectcar");
-		World.Run(60);
+		NewWorldWithFirstCar();
 		World.Click("btn_testmission");
 		World.Run(400);
 		Assert.NotNull(MissionManager.currentMission);
@@ -429,8 +408,7 @@ public class DrivingTests : WorldTest
 		Tap("btn_nos");
 		World.Run(30);
 		Assert.True(cam.fieldOfView > 55f);
-		List<string> log = new List<string>();
-		Application.logMessageReceived += (m, s, t) => log.Add(m);
+		List<string> log = Log();
 		World.Click("btn_camera");
 		World.Run(30);
 		Assert.Equal(1, CameraSwitch.Instance.getCamID());

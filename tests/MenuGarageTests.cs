@@ -5,13 +5,6 @@ using Xunit;
 // Menus, the garage (browse, paint, select, buy), unlocks and the screens' navigation, as a player gets to them.
 public class MenuGarageTests : WorldTest
 {
-	static List<string> Log()
-	{
-		List<string> lines = new List<string>();
-		Application.logMessageReceived += (text, stack, type) => lines.Add(text);
-		return lines;
-	}
-
 	static T Widget<T>(string name) where T : Component
 	{
 		GameObject go = World.Find(name);

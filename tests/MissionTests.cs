@@ -10,14 +10,7 @@ public class MissionTests : WorldTest
 	// from a new world through the garage and the level grid's missions to the first mission's intro
 	static MissionHandler StartFromGrid(System.Action<MissionHandler> setup = null)
 	{
-		World.Boot();
-		Assert.True(World.ToGarage());
-		World.Click("btn_selectcar");
-		World.Run(60);
-		World.Click("btn_gotoraces");
-		World.Run(30);
-		World.Click("btn_missions");
-		World.Run(10);
+		NewWorldToMissionGrid();
 		if (setup != null) setup(LevelManager.handlerForLevel(0));
 		Assert.True(World.Click("vs0"));
 		return MissionManager.currentMission;
@@ -218,12 +211,7 @@ public class MissionTests : WorldTest
 	[Fact]
 	public void TheMissionGiverOffersItsMissionInFreePlay()
 	{
-		World.Boot();
-		Assert.True(World.ToGarage());
-		World.Click("btn_selectcar");
-		World.Run(60);
-		World.Click("btn_play");
-		World.Run(60);
+		NewWorldToFreePlay();
 		Assert.Equal("mission_0", MissionStarter.currentMisison.name);
 		Assert.Null(MissionManager.currentMission);
 	}

@@ -22,9 +22,7 @@ public class NetplayTests : WorldTest
 	{
 		World.Boot();
 		Listen();
-		Assert.True(World.ToGarage());
-		World.Click("btn_selectcar");
-		World.Run(60);
+		SelectFirstCar();
 		World.Click("btn_online");
 		Assert.True(World.RunUntil(() => World.Find("sub_setname") != null, 600));
 		foreach (char ch in name) World.Click("kbkey_" + ch);
@@ -145,10 +143,7 @@ public class NetplayTests : WorldTest
 	[Fact]
 	public void AFailedConnectOrJoinIsShownInTheLobby()
 	{
-		World.Boot();
-		Assert.True(World.ToGarage());
-		World.Click("btn_selectcar");
-		World.Run(60);
+		NewWorldWithFirstCar();
 		PhotonNetwork.FailNext(DisconnectCause.ExceptionOnConnect);
 		World.Click("btn_online");
 		Assert.True(World.RunUntil(() => World.Find("sub_error") != null && World.CurrentMenu is Moo_Netplay, 600));
@@ -351,19 +346,16 @@ public class NetplayTests : WorldTest
 	// A network coin by the player's car once it is in the level (free play, or a mission from the level grid).
 	static Renderer CoinByTheCar(bool mission)
 	{
-		World.Boot();
-		Assert.True(World.ToGarage());
-		World.Click("btn_selectcar");
-		World.Run(60);
 		if (mission)
 		{
-			World.Click("btn_gotoraces");
-			World.Run(30);
-			World.Click("btn_missions");
-			World.Run(10);
+			NewWorldToMissionGrid();
 			World.Click("vs0");
 		}
-		else World.Click("btn_play");
+		else
+		{
+			NewWorldWithFirstCar();
+			World.Click("btn_play");
+		}
 		Assert.True(World.RunUntil(() => World.PlayerCar != null && GameManager.playerInGame, 900));
 		GameObject coin = GameObject.CreatePrimitive(PrimitiveType.Cube);
 		coin.transform.position = World.PlayerCar.transform.position + new Vector3(3f, 0f, 3f);

@@ -5,20 +5,6 @@ using Xunit;
 
 public class RaceTests : WorldTest
 {
-	// From a new world through the garage to the level grid, where the first race is chosen.
-	static void ToRace()
-	{
-		World.Boot();
-		Assert.True(World.ToGarage());
-		World.Click("btn_selectcar");
-		World.Run(60);
-		World.Click("btn_gotoraces");
-		World.Run(30);
-		World.Click("btn_races");
-		World.Click("vs0");
-		World.Run(1);
-	}
-
 	static bool Playing()
 	{
 		return RaceManager.currentRace != null && RaceManager.currentRace.myState == RaceHandler.RaceState.PLAYING && !Moo_MissionStart.doingIntro;
@@ -66,6 +52,7 @@ public class RaceTests : WorldTest
 	public void ARaceChosenInTheLevelGridSpawnsTheRacersCountsDownAndPlays()
 	{
 		ToRace();
+		World.Run(1);
 		Assert.Equal("moo_missionstart", World.CurrentMenu.name);
 		Assert.Equal("[ffff88]01[-] : City Loop!", World.LabelText("lbl_title"));
 		List<Motorcycle_Controller> cars = RaceManager.currentRace.spawnedCars;
@@ -89,6 +76,7 @@ public class RaceTests : WorldTest
 	public void TheWaypointTriggersCountTheLapsAndTheHudShowsLapPositionAndTheLastLap()
 	{
 		ToRace();
+		World.Run(1);
 		Assert.True(World.RunUntil(Playing, 1200));
 		Competitor me = World.PlayerCar.competitor;
 		Assert.True(Drive(() => me.currentLap == 1, 3600));
@@ -106,6 +94,7 @@ public class RaceTests : WorldTest
 	public void FinishingTheThirdLapKeepsTheStarsUnlocksTheNextRaceAndRetryStartsItAgain()
 	{
 		ToRace();
+		World.Run(1);
 		Assert.True(World.RunUntil(Playing, 1200));
 		Assert.True(Drive(() => World.CurrentMenu is Moo_Eval, 9000));
 		World.Run(300);
@@ -132,6 +121,7 @@ public class RaceTests : WorldTest
 	public void TheAICompetitorsDriveTheRaceLoopOnTheirOwnWhileThePlayerWaits()
 	{
 		ToRace();
+		World.Run(1);
 		Assert.True(World.RunUntil(Playing, 1200));
 		List<Motorcycle_Controller> ai = RaceManager.currentRace.spawnedCars.Skip(1).ToList();
 		float leftmost = 0f;
@@ -151,6 +141,7 @@ public class RaceTests : WorldTest
 	public void CancellingARaceFromTheHudShowsTheEvaluationWithoutStarsOrUnlock()
 	{
 		ToRace();
+		World.Run(1);
 		Assert.True(World.RunUntil(Playing, 1200));
 		Drive(() => false, 600);
 		World.Press("btn_exit");
@@ -177,6 +168,7 @@ public class RaceTests : WorldTest
 	public void TheFirstRacesLeadingAIRacersGetTheirEarlyRubberBandBoost()
 	{
 		ToRace();
+		World.Run(1);
 		Assert.True(World.RunUntil(Playing, 1200));
 		World.Run(2);
 		foreach (Motorcycle_Controller car in RaceManager.currentRace.spawnedCars.Skip(1))
@@ -190,6 +182,7 @@ public class RaceTests : WorldTest
 	public void TheTargetConeFindsTheRacersWithinItsAngleAndDistance()
 	{
 		ToRace();
+		World.Run(1);
 		List<Motorcycle_Controller> cars = RaceManager.currentRace.spawnedCars;
 		GameObject from = cars[1].gameObject;
 		// the second racer starts 6 m behind the others, 4 m to each side of them
@@ -207,6 +200,7 @@ public class RaceTests : WorldTest
 	public void AWeaponGivenToARacerIsHeldShownAndTheAIFiresItARandomOneSettles()
 	{
 		ToRace();
+		World.Run(1);
 		Assert.True(World.RunUntil(Playing, 1200));
 		Competitor me = World.PlayerCar.competitor;
 		me.setWeapon(Competitor.WeaponType.weapon_oilslick);
@@ -241,6 +235,7 @@ public class RaceTests : WorldTest
 	public void ACannonFiredAtTheRacerAheadHitsItAndSpinsItOut()
 	{
 		ToRace();
+		World.Run(1);
 		Assert.True(World.RunUntil(Playing, 1200));
 		World.Run(90);
 		Competitor me = World.PlayerCar.competitor;
@@ -266,6 +261,7 @@ public class RaceTests : WorldTest
 	public void AnOilSlickSkidsTheCarThatMeetsIt()
 	{
 		ToRace();
+		World.Run(1);
 		Assert.True(World.RunUntil(Playing, 1200));
 		Competitor me = World.PlayerCar.competitor;
 		me.setWeapon(Competitor.WeaponType.weapon_oilslick);

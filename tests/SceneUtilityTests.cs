@@ -1,14 +1,6 @@
 using UnityEngine;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
-// The engine is one world per process: each test starts from a clean one.
-public abstract class WorldTest
-{
-	protected WorldTest() { Engine.Reset(); }
-}
-
 public class SceneUtilityTests : WorldTest
 {
 	[Fact]

@@ -5,13 +5,6 @@ using Xunit;
 
 public class SettingsAdsTests : WorldTest
 {
-	static List<string> Log()
-	{
-		List<string> lines = new List<string>();
-		Application.logMessageReceived += (text, stack, type) => lines.Add(text);
-		return lines;
-	}
-
 	static bool MenuUp<T>() where T : MooMenu
 	{
 		return World.RunUntil(() => World.CurrentMenu is T && World.CurrentMenu.state == MooMenu.stateType.state_up);
@@ -25,9 +18,7 @@ public class SettingsAdsTests : WorldTest
 	// From a new world through the garage into free play, the HUD up.
 	static void ToFreePlay()
 	{
-		Assert.True(World.ToGarage());
-		World.Click("btn_selectcar");
-		World.Run(60);
+		SelectFirstCar();
 		World.Click("btn_play");
 		World.Run(120);
 	}

@@ -10,19 +10,10 @@ public class WorldObjectTests : WorldTest
 	{
 		World.Boot();
 		if (withPrefs != null) withPrefs();
-		Assert.True(World.ToGarage());
-		World.Click("btn_selectcar");
-		World.Run(60);
+		SelectFirstCar();
 		World.Click("btn_play");
 		Assert.True(World.RunUntil(() => Screen_Manager.loadInFrames == -1f && World.PlayerCar != null, 600));
 		return World.PlayerCar;
-	}
-
-	static List<string> Log()
-	{
-		List<string> lines = new List<string>();
-		Application.logMessageReceived += (m, s, t) => lines.Add(m);
-		return lines;
 	}
 
 	[Fact]
