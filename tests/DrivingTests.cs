@@ -464,4 +464,110 @@ public class DrivingTests : WorldTest
 		Assert.Contains(true, blueLit);
 		Assert.Contains(false, blueLit);
 	}
+
+	[Fact]
+	public void RollingOverInTheAirCountsAFlipAndLandingSavesTheMostFlips()
+	{
+		Motorcycle_Controller car = Cruising();
+		World.Release("btn_forward");
+		car.transform.position += Vector3.up * 14f;
+		// a barrel roll by hand, 20 degrees a frame about the car's length
+		Quaternion start = car.transform.rotation;
+		for (int a = 20; a <= 360; a += 20)
+		{
+			car.transform.rotation = Quaternion.AngleAxis(a, start * Vector3.forward) * start;
+			World.Run(1);
+		}
+		Assert.Equal("Flip: x[DFC960]1[-]", World.LabelText("lbl_stunt_roll"));
+		Assert.True(World.RunUntil(() => car.isGrounded, 180));
+		World.Run(10);
+		Assert.Equal(1f, PlayerPrefs.GetFloat("best_stunt_val_" + SimpleBonusHandler.ID_ROLL));
+	}
+
+	[Fact]
+	public void FlyingLevelOffTheGroundCountsAGlideAndItsAchievement()
+	{
+		Motorcycle_Controller car = Cruising();
+		World.Release("btn_forward");
+		// held level at 14 m/s, high above the city: from 0.8 s to 3.2 s off the ground it counts as a glide
+		car.transform.position += Vector3.up * 60f;
+		bool newRecord = false;
+		for (int i = 0; i < 240; i++)
+		{
+			car.body.velocity = car.transform.forward * 14f;
+			World.Run(1);
+			newRecord |= World.LabelText("lbl_stunt_glide") == "[DFC960]New Record![-]";
+		}
+		Assert.True(newRecord);
+		Assert.Equal(14f * 2.4f, PlayerPrefs.GetFloat("best_stunt_val_" + SimpleBonusHandler.ID_GLIDE), 0);
+		Assert.Equal(1, PlayerPrefs.GetInt("FLY_1"));
+		Assert.Equal(0, PlayerPrefs.GetInt("FLY_2"));
+	}
+
+	[Fact]
+	public void TheSirenButtonShowsForAPlayerCarWithSirensAndTogglesThem()
+	{
+		Motorcycle_Controller car = FreePlay();
+		// a light bar on the player's car, as a patrol car's prefab holds it, off at the start
+		GameObject bar = new GameObject("light_bar");
+		bar.transform.SetParent(car.transform, false);
+		LensFlare lamp = new GameObject("lamp").AddComponent<LensFlare>();
+		lamp.transform.SetParent(bar.transform, false);
+		policeSirens sirens = bar.AddComponent<policeSirens>();
+		sirens.Sirens.Add(lamp);
+		sirens.sirenAudio = bar.AddComponent<AudioSource>();
+		World.Run(2);
+		Assert.Equal(sirens, policeSirens.Instance);
+		Assert.False(lamp.enabled);
+		Assert.Equal(1f, World.Find("btn_siren").GetComponent<UISprite>().alpha);
+		Tap("btn_siren");
+		Assert.True(sirens.moop_enabled);
+		Assert.True(lamp.enabled);
+		Assert.True(sirens.sirenAudio.enabled);
+		Tap("btn_siren");
+		Assert.False(lamp.enabled);
+		Assert.False(sirens.sirenAudio.enabled);
+	}
+
+	[Fact]
+	public void ATruckAxleSitsOnItsWheelAndPointsAcrossAtTheOtherAsTheCarDrives()
+	{
+		Motorcycle_Controller car = FreePlay();
+		// a rear axle as a truck's prefab holds it: on the left rear wheel, turned toward the right one
+		TruckAxle axle = new GameObject("rear_axle").AddComponent<TruckAxle>();
+		axle.transform.SetParent(car.transform, false);
+		axle.positionTarget = car.transform.Find("wheel_RL");
+		axle.rotationTarget = car.transform.Find("wheel_RR");
+		World.Press("btn_forward");
+		World.Run(120);
+		Assert.True(Vector3.Distance(axle.transform.position, axle.positionTarget.position) < 0.001f);
+		Vector3 across = (axle.rotationTarget.position - axle.positionTarget.position).normalized;
+		Assert.True(Vector3.Dot(axle.transform.forward, across) > 0.999f);
+		Assert.True(Vector3.Dot(axle.transform.forward, car.transform.right) > 0.99f);
+	}
+
+	[Fact]
+	public void ALevelOpenedWithoutTheGamesManagersClearsItselfAndLoadsTheFirstScene()
+	{
+		World.Boot();
+		// as if the city were opened on its own: no GameManager
+		Object.DestroyImmediate(GameManager.Instance.gameObject);
+		GameObject level = new GameObject("city_car");
+		new GameObject("Squizzer").AddComponent<Squizzer>();
+		Assert.True(level == null);
+		Assert.NotNull(GameManager.Instance);
+		Assert.True(World.ToGarage());
+	}
+
+	[Fact]
+	public void TheSquizzerOfALevelLoadedThroughTheGameRemovesOnlyItself()
+	{
+		Motorcycle_Controller car = FreePlay();
+		GameObject squizzer = new GameObject("Squizzer");
+		squizzer.AddComponent<Squizzer>();
+		World.Run(1);
+		Assert.True(squizzer == null);
+		Assert.True(car != null);
+		Assert.Equal(car, World.PlayerCar);
+	}
 }

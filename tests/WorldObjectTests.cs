@@ -319,4 +319,54 @@ public class WorldObjectTests : WorldTest
 		World.Choose("popup_detail", "Full detail");
 		Assert.Same(fc.highDetailMesh, fence.sharedMesh);
 	}
+	static CVehicle FirstTrafficCar()
+	{
+		return CObjectManager.alwaysEnabledObjects.OfType<CVehicle>().First(v => v.GetComponent<AIHandler>().initialWaypoint == 1);
+	}
+
+	[Fact]
+	public void ATrafficCarSensingThePlayersCarAheadLetsOffBrakesAndSteersPastIt()
+	{
+		Motorcycle_Controller player = Play();
+		CVehicle car = FirstTrafficCar();
+		Motorcycle_Controller mc = car.GetComponent<Motorcycle_Controller>();
+		Assert.True(World.RunUntil(() => car.transform.position.z > 40f, 600));
+		// the player's car parked 6 m ahead and 1 m to the left, facing the traffic car
+		Vector3 at = car.transform.position + car.transform.forward * 6f - car.transform.right;
+		player.transform.position = at;
+		player.transform.forward = -car.transform.forward;
+		player.body.velocity = Vector3.zero;
+		World.Run(10);
+		Assert.Equal(0f, mc.cachedInSpeed);
+		Assert.Equal(0.5f, mc.cachedBrake);
+		Assert.True(mc.cachedInSteer > 0.5f);
+		Assert.True(World.RunUntil(() => car.transform.position.z > at.z + 5f, 300));
+		Assert.True(car.transform.position.x > at.x + 2f);
+		Assert.True(World.RunUntil(() => car.transform.position.z > at.z + 20f, 300));
+	}
+
+	[Fact]
+	public void ATrafficCarHeldStillReversesThenDrivesOnAndHeldAgainIsTakenBackToItsStart()
+	{
+		Play();
+		CVehicle car = FirstTrafficCar();
+		Motorcycle_Controller mc = car.GetComponent<Motorcycle_Controller>();
+		Assert.True(World.RunUntil(() => car.transform.position.z > 20f, 600));
+		Vector3 held = car.transform.position;
+		System.Func<System.Func<bool>, bool> holdUntil = done => World.RunUntil(() =>
+		{
+			if (done()) return true;
+			car.transform.position = held;
+			mc.body.velocity = Vector3.zero;
+			return false;
+		}, 900);
+		float from = Time.time;
+		Assert.True(holdUntil(() => mc.cachedInSpeed < 0f));
+		Assert.InRange(Time.time - from, 1.4f, 1.6f);
+		Assert.True(holdUntil(() => mc.cachedInSpeed > 0f));
+		Assert.InRange(Time.time - from, 5f, 5.2f);
+		Assert.True(Vector3.Angle(car.transform.forward, Vector3.forward) < 5f);
+		Assert.True(holdUntil(() => !car.gameObject.activeSelf));
+		Assert.Equal(new Vector3(-30f, 0f, 0f), car.transform.position);
+	}
 }
