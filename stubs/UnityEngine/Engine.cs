@@ -207,10 +207,8 @@ namespace UnityEngine
 			if (!more) { co.Done = true; coroutines.Remove(co); return; }
 			object y = co.Routine.Current;
 			if (y is WaitForSeconds w) co.WakeTime = Time.time + w.seconds;
-			else if (y is WaitForSecondsRealtime wr) co.WakeTime = Time.realtimeSinceStartup + wr.seconds;
 			else if (y is IEnumerator nested) co.Waiting = StartCoroutine((MonoBehaviour)co.Owner, nested);
 			co.Waiting = co.Waiting ?? y;
-			if (y is WaitForSecondsRealtime) co.Realtime = true;
 			co.StepFrame = Time.frameCount;
 		}
 		static void RunCoroutines(Func<object, bool> phase, bool sameFrame)
@@ -226,10 +224,8 @@ namespace UnityEngine
 			switch (co.Waiting)
 			{
 				case WaitForSeconds _: return Time.time >= co.WakeTime;
-				case WaitForSecondsRealtime _: return Time.realtimeSinceStartup >= co.WakeTime;
 				case Coroutine inner: return inner.Done;
 				case AsyncOperation op: return op.isDone;
-				case CustomYieldInstruction custom: return !custom.keepWaiting;
 				default: return true;
 			}
 		}
@@ -337,17 +333,12 @@ namespace UnityEngine
 		internal static bool inFixedStep;
 		public static float time { get; private set; }
 		public static float unscaledTime { get; private set; }
-		public static float realtimeSinceStartup { get { return unscaledTime; } }
-		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
-		internal static float levelLoadTime;
 		public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : scaledDelta; } }
-		public static float smoothDeltaTime { get { return scaledDelta; } }
 		public static float unscaledDeltaTime { get { return unscaledDelta; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float fixedTime { get; internal set; }
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; private set; }
-		public static float maximumDeltaTime { get; set; } = 1f / 3f;
 		internal static void BeginFrame(float dt)
 		{
 			unscaledDelta = dt;
@@ -358,7 +349,7 @@ namespace UnityEngine
 		}
 		internal static void Reset()
 		{
-			time = unscaledTime = fixedTime = levelLoadTime = 0f;
+			time = unscaledTime = fixedTime = 0f;
 			unscaledDelta = scaledDelta = 0f;
 			timeScale = 1f; fixedDeltaTime = 0.02f; frameCount = 0;
 		}
@@ -372,37 +363,11 @@ namespace UnityEngine
 		internal readonly string MethodName;
 		internal object Waiting;
 		internal float WakeTime;
-		internal bool Done, Realtime;
+		internal bool Done;
 		internal int StepFrame;
 		internal Coroutine(Component owner, IEnumerator routine, string methodName) { Owner = owner; Routine = routine; MethodName = methodName; }
 	}
 	public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current { get { return null; } }
-		public bool MoveNext() { return keepWaiting; }
-		public void Reset() { }
-	}
-	public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		internal readonly float seconds;
-		readonly float until;
-		public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; until = Time.realtimeSinceStartup + seconds; }
-		public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
-	}
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return !predicate(); } }
-	}
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return predicate(); } }
-	}
 }

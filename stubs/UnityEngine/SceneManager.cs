@@ -11,7 +11,6 @@ namespace UnityEngine
 		public float progress { get; internal set; }
 		public bool isDone { get; internal set; }
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 	}
 
 	public static partial class Engine
@@ -47,8 +46,6 @@ namespace UnityEngine.SceneManagement
 	{
 		public string name { get; internal set; }
 		public int buildIndex { get; internal set; }
-		public bool isLoaded { get { return buildIndex >= 0; } }
-		public bool IsValid() { return name != null; }
 	}
 
 	public static partial class SceneManager
@@ -62,8 +59,6 @@ namespace UnityEngine.SceneManagement
 			builders.RemoveAll(b => b.Key == name);
 			builders.Add(new KeyValuePair<string, Action>(name, builder));
 		}
-		public static int sceneCountInBuildSettings { get { return builders.Count; } }
-		public static int sceneCount { get { return 1; } }
 		public static Scene GetActiveScene() { return active; }
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
@@ -95,7 +90,6 @@ namespace UnityEngine.SceneManagement
 			if (index < 0 || index >= builders.Count) return;
 			Engine.ClearScene();
 			active = new Scene { name = builders[index].Key, buildIndex = index };
-			Time.levelLoadTime = Time.time;
 			builders[index].Value();
 			sceneLoaded?.Invoke(active, LoadSceneMode.Single);
 		}
