@@ -248,7 +248,6 @@ public static partial class World
 	{
 		GameObject fence = Root("fence_0", new Vector3(16f, 0f, 20f));
 		Piece(fence, PrimitiveType.Cube, new Vector3(0f, 0.9f, 0f), new Vector3(5f, 1.8f, 0.3f), false);
-		Add<Rigidbody>(fence);
 		FenceCollider fc = Add<FenceCollider>(fence);
 		fc.highDetailMesh = Mesh(PrimitiveType.Cube);
 		fc.lowDetailMesh = Mesh(PrimitiveType.Quad);
@@ -337,8 +336,8 @@ public static partial class World
 	{
 		p.transform.Find("box").localPosition = new Vector3(0f, 1.2f, 0.4f);
 		Rigidbody body = Add<Rigidbody>(p);
-		body.isKinematic = true;
 		body.useGravity = false;
+		body.freezeRotation = true;
 		CapsuleCollider cap = Add<CapsuleCollider>(p);
 		cap.center = new Vector3(0f, 0.9f, 0f);
 		cap.radius = 0.4f;

@@ -57,7 +57,10 @@ public static partial class World
 		Rigidbody body = Add<Rigidbody>(p);
 		body.mass = 1000f;
 		body.centerOfMass = new Vector3(0f, 0.5f, 0f);
-		Box(Node("Collider", t), new Vector3(0f, 0.95f, 0f), new Vector3(1.8f, 0.9f, 4f));
+		// the body's box is what traffic senses of another car (AIHandler: AIVehicle)
+		GameObject solid = Node("Collider", t);
+		solid.tag = "AIVehicle";
+		Box(solid, new Vector3(0f, 0.95f, 0f), new Vector3(1.8f, 0.9f, 4f));
 
 		MeshRenderer paint = Shape("body", t, PrimitiveType.Cube, new Vector3(0f, 0.95f, 0f), new Vector3(1.8f, 0.9f, 4f));
 		paint.sharedMaterial.SetColor("_DiffuseColor", car.Paint);
@@ -133,7 +136,8 @@ public static partial class World
 			mc.enabled = true;
 			mc.isAI = true;
 			mc.spawnedByVehicleManager = true;
-			ai.simpleWaypointFollower = true;
+			// what traffic senses by: a trigger as wide and as long as AIHandler's avoidance zones
+			Box(Node("sensor", t), new Vector3(0f, 1f, 0f), new Vector3(10f, 2f, 18f), true);
 		}
 		return p;
 	}

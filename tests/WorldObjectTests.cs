@@ -223,11 +223,12 @@ public class WorldObjectTests : WorldTest
 	}
 
 	[Fact]
-	public void DrivingHardIntoAFenceKnocksItDownAndCountsAsVandalism()
+	public void DrivingHardIntoAFenceKnocksItDownAndCountsAsVandalismAndARaceStandsItAgain()
 	{
 		Motorcycle_Controller car = Play();
 		FenceCollider fence = GameObject.Find("fence_0").GetComponent<FenceCollider>();
 		Rigidbody body = fence.GetComponent<Rigidbody>();
+		Vector3 stood = fence.transform.position;
 		Assert.False(fence.GetComponent<BoxCollider>().isTrigger);
 		car.transform.position = new Vector3(16f, 0f, 0f);
 		car.body.velocity = Vector3.zero;
@@ -237,6 +238,22 @@ public class WorldObjectTests : WorldTest
 		Assert.Equal(RigidbodyConstraints.None, body.constraints);
 		World.Run(2);
 		Assert.Equal("Vandalism: x[DFC960]1[-]", World.LabelText("lbl_stunt_vandal"));
+		World.Key("up", false);
+		// where it came down (the physics stand-in passes no push from the car on)
+		fence.transform.position = stood + new Vector3(0f, 0f, 1f);
+		fence.transform.eulerAngles = new Vector3(90f, 0f, 0f);
+
+		World.Press("btn_exit");
+		Assert.True(World.RunUntil(() => World.CurrentMenu is Moo_Purchase, 120));
+		World.Click("btn_gotoraces");
+		World.Run(30);
+		World.Click("vs0");
+		World.Run(1);
+		Assert.False(fence.isFalling);
+		Assert.Equal(stood, fence.transform.position);
+		Assert.Equal(Vector3.zero, fence.transform.eulerAngles);
+		Assert.False(body.useGravity);
+		Assert.Equal(RigidbodyConstraints.FreezeAll, body.constraints);
 	}
 
 	[Fact]
@@ -262,14 +279,16 @@ public class WorldObjectTests : WorldTest
 	}
 
 	[Fact]
-	public void AZombieTurnsToThePlayerAndAttacksTheCarInItsWay()
+	public void AZombieWalksToThePlayerAndAttacksTheCarInItsWay()
 	{
 		Motorcycle_Controller car = Play();
 		List<string> log = Log();
 		CZombie zombie = TheZombie();
-		car.transform.position = new Vector3(-12f, 0f, 97.5f);
+		zombie.transform.eulerAngles = new Vector3(0f, 180f, 0f);
+		car.transform.position = new Vector3(-12f, 0f, 92f);
 		car.body.velocity = Vector3.zero;
 		Assert.True(World.RunUntil(() => log.Contains("TODO: manually apply damage!"), 900));
+		Assert.InRange(zombie.transform.position.z, 94f, 97f);
 		Assert.Equal(0f, zombie.transform.position.y, 2);
 		Assert.Contains(zombie.GetComponent<Animation>().Played, a => a == "Attack01" || a == "Attack02");
 		World.Run(120);
@@ -283,6 +302,7 @@ public class WorldObjectTests : WorldTest
 		car.transform.position = new Vector3(-12f, 0f, 70f);
 		car.body.velocity = Vector3.zero;
 		CZombie zombie = TheZombie();
+		zombie.transform.eulerAngles = new Vector3(0f, 180f, 0f);
 		World.Key("up", true);
 		Assert.True(World.RunUntil(() => PlayerPrefs.GetInt("coll_collected_city_zombie_0") == 1, 600));
 		Assert.EndsWith("_knockingout", zombie.name);
@@ -294,6 +314,7 @@ public class WorldObjectTests : WorldTest
 	{
 		Motorcycle_Controller car = Play();
 		FenceCollider fence = GameObject.Find("fence_1").GetComponent<FenceCollider>();
+		TheZombie().transform.eulerAngles = new Vector3(0f, 270f, 0f);
 		car.transform.position = new Vector3(-24f, 0f, 100f);
 		car.transform.eulerAngles = new Vector3(0f, 90f, 0f);
 		car.body.velocity = Vector3.zero;
@@ -331,6 +352,7 @@ public class WorldObjectTests : WorldTest
 		CVehicle car = FirstTrafficCar();
 		Motorcycle_Controller mc = car.GetComponent<Motorcycle_Controller>();
 		Assert.True(World.RunUntil(() => car.transform.position.z > 40f, 600));
+		car.transform.eulerAngles = new Vector3(0f, 3f, 0f);     // a little off its line, so that it wants to steer
 		// the player's car parked 6 m ahead and 1 m to the left, facing the traffic car
 		Vector3 at = car.transform.position + car.transform.forward * 6f - car.transform.right;
 		player.transform.position = at;
@@ -343,6 +365,39 @@ public class WorldObjectTests : WorldTest
 		Assert.True(World.RunUntil(() => car.transform.position.z > at.z + 5f, 300));
 		Assert.True(car.transform.position.x > at.x + 2f);
 		Assert.True(World.RunUntil(() => car.transform.position.z > at.z + 20f, 300));
+	}
+
+	[Fact]
+	public void ATrafficCarSensesAnotherEnteringItsTriggerAndBrakesAndSteersAwayForThatStep()
+	{
+		Play();
+		CVehicle car = FirstTrafficCar(), other = CObjectManager.alwaysEnabledObjects.OfType<CVehicle>().First(v => v != car);
+		Motorcycle_Controller mc = car.GetComponent<Motorcycle_Controller>();
+		Assert.True(World.RunUntil(() => car.transform.position.z > 40f, 600));
+		car.transform.eulerAngles = new Vector3(0f, 3f, 0f);
+		other.transform.position = car.transform.position + car.transform.forward * 6f - car.transform.right;
+		other.transform.forward = -car.transform.forward;
+		Assert.True(World.RunUntil(() => mc.cachedBrake == 0.5f, 5));
+		Assert.True(mc.cachedInSteer > 0.5f);
+		World.Run(1);
+		Assert.Equal(0f, mc.cachedBrake);
+	}
+
+	[Fact]
+	public void WithTheSpawnersDebugModeATrafficCarDrawsItsPathAsATrailAboveTheRoad()
+	{
+		// the city's spawner as a developer ticks it
+		Play(() => UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+		{
+			SimpleTrafficSpawner spawner = Object.FindObjectOfType<SimpleTrafficSpawner>();
+			if (spawner != null) spawner.debugModeAll = true;
+		});
+		AIGPSHandler gps = FirstTrafficCar().GetComponent<AIGPSHandler>();
+		Assert.True(World.RunUntil(() => gps.GPSTrail.positionCount > 0, 300));
+		Assert.True(gps.GPSTrail.enabled);
+		Vector3[] corners = gps.SelfAI.StoredPath.corners;
+		Assert.Equal(corners.Length, gps.GPSTrail.positionCount);
+		Assert.Equal(new Vector3(-30f, 10f, 140f), gps.GPSTrail.GetPosition(corners.Length - 1));
 	}
 
 	[Fact]

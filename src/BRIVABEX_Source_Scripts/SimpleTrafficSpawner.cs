@@ -7,7 +7,7 @@ public class SimpleTrafficSpawner : MonoBehaviour
 {
 	public static SimpleTrafficSpawner self;
 
-	public bool debugModeAll = false;// shows every grid section (CObjectManager.shouldDebugEverything)
+	public bool debugModeAll = false;// shows every grid section (CObjectManager.shouldDebugEverything) and every car's path (AIHandler.doDebug)
 
 	public Transform[] waypointGroups = new Transform[0];
 	public GameObject[] trafficPrefabs = new GameObject[0];
@@ -34,6 +34,7 @@ public class SimpleTrafficSpawner : MonoBehaviour
 					handler.currentGroup = g;
 					handler.initialWaypoint = start + 1;
 					handler.currentWaypoint = start + 1;
+					if(debugModeAll) {handler.doDebug();}
 				}
 			}
 		}

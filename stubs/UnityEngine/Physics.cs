@@ -52,7 +52,8 @@ namespace UnityEngine
 			AddForce(force, mode);
 			AddTorque(Vector3.Cross(position - worldCenterOfMass, force), mode);
 		}
-		public void MovePosition(Vector3 position) { movePos = position; moveTo = true; }
+		// A body that isn't kinematic is teleported at once; a kinematic one is moved at the next step.
+		public void MovePosition(Vector3 position) { if (!kinematic) transform.position = position; else { movePos = position; moveTo = true; } }
 		public void MoveRotation(Quaternion rot) { moveRot = rot; turnTo = true; }
 		public void Sleep() { sleeping = true; linear = angular = deltaV = deltaW = impactVelocity = Vector3.zero; }
 		public void WakeUp() { sleeping = false; }

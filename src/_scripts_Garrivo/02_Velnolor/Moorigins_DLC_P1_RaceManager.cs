@@ -66,6 +66,7 @@ public class RaceManager : MonoBehaviour
 			GameManager.levelWasSelected = true;
 
 			CObjectManager.ResetTraffic();
+			CObjectManager.RestoreStuff();
 
 			currentRace = inRace;
 			lastRace = inRace;
