@@ -24,6 +24,13 @@ public class WorldObjectTests : WorldTest
 		Assert.Equal(7, PlayerPrefs.GetInt("max_cache_0"));
 		Transform parent = GameObject.Find("!_NOSParent").transform;
 		Assert.Equal(7, Enumerable.Range(0, parent.childCount).Count(i => parent.GetChild(i).name == "package_0_new"));
+		// a traffic car through a package leaves it
+		Transform traffic = FirstTrafficCar().transform;
+		Vector3 was = traffic.position;
+		traffic.position = Object.FindObjectsOfType<Collectable>().First(c => c.myGroup == 0).transform.position;
+		World.Run(3);
+		traffic.position = was;
+		Assert.Equal(0, PlayerPrefs.GetInt("num_collected_cache_0"));
 		car.boostFuel = 0.1f;
 		World.Key("up", true);
 		Assert.True(World.RunUntil(() => PlayerPrefs.GetInt("num_collected_cache_0") == 1, 600));
