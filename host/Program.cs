@@ -16,9 +16,14 @@ static class Program
 		"  axis <name> <value>       an input axis (Horizontal, Vertical)\n" +
 		"  tilt <x> <y> <z>          the device's tilt (Input.acceleration)\n" +
 		"  choose <popup> <item>     pick an item of a popup list\n" +
+		"  slide <name> <value>      move a slider (0..1)\n" +
+		"  tap <x> <y>               tap the screen at a fraction of its width and height (0..1, bottom left)\n" +
 		"  menu                      the open menu\n" +
 		"  labels                    the labels that show, name and text\n" +
 		"  car                       the player's car: position, speed\n" +
+		"  cars                      the other cars: position, heading, speed\n" +
+		"  show <name>               active objects whose name starts so: place, renderer, camera, line, sprite\n" +
+		"  gui                       what OnGUI drew this frame\n" +
 		"  prefs <key>               a PlayerPrefs value\n" +
 		"  # ...                     a comment\n" +
 		"end of input ends the run (PlayerPrefs saved)";
@@ -100,6 +105,23 @@ static class Program
 				if (!World.Choose(words[1], string.Join(" ", words.Skip(2)))) Console.WriteLine("host: no active popup list named " + words[1]);
 				Engine.Frame();
 				break;
+			case "slide":
+				if (!World.Slide(words[1], Number(words[2]))) Console.WriteLine("host: no active slider named " + words[1]);
+				Engine.Frame();
+				break;
+			case "tap":
+				World.Tap(Number(words[1]), Number(words[2]));
+				break;
+			case "gui":
+				foreach (string text in GUI.Drawn) Console.WriteLine("  gui: " + text.Replace("\n", "\\n"));
+				break;
+			case "show":
+				foreach (GameObject go in World.Named(rest)) PrintObject(go);
+				break;
+			case "cars":
+				foreach (Motorcycle_Controller other in UnityEngine.Object.FindObjectsOfType<Motorcycle_Controller>())
+					if (other != World.PlayerCar) PrintCar(other);
+				break;
 			case "menu":
 				PrintMenu();
 				break;
@@ -152,16 +174,42 @@ static class Program
 
 	static void PrintCar()
 	{
-		Motorcycle_Controller car = World.PlayerCar;
-		if (car == null)
-		{
-			Console.WriteLine("  car: (none)");
-			return;
-		}
+		if (World.PlayerCar == null) Console.WriteLine("  car: (none)");
+		else PrintCar(World.PlayerCar);
+	}
+
+	static void PrintCar(Motorcycle_Controller car)
+	{
 		Vector3 p = car.transform.position;
 		Rigidbody body = car.GetComponent<Rigidbody>();
 		float speed = body == null ? 0f : body.velocity.magnitude;
 		Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  car: {0} at ({1:F2}, {2:F2}, {3:F2}) heading {4:F0} speed {5:F2} m/s ({6:F1} km/h) boost fuel {7:F2}",
 			car.name, p.x, p.y, p.z, car.transform.eulerAngles.y, speed, speed * 3.6f, car.boostFuel));
+	}
+
+	static void PrintObject(GameObject go)
+	{
+		Vector3 p = go.transform.position;
+		string text = string.Format(CultureInfo.InvariantCulture, "  {0} at ({1:F2}, {2:F2}, {3:F2}) heading {4:F0}", go.name, p.x, p.y, p.z, go.transform.eulerAngles.y);
+		Renderer r = go.GetComponent<Renderer>();
+		if (r != null)
+		{
+			text += r.enabled ? " renderer on" : " renderer off";
+			Material m = r.sharedMaterial;
+			// a car's paint is its diffuse colour
+			if (m != null && m.HasProperty("_Color")) text += " colour " + m.color;
+			if (m != null && m.HasProperty("_DiffuseColor")) text += " paint " + m.GetColor("_DiffuseColor");
+		}
+		Camera cam = go.GetComponent<Camera>();
+		if (cam != null) text += string.Format(CultureInfo.InvariantCulture, " camera {0} fov {1:F1}", cam.enabled ? "on" : "off", cam.fieldOfView);
+		LineRenderer line = go.GetComponent<LineRenderer>();
+		if (line != null)
+		{
+			text += " line of " + line.positionCount;
+			if (line.positionCount > 0) text += " from " + line.GetPosition(0) + " to " + line.GetPosition(line.positionCount - 1);
+		}
+		UIWidget w = go.GetComponent<UIWidget>();
+		if (w is UISprite || w is UITexture) text += w.isVisible ? " visible" : " hidden";
+		Console.WriteLine(text);
 	}
 }

@@ -132,6 +132,35 @@ public static partial class World
 		return true;
 	}
 
+	/// <summary>A slider moved to a value (0..1) as a finger does, so that its onChange runs.</summary>
+	public static bool Slide(string name, float value)
+	{
+		GameObject go = Find(name);
+		UISlider slider = go == null ? null : go.GetComponent<UISlider>();
+		if (slider == null) return false;
+		slider.value = value;
+		return true;
+	}
+
+	/// <summary>
+	/// A tap on the screen at a fraction of its width and height (from the bottom left), as Unity's touch-as-mouse
+	/// has it: mouse button 0 down for a frame, up the next.
+	/// </summary>
+	public static void Tap(float x, float y)
+	{
+		Input.mousePosition = new Vector3(x * Screen.width, y * Screen.height, 0f);
+		Input.SetMouseButton(0, true);
+		Engine.Frame();
+		Input.SetMouseButton(0, false);
+		Engine.Frame();
+	}
+
+	/// <summary>The active GameObjects whose name starts with the given text, in scene order.</summary>
+	public static IEnumerable<GameObject> Named(string prefix)
+	{
+		return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(go => go.activeInHierarchy && go.name.StartsWith(prefix));
+	}
+
 	// Unity's default input axes: Horizontal and Vertical follow the arrow keys and a/d, w/s.
 	static readonly HashSet<string> keysHeld = new HashSet<string>();
 	static readonly string[][] axisKeys =
