@@ -216,6 +216,8 @@ public static partial class World
 		Button(main, "btn_moregames", "global_moregames", "More games");
 		AdSlider ad = Add<AdSlider>(Sprite(main, "ad_large").gameObject);
 		ad.uiCamera = uiCamera;
+		// the house ad (MooMenu takes it as its adHolder): a tap opens its link
+		Add<IAS_Handler>(Add<UITexture>(Node("ias_advert", t)).gameObject);
 
 		m.sub_connecting = Node("sub_connecting", t, Vector3.zero, false);
 		m.txt_connecting = Label(m.sub_connecting.transform, "txt_connecting", "Connecting to Google Play...");

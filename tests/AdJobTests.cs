@@ -17,18 +17,16 @@ public class AdJobTests : WorldTest
 	}
 
 	[Fact]
-	public void HouseAdTakesItsTextureAndOpensItsUrlWhenClicked()
+	public void TheGaragesHouseAdTakesItsTextureAndOpensItsUrlWhenClicked()
 	{
-		new GameObject("services", typeof(IAS_Manager), typeof(GoogleAnalytics));
-		GameObject banner = new GameObject("banner", typeof(UITexture));
-		IAS_Handler ad = banner.AddComponent<IAS_Handler>();
-		Engine.Frames(3);
+		World.Boot();
+		Assert.True(World.ToGarage());
+		IAS_Handler ad = World.Find("ias_advert").GetComponent<IAS_Handler>();
 		Assert.True(ad.adLoaded);
-		Assert.NotNull(banner.GetComponent<UITexture>().mainTexture);
+		Assert.NotNull(ad.GetComponent<UITexture>().mainTexture);
 		List<string> log = Log();
-		UICamera.Click(banner);
-		Assert.Contains("OpenURL: " + ad.url, log);
-		Assert.NotEqual(IAS_Handler.defaultURL, ad.url);
+		World.Click("ias_advert");
+		Assert.Contains("OpenURL: https://ias.invalid/main/1", log);
 	}
 
 	[Fact]
