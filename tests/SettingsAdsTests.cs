@@ -188,11 +188,7 @@ public class SettingsAdsTests : WorldTest
 		{
 			Assert.False(DebugLogger.Instance.IsVisible);
 			Vector2 c = corners[code[i] - '1'];
-			Input.mousePosition = new Vector3(c.x * Screen.width, c.y * Screen.height, 0f);
-			Input.SetMouseButton(0, true);
-			World.Run(1);
-			Input.SetMouseButton(0, false);
-			World.Run(1);
+			World.Tap(c.x, c.y);
 		}
 		Assert.True(DebugLogger.Instance.IsVisible);
 	}
