@@ -55,6 +55,8 @@ public static partial class World
 		GameObject speed = Node("lbl_speed", t);
 		Add<UILabel>(speed);
 		Add<mobileHUD_handler>(speed).curButton = mobileHUD_handler.hudButtons.speedometer;
+		// the frame rate, each half second with the last readings
+		Add<HUDFPS>(Label(t, "lbl_hudfps").gameObject);
 		UISlider health = Slider(t, "bar_health", 1f);
 		Add<mobileHUD_handler>(health.gameObject).curButton = mobileHUD_handler.hudButtons.healthbar;
 

@@ -222,14 +222,12 @@ public class SettingsAdsTests : WorldTest
 	}
 
 	[Fact]
-	public void TheFpsLabelShowsTheRateEachHalfSecondWithTheLastOnes()
+	public void TheHudsFpsLabelShowsTheRateEachHalfSecondWithTheLastFive()
 	{
-		UILabel label = new GameObject("fps").AddComponent<UILabel>();
-		label.gameObject.AddComponent<HUDFPS>();
-		Engine.Run(0.51f);
-		Assert.Equal("60.00 (0.0167) ", label.text);
-		Engine.Run(0.5f);
-		Assert.Equal("60.00 (0.0167)  | 60.00 (0.0167) ", label.text);
+		World.Boot();
+		ToFreePlay();
+		Engine.Run(3f);
+		Assert.Equal(string.Join(" | ", System.Linq.Enumerable.Repeat("60.00 (0.0167) ", 5)), World.LabelText("lbl_hudfps"));
 	}
 
 	[Fact]
