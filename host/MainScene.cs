@@ -85,6 +85,8 @@ public static partial class World
 		// one store item a car, in the garage's order (Moo_Purchase reads it by car id)
 		for (int i = 0; i < Cars.Length; i++) iab.ItemDetailsList.Add(new IAB_Manager.ItemDetails { ProductID = "bought_car_" + i });
 
+		// the log of Photon's room callbacks
+		Add<NetplayDebug>(Root("NetplayDebug")).netplayEnabled = true;
 		// the on-screen log, hidden until its tap code
 		Add<DebugLogger>(Root("DebugLogger"));
 	}

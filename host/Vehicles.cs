@@ -157,6 +157,10 @@ public static partial class World
 		cv.loSharedMeshes = new[] { Mesh(PrimitiveType.Cube), Mesh(PrimitiveType.Capsule), Mesh(PrimitiveType.Cylinder) };
 		cv.highQualityObjects = new[] { body.gameObject, p.transform.Find("cabin").gameObject };
 		cv.lowQualityObjects = new[] { lod.gameObject };
+		// the culling readout (CarDebugger): one marker shows while the car is on, one while it is in high detail
+		CarDebugger dbg = Add<CarDebugger>(p);
+		dbg.objEnabled = Node("dbg_enabled", p, new Vector3(0f, 3f, 0f));
+		dbg.objSub = Node("dbg_sub", p, new Vector3(0f, 3.5f, 0f));
 		// a patrol car: the light bar's two lamps flash by turns, on from the start (policeSirens)
 		policeSirens sirens = Add<policeSirens>(Node("light_bar", p, new Vector3(0f, 1.9f, -0.3f)));
 		sirens.vehicleID = 1;

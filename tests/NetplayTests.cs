@@ -52,6 +52,7 @@ public class NetplayTests : WorldTest
 		Assert.True(World.RunUntil(() => PhotonNetwork.inRoom && World.PlayerCar != null, 1200));
 		Assert.Equal(2, PhotonNetwork.room.PlayerCount);
 		Assert.NotNull(NetplayManager.dispatcherInstance);
+		Assert.Contains("Log: NetplayDebug:: OnJoinedRoom", log);
 	}
 
 	// From the lobby into a new room of the button's kind, driving in the level.

@@ -231,38 +231,20 @@ public class SettingsAdsTests : WorldTest
 	}
 
 	[Fact]
-	public void TheNetplayDebuggerLogsTheRoomCallbacksWhenSwitchedOn()
-	{
-		NetplayDebug nd = new GameObject("netdebug").AddComponent<NetplayDebug>();
-		List<string> log = Log();
-		PhotonNetwork.ConnectToRegion(CloudRegionCode.eu, "1");
-		Engine.Frames(5);
-		PhotonNetwork.CreateRoom("quiet", null, null);
-		Engine.Frames(5);
-		Assert.DoesNotContain("netdebug:: OnJoinedRoom", log);
-		PhotonNetwork.LeaveRoom();
-		Engine.Frames(5);
-		nd.netplayEnabled = true;
-		PhotonNetwork.CreateRoom("loud", null, null);
-		Engine.Frames(5);
-		Assert.Contains("netdebug:: OnCreatedRoom", log);
-		Assert.Contains("netdebug:: OnJoinedRoom", log);
-	}
-
-	[Fact]
-	public void TheCarDebuggerShowsATrafficCarsCullingState()
+	public void TheCarDebuggerShowsATrafficCarsDetailByDistance()
 	{
 		World.Boot();
 		ToFreePlay();
-		CVehicle traffic = System.Array.Find(Object.FindObjectsOfType<CVehicle>(), v => v.enabled);
-		CarDebugger cd = traffic.gameObject.AddComponent<CarDebugger>();
-		cd.objEnabled = new GameObject("dbg_enabled");
-		cd.objSub = new GameObject("dbg_sub");
-		cd.objEnabled.SetActive(!traffic.currentlyEnabled);
-		cd.objSub.SetActive(!traffic.highQualitySubState);
-		World.Run(1);
-		Assert.Equal(traffic.currentlyEnabled, cd.objEnabled.activeSelf);
-		Assert.Equal(traffic.highQualitySubState, cd.objSub.activeSelf);
+		CarDebugger cd = Object.FindObjectOfType<CarDebugger>();
+		Assert.True(cd.objEnabled.activeSelf);
+		Assert.True(cd.objSub.activeSelf);
+		// the player 80 m behind it: the traffic car on, in low detail
+		Vector3 behind = cd.transform.position - new Vector3(0f, 0f, 80f);
+		World.PlayerCar.GetComponent<Rigidbody>().position = behind;
+		World.PlayerCar.transform.position = behind;
+		World.Run(30);
+		Assert.True(cd.objEnabled.activeSelf);
+		Assert.False(cd.objSub.activeSelf);
 	}
 
 	[Fact]
