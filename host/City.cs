@@ -21,6 +21,7 @@ public static partial class World
 		BuildBarrier();
 		BuildStreetObjects();
 		BuildBillboards();
+		BuildEditorHelpers();
 		Wake();
 	}
 
@@ -56,6 +57,7 @@ public static partial class World
 		body.isKinematic = true;
 		body.useGravity = false;
 		Add<CamSmoothFollow>(cam);
+		Add<Foggy>(cam);
 		CamEffects fx = Add<CamEffects>(cam);
 		fx.medQualityScripts = new Behaviour[] { light };
 		Add<CameraSwitch>(cam);
@@ -94,6 +96,8 @@ public static partial class World
 		GameObject set = Node("garage_set", garage);
 		Shape("turntable", set.transform, PrimitiveType.Cylinder, new Vector3(0f, -0.05f, 0f), new Vector3(8f, 0.05f, 8f));
 		Node("named_turntable_spawnpoint", set, new Vector3(0f, 0.05f, 0f));
+		// the garage set stays up in play (Screen_Manager.ShowHud turns it off; KeepObjectAwake back on)
+		Add<KeepObjectAwake>(garage).targetObject = set;
 		GameObject cam = Node("GarageCamera", garage, new Vector3(0f, 2f, -6f));
 		Add<Camera>(cam).enabled = false;
 		Add<GarageCamera>(cam);
@@ -361,5 +365,17 @@ public static partial class World
 		w.radius = radius;
 		w.suspensionDistance = travel;
 		return w;
+	}
+
+	// The level editor's helpers, gone at play: a layout grid (EditorOnly), a marker for the editor's play mode
+	// (EditorPlayOnly) and a lamp's gizmo whose light and mesh are off at play (HideMesh)
+	static void BuildEditorHelpers()
+	{
+		Transform t = Root("editor_helpers").transform;
+		Add<EditorOnly>(Shape("editor_grid", t, PrimitiveType.Plane, Vector3.zero, new Vector3(20f, 1f, 20f)).gameObject);
+		Add<EditorPlayOnly>(Shape("editor_play_marker", t, PrimitiveType.Sphere, new Vector3(0f, 2f, 0f), Vector3.one).gameObject);
+		GameObject lamp = Shape("lamp_gizmo", t, PrimitiveType.Sphere, new Vector3(0f, 6f, 0f), Vector3.one * 0.5f).gameObject;
+		Add<Light>(lamp);
+		Add<HideMesh>(lamp);
 	}
 }

@@ -13,6 +13,8 @@ public static partial class World
 		GameObject combo = Prefab("ComboText");
 		Add<UIPanel>(combo);
 		Label(combo.transform, "lbl_combo");
+		// its panel goes after 25 fixed steps: its label joins the UI root's
+		Add<DestroyPanel>(combo);
 		rooter.ComboText_Prefab = combo;
 		GameObject confirm = Prefab("ConfirmLevelEnd");
 		Add<UIPanel>(confirm);

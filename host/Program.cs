@@ -22,7 +22,7 @@ static class Program
 		"  labels                    the labels that show, name and text\n" +
 		"  car                       the player's car: position, speed\n" +
 		"  cars                      the other cars: position, heading, speed\n" +
-		"  show <name>               active objects whose name starts so: place, renderer, camera, line, sprite\n" +
+		"  show <name>               active objects whose name starts so: place, renderer, camera, line, sprite, panel\n" +
 		"  gui                       what OnGUI drew this frame\n" +
 		"  prefs <key>               a PlayerPrefs value\n" +
 		"  # ...                     a comment\n" +
@@ -210,6 +210,7 @@ static class Program
 		}
 		UIWidget w = go.GetComponent<UIWidget>();
 		if (w is UISprite || w is UITexture) text += w.isVisible ? " visible" : " hidden";
+		if (go.GetComponent<UIPanel>() != null) text += " panel";
 		Console.WriteLine(text);
 	}
 }

@@ -101,6 +101,8 @@ public static partial class World
 		mc._garageSliderAccel = car.Power / 14000f;
 		mc._garageSliderTraction = 0.6f;
 		Node("seat_driver", t, new Vector3(-0.4f, 1.1f, -0.2f));
+		// the driver: left out of the garage's preview (NotInGarage), at the wheel in play
+		Add<NotInGarage>(Shape("driver", t, PrimitiveType.Capsule, new Vector3(-0.4f, 1.5f, -0.2f), new Vector3(0.5f, 0.4f, 0.5f)).gameObject);
 
 		CarMain cm = Add<CarMain>(p);
 		cm.dashTarget = Node("dash_target", t, new Vector3(-0.4f, 1.5f, 0.4f)).transform;

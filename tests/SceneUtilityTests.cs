@@ -31,36 +31,26 @@ public class SceneUtilityTests : WorldTest
 	}
 
 	[Fact]
-	public void EditorOnlyObjectsRemoveThemselvesOutsideTheEditor()
+	public void TheCitysEditorHelpersAreGoneAtPlay()
 	{
-		GameObject editorOnly = new GameObject("a", typeof(EditorOnly));
-		GameObject editorPlayOnly = new GameObject("b", typeof(EditorPlayOnly));
-		Engine.Frame();
-		Assert.True(editorOnly == null);
-		Assert.True(editorPlayOnly == null);
+		World.Boot();
+		Assert.True(World.RunUntil(() => Moo_Detect.self != null));
+		World.Run(1);
+		Assert.Null(GameObject.Find("editor_grid"));
+		Assert.Null(GameObject.Find("editor_play_marker"));
+		GameObject lamp = GameObject.Find("lamp_gizmo");
+		Assert.False(lamp.GetComponent<Light>().enabled);
+		Assert.Null(lamp.GetComponent<Renderer>());
+		Assert.Null(lamp.GetComponent<HideMesh>());
 	}
 
 	[Fact]
-	public void HideMeshSwitchesOffLightAndRendererAndLeaves()
+	public void TheMainCameraHasFogOnlyWhileItRenders()
 	{
-		GameObject lamp = new GameObject("lamp", typeof(Light), typeof(MeshRenderer));
-		Light light = lamp.GetComponent<Light>();
-		lamp.AddComponent<HideMesh>();
-		Engine.Frame();
-		Assert.False(light.enabled);
-		Assert.True(lamp.GetComponent<Renderer>() == null);
-		Assert.True(lamp.GetComponent<HideMesh>() == null);
-	}
-
-	[Fact]
-	public void FoggyCameraHasFogOnlyWhileItRenders()
-	{
-		GameObject cam = new GameObject("cam", typeof(Camera));
-		cam.AddComponent<Foggy>();
+		NewWorldToFreePlay();
 		bool fogDuringRender = false;
-		cam.AddComponent<FogProbe>().seen = f => fogDuringRender = f;
-		RenderSettings.fog = false;
-		Engine.Frame();
+		GameObject.Find("Main Camera").AddComponent<FogProbe>().seen = f => fogDuringRender = f;
+		World.Run(1);
 		Assert.True(fogDuringRender);
 		Assert.False(RenderSettings.fog);
 	}
@@ -77,25 +67,24 @@ public class SceneUtilityTests : WorldTest
 	}
 
 	[Fact]
-	public void KeepObjectAwakeSwitchesItsTargetBackOn()
+	public void TheGarageSetIsKeptUpInPlay()
 	{
-		GameObject target = new GameObject("target");
-		new GameObject("keeper").AddComponent<KeepObjectAwake>().targetObject = target;
-		target.SetActive(false);
-		Engine.Frames(3);
-		Assert.True(target.activeSelf);
+		NewWorldToFreePlay();
+		Assert.True(GameManager.playerInGame);
+		Assert.NotNull(GameObject.Find("garage_set"));
 	}
 
 	[Fact]
-	public void DestroyPanelRemovesThePanelAfterItsFixedSteps()
+	public void TheComboTextsPanelGoesAfterItsFixedSteps()
 	{
-		GameObject go = new GameObject("panel", typeof(UIPanel));
-		go.AddComponent<DestroyPanel>();
-		Engine.Run(0.4f);
-		Assert.NotNull(go.GetComponent<UIPanel>());
-		Engine.Run(0.2f);
-		Assert.Null(go.GetComponent<UIPanel>());
-		Assert.Null(go.GetComponent<DestroyPanel>());
+		NewWorldWithFirstCar();
+		World.Click("btn_play");
+		Assert.True(World.RunUntil(() => GameObject.Find("ComboText") != null));
+		GameObject combo = GameObject.Find("ComboText");
+		Assert.NotNull(combo.GetComponent<UIPanel>());
+		Engine.Run(0.6f);
+		Assert.Null(combo.GetComponent<UIPanel>());
+		Assert.Null(combo.GetComponent<DestroyPanel>());
 	}
 }
 

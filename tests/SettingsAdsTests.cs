@@ -248,18 +248,17 @@ public class SettingsAdsTests : WorldTest
 	}
 
 	[Fact]
-	public void NotInGarageObjectsRemoveThemselvesOnlyInTheGarage()
+	public void TheDriverIsLeftOutOfTheGaragesPreviewAndDrivesInPlay()
 	{
 		World.Boot();
 		Assert.True(World.ToGarage());
-		GameObject inGarage = new GameObject("a", typeof(NotInGarage));
-		Assert.True(inGarage == null);
+		Transform preview = GameObject.Find("named_turntable_spawnpoint").transform.parent.GetComponentInChildren<Motorcycle_Controller>().transform;
+		Assert.Null(preview.Find("driver"));
 		World.Click("btn_selectcar");
 		World.Run(60);
 		World.Click("btn_play");
 		World.Run(60);
-		GameObject inGame = new GameObject("b", typeof(NotInGarage));
-		Assert.True(inGame != null);
+		Assert.NotNull(World.PlayerCar.transform.Find("driver"));
 	}
 
 	[Fact]
