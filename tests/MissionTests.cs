@@ -131,6 +131,21 @@ public class MissionTests : WorldTest
 	}
 
 	[Fact]
+	public void RetryAfterACancelInTheFirstSecondReplaysTheMission()
+	{
+		MissionHandler mh = StartFromGrid();
+		World.Run(60);
+		World.Click("btn_cancel");
+		Engine.Run(2.5f);
+		List<string> log = Log();
+		World.Click("btn_eval_retry");
+		Assert.DoesNotContain(log, l => l.Contains("Exception"));
+		Assert.Same(mh, MissionManager.currentMission);
+		PlayAfterIntro(mh);
+		Assert.True(Shows("get_contra"));
+	}
+
+	[Fact]
 	public void RunningOutOfTimeLosesWithoutStarsAndCloseReturnsToTheGarage()
 	{
 		MissionHandler mh = StartFromGrid(m => m.timeLimit = 20f);

@@ -370,8 +370,10 @@ public class Moo_Eval : MooMenu {
 		StateManager.evalClosed ();
 		if (missionMode) {
 			MissionManager.startMission (MissionStarter.currentMisison, true);
-			MissionStarter.self.refreshUIElements ();
-			MissionStarter.self.showGO ();
+			if (MissionStarter.self != null) {
+				MissionStarter.self.refreshUIElements ();
+				MissionStarter.self.showGO ();
+			}
 		} else {
 			RaceManager.startRace (RaceManager.lastRace);
 		}
