@@ -204,11 +204,12 @@ public class MissionTests : WorldTest
 		MissionHandler mh = StartFromGrid();
 		PlayAfterIntro(mh);
 		DriveOnto(mh.pickup_locations[0]);
+		Motorcycle_Controller car = World.PlayerCar;
+		car.transform.position = car.body.position = new Vector3(300f, 0.5f, 300f);
 		Engine.Run(6f);
 		World.Press("btn_flip");
 		World.Release("btn_flip");
 		Engine.Run(1f);
-		Motorcycle_Controller car = World.PlayerCar;
 		car.transform.position += Vector3.up * 15f;
 		car.body.position = car.transform.position;
 		car.body.velocity = car.transform.forward * 45f;
@@ -250,6 +251,31 @@ public class MissionTests : WorldTest
 		Assert.Equal(1, mh.playerScore);
 		Assert.Equal("moo_eval", World.CurrentMenu.name);
 		Assert.Equal(0, PlayerPrefs.GetInt("mission_0_starx_0"));
+	}
+
+	// a car driven into another's back, their boxes just meeting (short of the contraband that rides in the middle)
+	static void Ram(Motorcycle_Controller rammer, Motorcycle_Controller rammed)
+	{
+		rammer.transform.position = rammer.body.position = rammed.transform.position - rammed.transform.forward * 3.6f;
+		rammer.transform.rotation = rammed.transform.rotation;
+		World.Run(2);
+	}
+
+	[Fact]
+	public void TheOtherTeamStealsTheContrabandByRammingAndThePlayerRamsItBack()
+	{
+		MissionHandler mh = StartFromGrid();
+		PlayAfterIntro(mh);
+		DriveOnto(mh.pickup_locations[0]);
+		Motorcycle_Controller car = World.PlayerCar, enemy = mh.spawnedCars.First(c => !c.isPlayerTeam);
+		Engine.Run(2.5f);
+		Ram(enemy, car);
+		Assert.Same(enemy, mh.bearer);
+		Assert.Contains("THEM got the contraband!", World.LabelText("lbl_line1"));
+		Engine.Run(2.5f);
+		Ram(car, enemy);
+		Assert.Same(car, mh.bearer);
+		Assert.Contains("Got the contraband!", World.LabelText("lbl_line1"));
 	}
 
 	[Fact]

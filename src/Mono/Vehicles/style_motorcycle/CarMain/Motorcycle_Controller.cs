@@ -2697,6 +2697,14 @@ public class Motorcycle_Controller : MonoBehaviour
         }
     }
 
+    // a hit on the player's car goes to the running mission (steal-back, chase damage) and race
+    void OnCollisionEnter(Collision coll) {
+        if (isPlayerCar) {
+            MissionManager.notifyHit(this, coll);
+            RaceManager.notifyHit(this, coll);
+        }
+    }
+
     //this section is used to detect characteristics of the 3rd person par ofthe cameras.
     private bool _must_return_camera_after_tunnel = false;
     private int _tunnelCount = 0;
