@@ -118,18 +118,12 @@ public static partial class World
 		}
 	}
 
-	// A mission: a fare to pick up (the start player), the contraband at its pickup places, and the place to take it.
+	// The missions, each offered by its own fare: the contraband run (the contraband at its pickup places, and the
+	// place to take it), and a chase (the end trigger rides on the chased car, which drives a loop of waypoints).
 	static void BuildMission()
 	{
-		GameObject mission = Root("mission_0", new Vector3(-60f, 0f, 40f));
-		Transform t = mission.transform;
-		MissionHandler mh = Add<MissionHandler>(mission);
-		mh.missionNumber = 0;
-		mh.missionTitle = "Special Delivery";
-		mh.missionText = "Grab the package and take it to the flag before they do!";
-		mh.timeLimit = 120f;
-		mh.starts_friendly = new[] { Node("start_friendly_0", t, new Vector3(0f, 0f, 0f)), Node("start_friendly_1", t, new Vector3(4f, 0f, 0f)) };
-		mh.starts_enemy = new[] { Node("start_enemy_0", t, new Vector3(-4f, 0f, 0f)) };
+		MissionHandler mh = Mission(0, "Special Delivery", "Grab the package and take it to the flag before they do!", new Vector3(-60f, 0f, 40f), new Vector3(-4f, 0f, 0f), new Vector3(0f, 0f, -40f), 6f);
+		Transform t = mh.transform;
 		mh.pickup_locations = new GameObject[2];
 		for (int i = 0; i < 2; i++)
 		{
@@ -138,22 +132,43 @@ public static partial class World
 			Add<TriggerUp>(pick);
 			mh.pickup_locations[i] = pick;
 		}
-		GameObject end = Node("mission_end", t, new Vector3(0f, 0f, -40f));
-		Box(end, new Vector3(0f, 1f, 0f), new Vector3(6f, 2f, 6f), true);
-		Add<TriggerUp>(end);
-		GameObject drop = Node("drop_target", end);
+		GameObject drop = Node("drop_target", mh.endObject);
 		Box(drop, new Vector3(0f, 1f, 0f), new Vector3(4f, 2f, 4f), true);
 		Shape("flag", drop.transform, PrimitiveType.Cylinder, new Vector3(0f, 2f, 0f), new Vector3(0.2f, 2f, 0.2f));
 		Add<MissionTarget>(drop).isDummyItem = true;
-		mh.endObject = end;
 		GameObject contra = Node("contraband", t, new Vector3(0f, 1f, 40f));
 		Add<MeshFilter>(contra).sharedMesh = Mesh(PrimitiveType.Cube);
 		Add<MeshRenderer>(contra).sharedMaterial = Material("contraband");
 		Box(contra, Vector3.zero, Vector3.one * 1.5f, true);
 		mh.contrabandTarget = Add<MissionTarget>(contra);
 
+		MissionHandler chase = Mission(1, "Hot Pursuit", "Ram the getaway car and catch it before the time runs out!", new Vector3(-60f, 0f, -80f), new Vector3(0f, 0f, 20f), new Vector3(0f, 0f, 20f), 2f);
+		chase.chaseMode = true;
+		Vector3[] loop = { new Vector3(0f, 0f, 60f), new Vector3(-80f, 0f, 60f), new Vector3(-80f, 0f, -100f), new Vector3(0f, 0f, -100f) };
+		chase.chase_waypoints = new Transform[loop.Length];
+		for (int i = 0; i < loop.Length; i++) chase.chase_waypoints[i] = Node("chase_waypoint_" + i, chase.transform, loop[i]).transform;
+	}
+
+	// A mission at a place: the player's start with a teammate's beside it, the enemy's start, the end trigger (its
+	// size), and the fare who offers it.
+	static MissionHandler Mission(int number, string title, string text, Vector3 at, Vector3 enemyStart, Vector3 endAt, float endSize)
+	{
+		GameObject mission = Root("mission_" + number, at);
+		Transform t = mission.transform;
+		MissionHandler mh = Add<MissionHandler>(mission);
+		mh.missionNumber = number;
+		mh.missionTitle = title;
+		mh.missionText = text;
+		mh.timeLimit = 120f;
+		mh.starts_friendly = new[] { Node("start_friendly_0", t, new Vector3(0f, 0f, 0f)), Node("start_friendly_1", t, new Vector3(4f, 0f, 0f)) };
+		mh.starts_enemy = new[] { Node("start_enemy_0", t, enemyStart) };
+		GameObject end = Node("mission_end", t, endAt);
+		Box(end, new Vector3(0f, 1f, 0f), new Vector3(endSize, 2f, endSize), true);
+		Add<TriggerUp>(end);
+		mh.endObject = end;
+
 		// the fare who offers the mission
-		GameObject fare = Root("mission_0_start_player", new Vector3(-55f, 0f, 40f));
+		GameObject fare = Root("mission_" + number + "_start_player", at + new Vector3(5f, 0f, 0f));
 		CapsuleCollider cap = Add<CapsuleCollider>(fare);
 		cap.isTrigger = true;
 		cap.radius = 3f;
@@ -166,6 +181,7 @@ public static partial class World
 		sp.spinnyBit = Shape("spinny", fare.transform, PrimitiveType.Cylinder, new Vector3(0f, 0.05f, 0f), new Vector3(3f, 0.02f, 3f)).gameObject;
 		sp.SMRenderer = Add<SkinnedMeshRenderer>(Node("fare_body", fare));
 		sp.SMRenderer.sharedMesh = Mesh(PrimitiveType.Capsule);
+		return mh;
 	}
 
 	// A race round a loop: the start positions, the waypoints that the racers steer for, and the "x_race_" triggers

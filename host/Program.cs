@@ -22,7 +22,7 @@ static class Program
 		"  labels                    the labels that show, name and text\n" +
 		"  car                       the player's car: position, speed\n" +
 		"  cars                      the other cars: position, heading, speed\n" +
-		"  show <name>               active objects whose name starts so: place, renderer, camera, line, sprite\n" +
+		"  show <name>               active objects whose name starts so: place, renderer, camera, line, sprite, slider\n" +
 		"  gui                       what OnGUI drew this frame\n" +
 		"  prefs <key>               a PlayerPrefs value\n" +
 		"  # ...                     a comment\n" +
@@ -210,6 +210,8 @@ static class Program
 		}
 		UIWidget w = go.GetComponent<UIWidget>();
 		if (w is UISprite || w is UITexture) text += w.isVisible ? " visible" : " hidden";
+		UISlider slider = go.GetComponent<UISlider>();
+		if (slider != null) text += string.Format(CultureInfo.InvariantCulture, " value {0:F2}", slider.value);
 		Console.WriteLine(text);
 	}
 }

@@ -8,11 +8,11 @@ using Xunit;
 public class MissionTests : WorldTest
 {
 	// from a new world through the garage and the level grid's missions to the first mission's intro
-	static MissionHandler StartFromGrid(System.Action<MissionHandler> setup = null)
+	static MissionHandler StartFromGrid(System.Action<MissionHandler> setup = null, int level = 0)
 	{
 		NewWorldToMissionGrid();
-		if (setup != null) setup(LevelManager.handlerForLevel(0));
-		Assert.True(World.Click("vs0"));
+		if (setup != null) setup(LevelManager.handlerForLevel(level));
+		Assert.True(World.Click("vs" + level));
 		return MissionManager.currentMission;
 	}
 
@@ -101,7 +101,7 @@ public class MissionTests : WorldTest
 		Assert.Contains("police_thanks", Sounds());
 		Assert.False(GameObject.Find("PlayerGPS").GetComponent<LineRenderer>().enabled);
 		Dictionary<int, MinimapManager.Marker> markers = MinimapManager.Instance.markers[MinimapManager.MarkerType.ng_tex_4star_fourstar];
-		Assert.Equal(mh.transform.position, markers.Values.Single().location);
+		Assert.Contains(markers.Values, m => m.location == mh.transform.position);
 		Engine.Run(4f);
 		for (int i = 0; i < 4; i++)
 		{
@@ -296,19 +296,21 @@ public class MissionTests : WorldTest
 	}
 
 	[Fact]
-	public void AChaseShowsTheChasedCarsHealthAndIsWonByCatchingIt()
+	public void LevelTwosChaseShowsTheChasedCarsHealthFallingAsItIsRammedAndIsWonByCatchingIt()
 	{
-		MissionHandler mh = StartFromGrid(m => m.chaseMode = true);
+		MissionHandler mh = StartFromGrid(null, 1);
+		Assert.True(mh.chaseMode);
 		PlayAfterIntro(mh);
 		Motorcycle_Controller chased = mh.getFirstAICar();
 		Assert.Same(chased, mh.bearer);
 		Assert.Single(mh.spawnedCars);
 		Assert.True(Shows("enemy_health"));
-		chased.carHealth = 0.5f;
+		Ram(World.PlayerCar, chased);
 		World.Run(1);
-		Assert.Equal(0.5f, World.Find("bar_enemy_health").GetComponent<UISlider>().value);
+		Assert.True(chased.carHealth < 1f);
+		Assert.Equal(chased.carHealth, World.Find("bar_enemy_health").GetComponent<UISlider>().value);
 		DriveOnto(mh.endObject);
 		Assert.Equal("moo_eval", World.CurrentMenu.name);
-		Assert.Equal(1, PlayerPrefs.GetInt("mission_0_starx_0"));
+		Assert.Equal(1, PlayerPrefs.GetInt("mission_1_starx_0"));
 	}
 }
