@@ -8,11 +8,11 @@ using Xunit;
 public class MissionTests : WorldTest
 {
 	// from a new world through the garage and the level grid's missions to the first mission's intro
-	static MissionHandler StartFromGrid(System.Action<MissionHandler> setup = null)
+	static MissionHandler StartFromGrid(System.Action<MissionHandler> setup = null, int level = 0)
 	{
 		NewWorldToMissionGrid();
-		if (setup != null) setup(LevelManager.handlerForLevel(0));
-		Assert.True(World.Click("vs0"));
+		if (setup != null) setup(LevelManager.handlerForLevel(level));
+		Assert.True(World.Click("vs" + level));
 		return MissionManager.currentMission;
 	}
 
@@ -101,7 +101,7 @@ public class MissionTests : WorldTest
 		Assert.Contains("police_thanks", Sounds());
 		Assert.False(GameObject.Find("PlayerGPS").GetComponent<LineRenderer>().enabled);
 		Dictionary<int, MinimapManager.Marker> markers = MinimapManager.Instance.markers[MinimapManager.MarkerType.ng_tex_4star_fourstar];
-		Assert.Equal(mh.transform.position, markers.Values.Single().location);
+		Assert.Contains(markers.Values, m => m.location == mh.transform.position);
 		Engine.Run(4f);
 		for (int i = 0; i < 4; i++)
 		{
@@ -126,6 +126,21 @@ public class MissionTests : WorldTest
 		Assert.Equal(0, mh.playerScore);
 		Assert.Equal(2, mh.spawnedCars.Count(c => c != null));
 		Assert.Equal(mh.starts_friendly[0].transform.position.z, World.PlayerCar.transform.position.z, 1);
+		PlayAfterIntro(mh);
+		Assert.True(Shows("get_contra"));
+	}
+
+	[Fact]
+	public void RetryAfterACancelInTheFirstSecondReplaysTheMission()
+	{
+		MissionHandler mh = StartFromGrid();
+		World.Run(60);
+		World.Click("btn_cancel");
+		Engine.Run(2.5f);
+		List<string> log = Log();
+		World.Click("btn_eval_retry");
+		Assert.DoesNotContain(log, l => l.Contains("Exception"));
+		Assert.Same(mh, MissionManager.currentMission);
 		PlayAfterIntro(mh);
 		Assert.True(Shows("get_contra"));
 	}
@@ -189,11 +204,12 @@ public class MissionTests : WorldTest
 		MissionHandler mh = StartFromGrid();
 		PlayAfterIntro(mh);
 		DriveOnto(mh.pickup_locations[0]);
+		Motorcycle_Controller car = World.PlayerCar;
+		car.transform.position = car.body.position = new Vector3(300f, 0.5f, 300f);
 		Engine.Run(6f);
 		World.Press("btn_flip");
 		World.Release("btn_flip");
 		Engine.Run(1f);
-		Motorcycle_Controller car = World.PlayerCar;
 		car.transform.position += Vector3.up * 15f;
 		car.body.position = car.transform.position;
 		car.body.velocity = car.transform.forward * 45f;
@@ -237,6 +253,31 @@ public class MissionTests : WorldTest
 		Assert.Equal(0, PlayerPrefs.GetInt("mission_0_starx_0"));
 	}
 
+	// a car driven into another's back, their boxes just meeting (short of the contraband that rides in the middle)
+	static void Ram(Motorcycle_Controller rammer, Motorcycle_Controller rammed)
+	{
+		rammer.transform.position = rammer.body.position = rammed.transform.position - rammed.transform.forward * 3.6f;
+		rammer.transform.rotation = rammed.transform.rotation;
+		World.Run(2);
+	}
+
+	[Fact]
+	public void TheOtherTeamStealsTheContrabandByRammingAndThePlayerRamsItBack()
+	{
+		MissionHandler mh = StartFromGrid();
+		PlayAfterIntro(mh);
+		DriveOnto(mh.pickup_locations[0]);
+		Motorcycle_Controller car = World.PlayerCar, enemy = mh.spawnedCars.First(c => !c.isPlayerTeam);
+		Engine.Run(2.5f);
+		Ram(enemy, car);
+		Assert.Same(enemy, mh.bearer);
+		Assert.Contains("THEM got the contraband!", World.LabelText("lbl_line1"));
+		Engine.Run(2.5f);
+		Ram(car, enemy);
+		Assert.Same(car, mh.bearer);
+		Assert.Contains("Got the contraband!", World.LabelText("lbl_line1"));
+	}
+
 	[Fact]
 	public void AWinAfterHalfTheTimeMissesTheQuickStar()
 	{
@@ -255,19 +296,21 @@ public class MissionTests : WorldTest
 	}
 
 	[Fact]
-	public void AChaseShowsTheChasedCarsHealthAndIsWonByCatchingIt()
+	public void LevelTwosChaseShowsTheChasedCarsHealthFallingAsItIsRammedAndIsWonByCatchingIt()
 	{
-		MissionHandler mh = StartFromGrid(m => m.chaseMode = true);
+		MissionHandler mh = StartFromGrid(null, 1);
+		Assert.True(mh.chaseMode);
 		PlayAfterIntro(mh);
 		Motorcycle_Controller chased = mh.getFirstAICar();
 		Assert.Same(chased, mh.bearer);
 		Assert.Single(mh.spawnedCars);
 		Assert.True(Shows("enemy_health"));
-		chased.carHealth = 0.5f;
+		Ram(World.PlayerCar, chased);
 		World.Run(1);
-		Assert.Equal(0.5f, World.Find("bar_enemy_health").GetComponent<UISlider>().value);
+		Assert.True(chased.carHealth < 1f);
+		Assert.Equal(chased.carHealth, World.Find("bar_enemy_health").GetComponent<UISlider>().value);
 		DriveOnto(mh.endObject);
 		Assert.Equal("moo_eval", World.CurrentMenu.name);
-		Assert.Equal(1, PlayerPrefs.GetInt("mission_0_starx_0"));
+		Assert.Equal(1, PlayerPrefs.GetInt("mission_1_starx_0"));
 	}
 }
