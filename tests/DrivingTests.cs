@@ -127,6 +127,21 @@ public class DrivingTests : WorldTest
 	}
 
 	[Fact]
+	public void TheJoysticksNosButtonBoostsAgainOnASecondPress()
+	{
+		Motorcycle_Controller car = Cruising();
+		for (int i = 0; i < 2; i++)
+		{
+			World.Key("joystick 1 button 1", true);
+			World.Run(3);
+			World.Key("joystick 1 button 1", false);
+			Assert.True(car.boosting);
+			Engine.Run(3.5f);
+			Assert.False(car.boosting);
+		}
+	}
+
+	[Fact]
 	public void NosDoesNothingWhileTheLevelLoadsInOrWithTooLittleFuel()
 	{
 		Motorcycle_Controller car = FreePlay();

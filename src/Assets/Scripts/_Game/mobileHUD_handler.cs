@@ -121,6 +121,12 @@ public class mobileHUD_handler : MonoBehaviour
 							CarMain.Instance.setKey("NOS",true,true);
 						}
 					}
+                    if ((Input.GetKeyUp("joystick 1 button 1")) || (Input.GetKeyUp("joystick 2 button 1")) || (Input.GetKeyUp("joystick 3 button 1")) || (Input.GetKeyUp("joystick 4 button 1")) || (Input.GetKeyUp("joystick 1 button 2")) || (Input.GetKeyUp("joystick 2 button 2")) || (Input.GetKeyUp("joystick 3 button 2")) || (Input.GetKeyUp("joystick 4 button 2")))
+                    {
+						if (CarMain.Instance) {
+							CarMain.Instance.setKey("NOS",false,false);
+						}
+					}
 				}
 				break;
 			case mobileHUD_handler.hudButtons.left:
