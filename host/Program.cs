@@ -22,7 +22,8 @@ static class Program
 		"  labels                    the labels that show, name and text\n" +
 		"  car                       the player's car: position, speed\n" +
 		"  cars                      the other cars: position, heading, speed\n" +
-		"  show <name>               active objects whose name starts so: place, renderer, camera, line, sprite\n" +
+		"  show <name>               active objects whose name starts so: place, renderer, camera, line, sprite,\n" +
+		"                            lamp (flare), sound (playing)\n" +
 		"  gui                       what OnGUI drew this frame\n" +
 		"  prefs <key>               a PlayerPrefs value\n" +
 		"  # ...                     a comment\n" +
@@ -208,6 +209,10 @@ static class Program
 			text += " line of " + line.positionCount;
 			if (line.positionCount > 0) text += " from " + line.GetPosition(0) + " to " + line.GetPosition(line.positionCount - 1);
 		}
+		LensFlare flare = go.GetComponent<LensFlare>();
+		if (flare != null) text += string.Format(CultureInfo.InvariantCulture, " flare {0} brightness {1:F2}", flare.enabled ? "on" : "off", flare.brightness);
+		AudioSource audio = go.GetComponent<AudioSource>();
+		if (audio != null && audio.clip != null) text += audio.isPlaying ? " audio " + audio.clip.name + " playing" : " audio " + audio.clip.name + " still";
 		UIWidget w = go.GetComponent<UIWidget>();
 		if (w is UISprite || w is UITexture) text += w.isVisible ? " visible" : " hidden";
 		Console.WriteLine(text);

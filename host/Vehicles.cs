@@ -16,13 +16,14 @@ public static partial class World
 		public int Value;
 		public Color Paint;
 		public float Power;
+		public bool Sirens;
 	}
 
 	/// <summary>The garage's cars in VehicleManager's order: two free ones, and one that the distance driven unlocks.</summary>
 	public static readonly Car[] Cars =
 	{
 		new Car { Name = "vehicle_hatchback", Title = "Hatchback", Unlock = Motorcycle_Controller.UNLOCKTYPE.ALWAYS, Paint = new Color(0.8f, 0.2f, 0.2f), Power = 9000f },
-		new Car { Name = "vehicle_pickup", Title = "Pickup", Unlock = Motorcycle_Controller.UNLOCKTYPE.ALWAYS, Paint = new Color(0.2f, 0.4f, 0.8f), Power = 10000f },
+		new Car { Name = "vehicle_pickup", Title = "Pickup", Unlock = Motorcycle_Controller.UNLOCKTYPE.ALWAYS, Paint = new Color(0.2f, 0.4f, 0.8f), Power = 10000f, Sirens = true },
 		new Car { Name = "vehicle_muscle", Title = "Muscle car", Unlock = Motorcycle_Controller.UNLOCKTYPE.DISTANCE, Value = 5000, Paint = new Color(0.9f, 0.8f, 0.1f), Power = 12000f },
 	};
 
@@ -87,6 +88,15 @@ public static partial class World
 		GameObject brakeLight = Shape("light_brake", t, PrimitiveType.Cube, new Vector3(0f, 1.1f, -2.02f), new Vector3(1.2f, 0.15f, 0.05f)).gameObject;
 		Add<MonitorJoint>(brakeLight);
 		Add<LensFlare>(Node("flare", brakeLight)).brightness = 0.6f;
+		// a garage car with sirens: off until the HUD's siren button turns them on, with their sound
+		if (car.Sirens)
+		{
+			policeSirens sirens = LightBar(p);
+			sirens.sirenAudio = Add<AudioSource>(sirens.gameObject);
+			sirens.sirenAudio.clip = Clip("siren");
+			sirens.sirenAudio.loop = true;
+			sirens.sirenAudio.playOnAwake = false;
+		}
 
 		Motorcycle_Controller mc = Add<Motorcycle_Controller>(p);
 		mc.colourRenderer = paint;
@@ -157,15 +167,21 @@ public static partial class World
 		cv.loSharedMeshes = new[] { Mesh(PrimitiveType.Cube), Mesh(PrimitiveType.Capsule), Mesh(PrimitiveType.Cylinder) };
 		cv.highQualityObjects = new[] { body.gameObject, p.transform.Find("cabin").gameObject };
 		cv.lowQualityObjects = new[] { lod.gameObject };
-		// a patrol car: the light bar's two lamps flash by turns, on from the start (policeSirens)
+		// a patrol car: its sirens on from the start
+		LightBar(p).startEnabled = true;
+		return p;
+	}
+
+	// a light bar (policeSirens): its two lamps flash by turns while the sirens are on
+	static policeSirens LightBar(GameObject p)
+	{
 		policeSirens sirens = Add<policeSirens>(Node("light_bar", p, new Vector3(0f, 1.9f, -0.3f)));
 		sirens.vehicleID = 1;
-		sirens.startEnabled = true;
 		sirens.Sirens.Add(Add<LensFlare>(Node("lamp_blue", sirens.gameObject, new Vector3(-0.4f, 0f, 0f))));
 		LensFlare red = Add<LensFlare>(Node("lamp_red", sirens.gameObject, new Vector3(0.4f, 0f, 0f)));
 		red.brightness = 0f;
 		sirens.Sirens.Add(red);
-		return p;
+		return sirens;
 	}
 
 	static GameObject TrailPrefab(string name, System.Type script)

@@ -520,28 +520,28 @@ public class DrivingTests : WorldTest
 	}
 
 	[Fact]
-	public void TheSirenButtonShowsForAPlayerCarWithSirensAndTogglesThem()
+	public void ThePickupsSirenButtonShowsAndTogglesItsSirens()
 	{
-		Motorcycle_Controller car = FreePlay();
-		// a light bar on the player's car, as a patrol car's prefab holds it, off at the start
-		GameObject bar = new GameObject("light_bar");
-		bar.transform.SetParent(car.transform, false);
-		LensFlare lamp = new GameObject("lamp").AddComponent<LensFlare>();
-		lamp.transform.SetParent(bar.transform, false);
-		policeSirens sirens = bar.AddComponent<policeSirens>();
-		sirens.Sirens.Add(lamp);
-		sirens.sirenAudio = bar.AddComponent<AudioSource>();
-		World.Run(2);
-		Assert.Equal(sirens, policeSirens.Instance);
-		Assert.False(lamp.enabled);
+		World.Boot();
+		Assert.True(World.ToGarage());
+		World.Click("btn_next");
+		World.Run(30);
+		World.Click("btn_selectcar");
+		World.Run(60);
+		World.Click("btn_play");
+		World.Run(60);
+		policeSirens sirens = policeSirens.Instance;
+		Assert.True(sirens.transform.IsChildOf(World.PlayerCar.transform));
+		Assert.False(sirens.Sirens[0].enabled);
 		Assert.Equal(1f, World.Find("btn_siren").GetComponent<UISprite>().alpha);
 		Tap("btn_siren");
-		Assert.True(sirens.moop_enabled);
-		Assert.True(lamp.enabled);
-		Assert.True(sirens.sirenAudio.enabled);
+		Assert.True(sirens.Sirens[0].enabled);
+		Assert.True(sirens.sirenAudio.isPlaying);
+		World.Run(15);
+		Assert.True(sirens.Sirens[0].brightness == 0f ^ sirens.Sirens[1].brightness == 0f);
 		Tap("btn_siren");
-		Assert.False(lamp.enabled);
-		Assert.False(sirens.sirenAudio.enabled);
+		Assert.False(sirens.Sirens[0].enabled);
+		Assert.False(sirens.sirenAudio.isPlaying);
 	}
 
 	[Fact]
