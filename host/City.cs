@@ -19,6 +19,7 @@ public static partial class World
 		BuildTraffic();
 		BuildWater();
 		BuildBarrier();
+		BuildLauncher();
 		BuildStreetObjects();
 		BuildBillboards();
 		Wake();
@@ -327,6 +328,19 @@ public static partial class World
 		barrier.isStatic = true;
 		Box(barrier, new Vector3(0f, 1f, 0f), new Vector3(30f, 2f, 1f));
 		Shape("concrete", barrier.transform, PrimitiveType.Cube, new Vector3(0f, 1f, 0f), new Vector3(30f, 2f, 1f));
+	}
+
+	// A launcher in the middle of the race's loop, facing east: a car that drives into it is thrown up and on at 45
+	// degrees (Motorcycle_Controller's "CannonTrigger", its name the speed).
+	static void BuildLauncher()
+	{
+		GameObject launcher = Root("launcher_0", new Vector3(50f, 0f, 50f));
+		launcher.transform.eulerAngles = new Vector3(0f, 90f, 0f);
+		Shape("ramp", launcher.transform, PrimitiveType.Cube, new Vector3(0f, 0.5f, 0f), new Vector3(4f, 0.2f, 3f)).transform.localEulerAngles = new Vector3(-20f, 0f, 0f);
+		GameObject cannon = Node("30", launcher, new Vector3(0f, 1f, 0f));
+		cannon.tag = "CannonTrigger";
+		cannon.transform.localEulerAngles = new Vector3(-45f, 0f, 0f);
+		Box(cannon, Vector3.zero, new Vector3(4f, 1f, 1f), true);
 	}
 
 	// The green packages are carried by zombies: a new one is a zombie with the package, its feelers three wheel

@@ -178,17 +178,18 @@ public class DrivingTests : WorldTest
 	}
 
 	[Fact]
-	public void ABigJumpShowsItsAirAndSavesANewBestAndTheBigAirAchievement()
+	public void DrivingIntoTheLauncherShowsABigAirAndSavesANewBestAndTheBigAirAchievement()
 	{
-		Motorcycle_Controller car = Cruising();
-		World.Release("btn_forward");
-		// off a ledge 14 m high (the city has no ramp)
-		car.transform.position += Vector3.up * 14f;
-		World.Run(30);
-		Assert.Equal("Big Air: [DFC960]14.00[-]m", World.LabelText("lbl_stunt_air"));
-		Assert.True(World.RunUntil(() => car.isGrounded, 180));
+		Motorcycle_Controller car = FreePlay();
+		World.Run(240);
+		// lined up 30 m west of the launcher, facing it
+		car.transform.position = GameObject.Find("launcher_0").transform.position - new Vector3(30f, 0f, 0f);
+		car.transform.eulerAngles = new Vector3(0f, 90f, 0f);
+		World.Press("btn_forward");
+		Assert.True(World.RunUntil(() => World.LabelText("lbl_stunt_air") == "Big Air: [DFC960]12.98[-]m", 300));
+		Assert.True(World.RunUntil(() => car.isGrounded, 300));
 		World.Run(10);
-		Assert.Equal(14f, PlayerPrefs.GetFloat("best_stunt_val_" + SimpleBonusHandler.ID_AIR), 1);
+		Assert.Equal(12.98f, PlayerPrefs.GetFloat("best_stunt_val_" + SimpleBonusHandler.ID_AIR), 2);
 		Assert.Contains("New Record!", World.LabelText("lbl_stunt_air"));
 		Assert.Equal(1, PlayerPrefs.GetInt("BIGAIR_1"));
 		Assert.Equal(0, PlayerPrefs.GetInt("BIGAIR_2"));
