@@ -117,6 +117,12 @@ public static partial class World
 			c.myGroup = 0;
 			c.myName = "city_package_" + i;
 		}
+		// a package beside the road that bobs and turns (a CObject that spins, always ticked)
+		GameObject spinner = Root("spinning_pickup", new Vector3(-6f, 1f, 50f));
+		Shape("box", spinner.transform, PrimitiveType.Cube, Vector3.zero, Vector3.one * 0.8f);
+		CObject spin = Add<CObject>(spinner);
+		spin.m_spins = true;
+		spin.m_alwaysEnabled = true;
 	}
 
 	// A mission: a fare to pick up (the start player), the contraband at its pickup places, and the place to take it.

@@ -57,6 +57,9 @@ public static partial class World
 		Add<mobileHUD_handler>(speed).curButton = mobileHUD_handler.hudButtons.speedometer;
 		UISlider health = Slider(t, "bar_health", 1f);
 		Add<mobileHUD_handler>(health.gameObject).curButton = mobileHUD_handler.hudButtons.healthbar;
+		// the debug labels: CObjectManager's grid (the car's cell, the cells on) and its map
+		Add<mobileHUD_handler>(Label(t, "lbl_debug_bar").gameObject).curButton = mobileHUD_handler.hudButtons.debugBar;
+		Add<mobileHUD_handler>(Label(t, "lbl_debug_grid").gameObject).curButton = mobileHUD_handler.hudButtons.debugLarge;
 
 		// the instructor's lines, the race and distance labels, the nitro gauge, the hints, the racers' markers
 		Instructor ins = Add<Instructor>(p);

@@ -17,13 +17,14 @@ public static partial class World
 		public Color Paint;
 		public float Power;
 		public bool Sirens;
+		public bool Axle;
 	}
 
 	/// <summary>The garage's cars in VehicleManager's order: two free ones, and one that the distance driven unlocks.</summary>
 	public static readonly Car[] Cars =
 	{
 		new Car { Name = "vehicle_hatchback", Title = "Hatchback", Unlock = Motorcycle_Controller.UNLOCKTYPE.ALWAYS, Paint = new Color(0.8f, 0.2f, 0.2f), Power = 9000f },
-		new Car { Name = "vehicle_pickup", Title = "Pickup", Unlock = Motorcycle_Controller.UNLOCKTYPE.ALWAYS, Paint = new Color(0.2f, 0.4f, 0.8f), Power = 10000f, Sirens = true },
+		new Car { Name = "vehicle_pickup", Title = "Pickup", Unlock = Motorcycle_Controller.UNLOCKTYPE.ALWAYS, Paint = new Color(0.2f, 0.4f, 0.8f), Power = 10000f, Sirens = true, Axle = true },
 		new Car { Name = "vehicle_muscle", Title = "Muscle car", Unlock = Motorcycle_Controller.UNLOCKTYPE.DISTANCE, Value = 5000, Paint = new Color(0.9f, 0.8f, 0.1f), Power = 12000f },
 	};
 
@@ -97,6 +98,14 @@ public static partial class World
 			sirens.sirenAudio.loop = true;
 			sirens.sirenAudio.playOnAwake = false;
 		}
+		// a truck's rear axle (TruckAxle): on the left rear wheel, turned toward the right one
+		if (car.Axle)
+		{
+			TruckAxle axle = Add<TruckAxle>(Node("rear_axle", t));
+			axle.positionTarget = vc.wheels[2].wheelTransform;
+			axle.rotationTarget = vc.wheels[3].wheelTransform;
+			Shape("axle_bar", axle.transform, PrimitiveType.Cylinder, new Vector3(0f, 0f, 0.8f), new Vector3(0.15f, 0.8f, 0.15f)).transform.localEulerAngles = new Vector3(90f, 0f, 0f);
+		}
 
 		Motorcycle_Controller mc = Add<Motorcycle_Controller>(p);
 		mc.colourRenderer = paint;
@@ -115,6 +124,16 @@ public static partial class World
 		CarMain cm = Add<CarMain>(p);
 		cm.dashTarget = Node("dash_target", t, new Vector3(-0.4f, 1.5f, 0.4f)).transform;
 		cm.followTarget = Node("follow_target", t, new Vector3(0f, 1.5f, 0f)).transform;
+		// cameras that look at the car, not rendering: one stays where it was turned on, one keeps behind it (off an
+		// anchor 10 m back)
+		GameObject look = Node("cam_lookat", t, new Vector3(8f, 4f, -8f));
+		Add<Camera>(look).enabled = false;
+		Add<CamSmoothLookAt>(look).target = t;
+		GameObject chase = Node("cam_lookat_behind", t, new Vector3(0f, 6f, -20f));
+		Add<Camera>(chase).enabled = false;
+		CamSmoothLookAtFromPos behind = Add<CamSmoothLookAtFromPos>(chase);
+		behind.pos = Node("cam_anchor", t, new Vector3(0f, 1.5f, -10f)).transform;
+		behind.target = t;
 
 		NavMeshAgent agent = Add<NavMeshAgent>(p);
 		AIHandler ai = Add<AIHandler>(p);

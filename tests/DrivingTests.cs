@@ -23,6 +23,20 @@ public class DrivingTests : WorldTest
 		return car;
 	}
 
+	// From a new world to free play with the garage's second car, the pickup.
+	static Motorcycle_Controller PickupFreePlay()
+	{
+		World.Boot();
+		Assert.True(World.ToGarage());
+		World.Click("btn_next");
+		World.Run(30);
+		World.Click("btn_selectcar");
+		World.Run(60);
+		World.Click("btn_play");
+		World.Run(60);
+		return World.PlayerCar;
+	}
+
 	static bool Racing()
 	{
 		return RaceManager.midRace && !Moo_MissionStart.doingIntro;
@@ -523,14 +537,7 @@ public class DrivingTests : WorldTest
 	[Fact]
 	public void ThePickupsSirenButtonShowsAndTogglesItsSirens()
 	{
-		World.Boot();
-		Assert.True(World.ToGarage());
-		World.Click("btn_next");
-		World.Run(30);
-		World.Click("btn_selectcar");
-		World.Run(60);
-		World.Click("btn_play");
-		World.Run(60);
+		PickupFreePlay();
 		policeSirens sirens = policeSirens.Instance;
 		Assert.True(sirens.transform.IsChildOf(World.PlayerCar.transform));
 		Assert.False(sirens.Sirens[0].enabled);
@@ -546,20 +553,35 @@ public class DrivingTests : WorldTest
 	}
 
 	[Fact]
-	public void ATruckAxleSitsOnItsWheelAndPointsAcrossAtTheOtherAsTheCarDrives()
+	public void ThePickupsRearAxleSitsOnItsWheelAndPointsAcrossAtTheOtherAsTheCarDrives()
 	{
-		Motorcycle_Controller car = FreePlay();
-		// a rear axle as a truck's prefab holds it: on the left rear wheel, turned toward the right one
-		TruckAxle axle = new GameObject("rear_axle").AddComponent<TruckAxle>();
-		axle.transform.SetParent(car.transform, false);
-		axle.positionTarget = car.transform.Find("wheel_RL");
-		axle.rotationTarget = car.transform.Find("wheel_RR");
+		Motorcycle_Controller car = PickupFreePlay();
+		TruckAxle axle = car.GetComponentInChildren<TruckAxle>();
 		World.Press("btn_forward");
 		World.Run(120);
 		Assert.True(Vector3.Distance(axle.transform.position, axle.positionTarget.position) < 0.001f);
 		Vector3 across = (axle.rotationTarget.position - axle.positionTarget.position).normalized;
 		Assert.True(Vector3.Dot(axle.transform.forward, across) > 0.999f);
 		Assert.True(Vector3.Dot(axle.transform.forward, car.transform.right) > 0.99f);
+	}
+
+	[Fact]
+	public void TheCarsLookAtCameraStaysBehindAndTurnsToTheCarAsItDrivesOn()
+	{
+		Motorcycle_Controller car = Cruising();
+		Transform cam = car.transform.Find("cam_lookat");
+		Assert.True(Vector3.Distance(cam.position, car.transform.position) > 30f);
+		Assert.True(Vector3.Angle(cam.forward, car.body.worldCenterOfMass - cam.position) < 10f);
+	}
+
+	[Fact]
+	public void TheCarsChaseCameraKeepsBehindTheCarLookingAtIt()
+	{
+		Motorcycle_Controller car = Cruising();
+		Transform cam = car.transform.Find("cam_lookat_behind");
+		Vector3 toCar = car.body.worldCenterOfMass - cam.position;
+		Assert.InRange(Vector3.Dot(toCar, car.transform.forward), 15f, 25f);
+		Assert.True(Vector3.Angle(cam.forward, toCar) < 3f);
 	}
 
 	[Fact]

@@ -4,20 +4,6 @@ using Xunit;
 public class SceneUtilityTests : WorldTest
 {
 	[Fact]
-	public void LookAtCameraTurnsToItsTargetOverFrames()
-	{
-		GameObject target = new GameObject("target");
-		target.transform.position = new Vector3(10f, 0f, 0f);
-		CamSmoothLookAt cam = new GameObject("cam").AddComponent<CamSmoothLookAt>();
-		cam.target = target.transform;
-		Engine.Frame();
-		float early = Vector3.Angle(cam.transform.forward, Vector3.right);
-		Engine.Frames(120);
-		Assert.True(early > 10f);
-		Assert.True(Vector3.Angle(cam.transform.forward, Vector3.right) < 1f);
-	}
-
-	[Fact]
 	public void CarScalerGrowsItsObjectsToFullSizeThenStops()
 	{
 		GameObject part = new GameObject("part");

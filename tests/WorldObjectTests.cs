@@ -160,6 +160,36 @@ public class WorldObjectTests : WorldTest
 	}
 
 	[Fact]
+	public void TheHudsDebugLabelsShowTheCarsGridCellAndItChangesAfterThePortal()
+	{
+		DriveUpTheLane(60f);
+		World.Run(1);
+		Assert.StartsWith("\n CAR136 / 256", World.LabelText("lbl_debug_bar"));
+		Assert.Equal(16, World.LabelText("lbl_debug_grid").Split('\n').Length - 1);
+		Assert.True(World.RunUntil(() => World.LabelText("lbl_debug_bar").StartsWith("\n CAR137 / 256"), 600));
+		Assert.True(World.PlayerCar.transform.position.x > 150f);
+	}
+
+	[Fact]
+	public void ASpinningPickupBobsAndTurnsToAndFro()
+	{
+		Play();
+		Transform spinner = GameObject.Find("spinning_pickup").transform;
+		List<float> heights = new List<float>(), headings = new List<float>();
+		for (int i = 0; i < 60; i++)
+		{
+			World.Run(2);
+			heights.Add(spinner.position.y);
+			float y = spinner.eulerAngles.y;
+			headings.Add(y > 180f ? y - 360f : y);
+		}
+		Assert.InRange(heights.Min(), 1f, 1.05f);
+		Assert.InRange(heights.Max(), 1.2f, 1.25f);
+		Assert.InRange(headings.Min(), -50f, -40f);
+		Assert.InRange(headings.Max(), 40f, 50f);
+	}
+
+	[Fact]
 	public void TrafficDrivesItsRouteInFullDetailNearThePlayerPlainFurtherOffAndGoesBackToItsStartOutOfRange()
 	{
 		Play();
