@@ -168,9 +168,9 @@ public class NetplayTests : WorldTest
 	{
 		NewRoom("btn_newroomscavenge");
 		Assert.True(Game_Scavenge.active);
-		Assert.Contains("Log: # Spawned = 4", log);
+		Assert.Contains("Log: # Spawned = 5", log);
 		Collectable[] spawned = CollectableManager.self.allColls.Where(c => c.name.EndsWith("]")).ToArray();
-		Assert.Equal(new[] { 0, 3, 4, 5 }, spawned.Select(c => c.networkID).ToArray());
+		Assert.Equal(new[] { 0, 3, 4, 5, 7 }, spawned.Select(c => c.networkID).ToArray());
 		PhotonPlayer ann;
 		PhotonView annView = RemoteDispatcher("Ann", out ann);
 		Assert.True(World.RunUntil(() => NetplayDispatcher.inPlayableMode, 10 * 60));
@@ -265,14 +265,14 @@ public class NetplayTests : WorldTest
 	{
 		NewRoom("btn_newroomrace");
 		Assert.True(Game_Race.active);
-		Assert.Contains("Log: Race #1: 4 boxes", log);
+		Assert.Contains("Log: Race #1: 5 boxes", log);
 		Assert.True(World.RunUntil(() => NetplayDispatcher.inPlayableMode, 10 * 60));
 		World.Run(1);
 		Assert.True(Game_Race.playerIsInTheCurrentRace);
 		Assert.InRange(NetplayDispatcher.modeTimeLeft, 59000, 60000);
 		World.Key("up", true);
 		Assert.True(World.RunUntil(() => Game_Race.getPlayerScore(PhotonNetwork.player.ID) > 0, 10 * 60));
-		Assert.EndsWith("1/4[-]", ChatLines()[5]);
+		Assert.EndsWith("1/5[-]", ChatLines()[5]);
 	}
 
 	[Fact]

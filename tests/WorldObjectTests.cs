@@ -344,6 +344,7 @@ public class WorldObjectTests : WorldTest
 		Assert.True(World.RunUntil(() => PlayerPrefs.GetInt("coll_collected_city_zombie_0") == 1, 600));
 		Assert.EndsWith("_knockingout", zombie.name);
 		Assert.Null(zombie.GetComponent<Collider>());
+		Assert.Equal("  [DFC960]1[-][FFFFFF] of [-][DFC960]1[-]", World.LabelText("lbl_line1"));
 	}
 
 	[Fact]

@@ -51,7 +51,7 @@ namespace UnityEngine
 				if (!g.Live) continue;
 				if (type.IsInstanceOfType(g)) found.Add(g);
 				foreach (Component c in g.components)
-					if (!c.destroyed && type.IsInstanceOfType(c) && (!(c is Behaviour) || ((Behaviour)c).enabled)) found.Add(c);
+					if (!c.destroyed && type.IsInstanceOfType(c)) found.Add(c);
 			}
 			foreach (Object a in assets) if (!a.destroyed && type.IsInstanceOfType(a)) found.Add(a);
 			return found;
