@@ -23,6 +23,20 @@ public class DrivingTests : WorldTest
 		return car;
 	}
 
+	// From a new world to free play with the garage's second car, the pickup.
+	static Motorcycle_Controller PickupFreePlay()
+	{
+		World.Boot();
+		Assert.True(World.ToGarage());
+		World.Click("btn_next");
+		World.Run(30);
+		World.Click("btn_selectcar");
+		World.Run(60);
+		World.Click("btn_play");
+		World.Run(60);
+		return World.PlayerCar;
+	}
+
 	static bool Racing()
 	{
 		return RaceManager.midRace && !Moo_MissionStart.doingIntro;
@@ -127,6 +141,21 @@ public class DrivingTests : WorldTest
 	}
 
 	[Fact]
+	public void TheJoysticksNosButtonBoostsAgainOnASecondPress()
+	{
+		Motorcycle_Controller car = Cruising();
+		for (int i = 0; i < 2; i++)
+		{
+			World.Key("joystick 1 button 1", true);
+			World.Run(3);
+			World.Key("joystick 1 button 1", false);
+			Assert.True(car.boosting);
+			Engine.Run(3.5f);
+			Assert.False(car.boosting);
+		}
+	}
+
+	[Fact]
 	public void NosDoesNothingWhileTheLevelLoadsInOrWithTooLittleFuel()
 	{
 		Motorcycle_Controller car = FreePlay();
@@ -163,17 +192,18 @@ public class DrivingTests : WorldTest
 	}
 
 	[Fact]
-	public void ABigJumpShowsItsAirAndSavesANewBestAndTheBigAirAchievement()
+	public void DrivingIntoTheLauncherShowsABigAirAndSavesANewBestAndTheBigAirAchievement()
 	{
-		Motorcycle_Controller car = Cruising();
-		World.Release("btn_forward");
-		// off a ledge 14 m high (the city has no ramp)
-		car.transform.position += Vector3.up * 14f;
-		World.Run(30);
-		Assert.Equal("Big Air: [DFC960]14.00[-]m", World.LabelText("lbl_stunt_air"));
-		Assert.True(World.RunUntil(() => car.isGrounded, 180));
+		Motorcycle_Controller car = FreePlay();
+		World.Run(240);
+		// lined up 30 m west of the launcher, facing it
+		car.transform.position = GameObject.Find("launcher_0").transform.position - new Vector3(30f, 0f, 0f);
+		car.transform.eulerAngles = new Vector3(0f, 90f, 0f);
+		World.Press("btn_forward");
+		Assert.True(World.RunUntil(() => World.LabelText("lbl_stunt_air") == "Big Air: [DFC960]12.98[-]m", 300));
+		Assert.True(World.RunUntil(() => car.isGrounded, 300));
 		World.Run(10);
-		Assert.Equal(14f, PlayerPrefs.GetFloat("best_stunt_val_" + SimpleBonusHandler.ID_AIR), 1);
+		Assert.Equal(12.98f, PlayerPrefs.GetFloat("best_stunt_val_" + SimpleBonusHandler.ID_AIR), 2);
 		Assert.Contains("New Record!", World.LabelText("lbl_stunt_air"));
 		Assert.Equal(1, PlayerPrefs.GetInt("BIGAIR_1"));
 		Assert.Equal(0, PlayerPrefs.GetInt("BIGAIR_2"));
@@ -505,45 +535,53 @@ public class DrivingTests : WorldTest
 	}
 
 	[Fact]
-	public void TheSirenButtonShowsForAPlayerCarWithSirensAndTogglesThem()
+	public void ThePickupsSirenButtonShowsAndTogglesItsSirens()
 	{
-		Motorcycle_Controller car = FreePlay();
-		// a light bar on the player's car, as a patrol car's prefab holds it, off at the start
-		GameObject bar = new GameObject("light_bar");
-		bar.transform.SetParent(car.transform, false);
-		LensFlare lamp = new GameObject("lamp").AddComponent<LensFlare>();
-		lamp.transform.SetParent(bar.transform, false);
-		policeSirens sirens = bar.AddComponent<policeSirens>();
-		sirens.Sirens.Add(lamp);
-		sirens.sirenAudio = bar.AddComponent<AudioSource>();
-		World.Run(2);
-		Assert.Equal(sirens, policeSirens.Instance);
-		Assert.False(lamp.enabled);
+		PickupFreePlay();
+		policeSirens sirens = policeSirens.Instance;
+		Assert.True(sirens.transform.IsChildOf(World.PlayerCar.transform));
+		Assert.False(sirens.Sirens[0].enabled);
 		Assert.Equal(1f, World.Find("btn_siren").GetComponent<UISprite>().alpha);
 		Tap("btn_siren");
-		Assert.True(sirens.moop_enabled);
-		Assert.True(lamp.enabled);
-		Assert.True(sirens.sirenAudio.enabled);
+		Assert.True(sirens.Sirens[0].enabled);
+		Assert.True(sirens.sirenAudio.isPlaying);
+		World.Run(15);
+		Assert.True(sirens.Sirens[0].brightness == 0f ^ sirens.Sirens[1].brightness == 0f);
 		Tap("btn_siren");
-		Assert.False(lamp.enabled);
-		Assert.False(sirens.sirenAudio.enabled);
+		Assert.False(sirens.Sirens[0].enabled);
+		Assert.False(sirens.sirenAudio.isPlaying);
 	}
 
 	[Fact]
-	public void ATruckAxleSitsOnItsWheelAndPointsAcrossAtTheOtherAsTheCarDrives()
+	public void ThePickupsRearAxleSitsOnItsWheelAndPointsAcrossAtTheOtherAsTheCarDrives()
 	{
-		Motorcycle_Controller car = FreePlay();
-		// a rear axle as a truck's prefab holds it: on the left rear wheel, turned toward the right one
-		TruckAxle axle = new GameObject("rear_axle").AddComponent<TruckAxle>();
-		axle.transform.SetParent(car.transform, false);
-		axle.positionTarget = car.transform.Find("wheel_RL");
-		axle.rotationTarget = car.transform.Find("wheel_RR");
+		Motorcycle_Controller car = PickupFreePlay();
+		TruckAxle axle = car.GetComponentInChildren<TruckAxle>();
 		World.Press("btn_forward");
 		World.Run(120);
 		Assert.True(Vector3.Distance(axle.transform.position, axle.positionTarget.position) < 0.001f);
 		Vector3 across = (axle.rotationTarget.position - axle.positionTarget.position).normalized;
 		Assert.True(Vector3.Dot(axle.transform.forward, across) > 0.999f);
 		Assert.True(Vector3.Dot(axle.transform.forward, car.transform.right) > 0.99f);
+	}
+
+	[Fact]
+	public void TheCarsLookAtCameraStaysBehindAndTurnsToTheCarAsItDrivesOn()
+	{
+		Motorcycle_Controller car = Cruising();
+		Transform cam = car.transform.Find("cam_lookat");
+		Assert.True(Vector3.Distance(cam.position, car.transform.position) > 30f);
+		Assert.True(Vector3.Angle(cam.forward, car.body.worldCenterOfMass - cam.position) < 10f);
+	}
+
+	[Fact]
+	public void TheCarsChaseCameraKeepsBehindTheCarLookingAtIt()
+	{
+		Motorcycle_Controller car = Cruising();
+		Transform cam = car.transform.Find("cam_lookat_behind");
+		Vector3 toCar = car.body.worldCenterOfMass - cam.position;
+		Assert.InRange(Vector3.Dot(toCar, car.transform.forward), 15f, 25f);
+		Assert.True(Vector3.Angle(cam.forward, toCar) < 3f);
 	}
 
 	[Fact]
