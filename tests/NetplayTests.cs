@@ -64,6 +64,13 @@ public class NetplayTests : WorldTest
 	}
 
 	[Fact]
+	public void TheCameraFollowsTheNewOnlineCarWithoutAnException()
+	{
+		NewRoom("btn_newroom");
+		Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+	}
+
+	[Fact]
 	public void RoundClockRunsInitCountdownPlayingMenuThenTheNextRound()
 	{
 		NewRoom("btn_newroom");

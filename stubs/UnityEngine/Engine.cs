@@ -261,7 +261,8 @@ namespace UnityEngine
 					if (started.Add(b)) { any = true; Call(b, "Start", null, false); }
 			}
 		}
-		static void Each(string message) { foreach (Behaviour b in Running()) if (!b.destroyed && b.enabled && b.gameObject.Live) Call(b, message, null, false); }
+		// Unity calls a behaviour's Start before its first FixedUpdate, Update, LateUpdate or OnGUI: one made during a frame waits for the next frame's Starts
+		static void Each(string message) { foreach (Behaviour b in Running()) if (started.Contains(b) && !b.destroyed && b.enabled && b.gameObject.Live) Call(b, message, null, false); }
 
 		/// <summary>Runs one frame of the player loop.</summary>
 		public static void Frame() { Frame(FrameTime); }

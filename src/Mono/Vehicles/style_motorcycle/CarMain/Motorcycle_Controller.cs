@@ -357,7 +357,7 @@ public class Motorcycle_Controller : MonoBehaviour
     }
 
     public float getForwardSpeed() {
-        return _thisTransform.InverseTransformDirection(body.velocity).z;
+        return transform.InverseTransformDirection(body.velocity).z;
     }
 
     public float getVerticalSpeed() {
