@@ -240,7 +240,7 @@ public class NetplayTests : WorldTest
 		Assert.StartsWith("Next game in: ", World.LabelText("lbl_nextlevel"));
 		Assert.True(World.Choose("popup_chat_end", "Good Game!"));
 		World.Run(2);
-		Assert.EndsWith(": Good Game!", ChatLines()[5]);
+		Assert.Contains(World.VisibleLabels(), l => l.text.EndsWith(": Good Game!"));
 	}
 
 	[Fact]

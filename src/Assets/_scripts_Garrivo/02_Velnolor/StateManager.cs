@@ -103,12 +103,12 @@ public static class StateManager
 		}
 	}
 
-	// the in-game animated labels (stunts, chat) may show: playing, with no confirm box open
+	// the in-game animated labels (stunts, chat) may show: playing or at its results (the chat box runs there), with no confirm box open
 	public static bool shouldShowAnimatedGUIElements
 	{
 		get
 		{
-			return allClear && returnButtonAvailable && GameManager.playerInGame;
+			return levelLoaded && loadingAvailable && carSelectAvailable && controlSelectAvailable && !doingMissionIntro && returnButtonAvailable && GameManager.playerInGame;
 		}
 	}
 	#endregion
