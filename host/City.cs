@@ -277,6 +277,12 @@ public static partial class World
 		inPortal.mySource = Add<AudioSource>(portal);
 		inPortal.mySource.clip = Clip("portal");
 
+		// a network coin beside the start (it hides while a mission runs)
+		GameObject coin = Root("network_coin_0", new Vector3(6f, 0f, 16f));
+		Add<MeshFilter>(coin).sharedMesh = Mesh(PrimitiveType.Cylinder);
+		Add<MeshRenderer>(coin).sharedMaterial = Material("network_coin");
+		Add<CNetworkCoin>(coin);
+
 		GameObject sign = Root("help_sign", new Vector3(-6f, 3f, 14f));
 		Add<MeshFilter>(sign).sharedMesh = Mesh(PrimitiveType.Quad);
 		Add<MeshRenderer>(sign).sharedMaterial = Material("help_sign");

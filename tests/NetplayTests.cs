@@ -350,8 +350,8 @@ public class NetplayTests : WorldTest
 		Assert.Equal(expected, w);
 	}
 
-	// A network coin by the player's car once it is in the level (free play, or a mission from the level grid).
-	static Renderer CoinByTheCar(bool mission)
+	// Whether the city's network coin shows once the player's car is in the level (free play, or a mission from the level grid).
+	static bool CityCoinShows(bool mission)
 	{
 		if (mission)
 		{
@@ -364,20 +364,17 @@ public class NetplayTests : WorldTest
 			World.Click("btn_play");
 		}
 		Assert.True(World.RunUntil(() => World.PlayerCar != null && GameManager.playerInGame, 900));
-		GameObject coin = GameObject.CreatePrimitive(PrimitiveType.Cube);
-		coin.transform.position = World.PlayerCar.transform.position + new Vector3(3f, 0f, 3f);
-		coin.AddComponent<CNetworkCoin>();
 		World.Run(60);
-		return coin.GetComponent<Renderer>();
+		return World.Named("network_coin_0").Any(c => c.GetComponent<Renderer>().enabled);
 	}
 
 	[Fact]
 	public void NetworkCoinsShowInFreePlayButHideDuringAMission()
 	{
-		Assert.True(CoinByTheCar(false).enabled);
-		Renderer inMission = CoinByTheCar(true);
+		Assert.True(CityCoinShows(false));
+		bool inMission = CityCoinShows(true);
 		Assert.NotNull(MissionManager.currentMission);
-		Assert.False(inMission.enabled);
+		Assert.False(inMission);
 	}
 
 	[Fact]
