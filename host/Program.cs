@@ -25,6 +25,12 @@ static class Program
 		"  show <name>               active objects whose name starts so: place, renderer, camera, line, sprite\n" +
 		"  gui                       what OnGUI drew this frame\n" +
 		"  prefs <key>               a PlayerPrefs value\n" +
+		"  room <name> <mode> <max> [players]   the server lists a room of another player (mode: free, gather, scavenger, race)\n" +
+		"  player <name>             a remote player joins your room (or is in it): their dispatcher and car (the pickup) are made\n" +
+		"  move <name> <x> <y> <z> [heading]   a remote player's client sends their car's place\n" +
+		"  score <name> <n>          a remote player's client sends their score in the round\n" +
+		"  leave <name>              a remote player leaves your room\n" +
+		"  fail connect|join|drop    the next connect fails, the next join finds the room full, or the connection drops now\n" +
 		"  # ...                     a comment\n" +
 		"end of input ends the run (PlayerPrefs saved)";
 
@@ -139,6 +145,26 @@ static class Program
 				break;
 			case "prefs":
 				Console.WriteLine("  " + rest + " = " + Pref(rest));
+				break;
+			case "room":
+				if (words.Length < 4 || !World.AddRoom(words[1], words[2], int.Parse(words[3], CultureInfo.InvariantCulture), words.Skip(4).ToArray()))
+					Console.WriteLine("host: room <name> free|gather|scavenger|race <max> [players]");
+				break;
+			case "player":
+				World.AddPlayer(rest);
+				break;
+			case "move":
+				if (!World.MoveRemoteCar(words[1], new Vector3(Number(words[2]), Number(words[3]), Number(words[4])), words.Length > 5 ? Number(words[5]) : 0f))
+					Console.WriteLine("host: no remote player named " + words[1] + " with a car");
+				break;
+			case "score":
+				if (!World.SendRemoteScore(words[1], int.Parse(words[2], CultureInfo.InvariantCulture))) Console.WriteLine("host: no remote player named " + words[1] + " with a dispatcher");
+				break;
+			case "leave":
+				if (!World.RemovePlayer(rest)) Console.WriteLine("host: no remote player named " + rest);
+				break;
+			case "fail":
+				if (!World.Fail(rest)) Console.WriteLine("host: fail connect|join|drop");
 				break;
 			case "help":
 				Console.WriteLine(Help);

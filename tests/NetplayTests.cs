@@ -148,6 +148,20 @@ public class NetplayTests : WorldTest
 	}
 
 	[Fact]
+	public void APlayerWhoLeavesIsAnnouncedAndTheirCarAndNameTagGo()
+	{
+		NewRoom("btn_newroom");
+		World.AddPlayer("Ann");
+		World.Run(2);
+		Assert.Single(World.Named("car_OL"));
+		Assert.True(World.RemovePlayer("Ann"));
+		World.Run(2);
+		Assert.Contains(ChatLines(), l => l.Contains("Ann") && l.Contains(" left!"));
+		Assert.Empty(World.Named("car_OL"));
+		Assert.DoesNotContain(World.VisibleLabels(), l => l.GetComponent<NetplayLabel>() != null);
+	}
+
+	[Fact]
 	public void AFailedConnectOrJoinIsShownInTheLobby()
 	{
 		NewWorldWithFirstCar();
