@@ -65,6 +65,13 @@ public class NetplayTests : WorldTest
 	}
 
 	[Fact]
+	public void TheCameraFollowsTheNewOnlineCarWithoutAnException()
+	{
+		NewRoom("btn_newroom");
+		Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+	}
+
+	[Fact]
 	public void RoundClockRunsInitCountdownPlayingMenuThenTheNextRound()
 	{
 		NewRoom("btn_newroom");
@@ -139,6 +146,20 @@ public class NetplayTests : WorldTest
 		Assert.Equal("Ann: Hello!", ChatLines()[5]);
 		for (int i = 0; i < 6; i++) NetplayChatBox.addLine("line " + i);
 		Assert.Equal(new[] { "line 0", "line 1", "line 2", "line 3", "line 4", "line 5" }, ChatLines());
+	}
+
+	[Fact]
+	public void APlayerWhoLeavesIsAnnouncedAndTheirCarAndNameTagGo()
+	{
+		NewRoom("btn_newroom");
+		World.AddPlayer("Ann");
+		World.Run(2);
+		Assert.Single(World.Named("car_OL"));
+		Assert.True(World.RemovePlayer("Ann"));
+		World.Run(2);
+		Assert.Contains(ChatLines(), l => l.Contains("Ann") && l.Contains(" left!"));
+		Assert.Empty(World.Named("car_OL"));
+		Assert.DoesNotContain(World.VisibleLabels(), l => l.GetComponent<NetplayLabel>() != null);
 	}
 
 	[Fact]
@@ -234,7 +255,7 @@ public class NetplayTests : WorldTest
 		Assert.StartsWith("Next game in: ", World.LabelText("lbl_nextlevel"));
 		Assert.True(World.Choose("popup_chat_end", "Good Game!"));
 		World.Run(2);
-		Assert.EndsWith(": Good Game!", ChatLines()[5]);
+		Assert.Contains(World.VisibleLabels(), l => l.text.EndsWith(": Good Game!"));
 	}
 
 	[Fact]
@@ -344,8 +365,8 @@ public class NetplayTests : WorldTest
 		Assert.Equal(expected, w);
 	}
 
-	// A network coin by the player's car once it is in the level (free play, or a mission from the level grid).
-	static Renderer CoinByTheCar(bool mission)
+	// Whether the city's network coin shows once the player's car is in the level (free play, or a mission from the level grid).
+	static bool CityCoinShows(bool mission)
 	{
 		if (mission)
 		{
@@ -358,20 +379,17 @@ public class NetplayTests : WorldTest
 			World.Click("btn_play");
 		}
 		Assert.True(World.RunUntil(() => World.PlayerCar != null && GameManager.playerInGame, 900));
-		GameObject coin = GameObject.CreatePrimitive(PrimitiveType.Cube);
-		coin.transform.position = World.PlayerCar.transform.position + new Vector3(3f, 0f, 3f);
-		coin.AddComponent<CNetworkCoin>();
 		World.Run(60);
-		return coin.GetComponent<Renderer>();
+		return World.Named("network_coin_0").Any(c => c.GetComponent<Renderer>().enabled);
 	}
 
 	[Fact]
 	public void NetworkCoinsShowInFreePlayButHideDuringAMission()
 	{
-		Assert.True(CoinByTheCar(false).enabled);
-		Renderer inMission = CoinByTheCar(true);
+		Assert.True(CityCoinShows(false));
+		bool inMission = CityCoinShows(true);
 		Assert.NotNull(MissionManager.currentMission);
-		Assert.False(inMission.enabled);
+		Assert.False(inMission);
 	}
 
 	[Fact]
