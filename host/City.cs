@@ -183,10 +183,10 @@ public static partial class World
 		rh.introPostarget = Node("intro_cam", t, new Vector3(10f, 6f, -10f));
 		rh.previewPosTarget = Node("preview_cam", t, new Vector3(0f, 10f, -20f));
 		rh.levelBits = Node("level_bits", t, Vector3.zero, false);
-		rh.startPositions = new GameObject[3];
-		for (int i = 0; i < rh.startPositions.Length; i++) rh.startPositions[i] = Node("start_position_" + i, t, new Vector3((i - 1) * 4f, 0f, 20f - (i % 2) * 6f));
+		rh.startPositions = new GameObject[RaceManager.MAX_COMPETITORS];
+		for (int i = 0; i < rh.startPositions.Length; i++) rh.startPositions[i] = Node("start_position_" + i, t, new Vector3((i - 2.5f) * 2.5f, 0f, 20f - (i % 2) * 6f));
 
-		Vector3[] loop = { new Vector3(0f, 0f, 50f), new Vector3(0f, 0f, 110f), new Vector3(80f, 0f, 110f), new Vector3(80f, 0f, 0f), new Vector3(0f, 0f, 0f) };
+		Vector3[] loop = { new Vector3(0f, 0f, 50f), new Vector3(0f, 0f, 110f), new Vector3(80f, 0f, 110f), new Vector3(80f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 50f) };
 		GameObject waypoints = Node("waypoints", t);
 		GameObject triggers = Node("sub_triggers", t, Vector3.zero, false);
 		for (int i = 0; i < loop.Length; i++)
@@ -197,7 +197,7 @@ public static partial class World
 			Waypoint(waypoints.transform, rh, i, loop[i], RaceWaypoint.WaypointLocation.loc_center);
 			Waypoint(waypoints.transform, rh, i, loop[i] + side, RaceWaypoint.WaypointLocation.loc_right);
 			GameObject trig = Node("x_race_" + i, triggers.transform, loop[i]);
-			Box(trig, new Vector3(0f, 2f, 0f), new Vector3(16f, 4f, 16f), true);
+			Box(trig, new Vector3(0f, 2f, 0f), new Vector3(30f, 4f, 30f), true);
 			RaceWaypointTrigger rwt = Add<RaceWaypointTrigger>(trig);
 			rwt.myIndex = i;
 			rwt.myName = "race_city_loop_" + i;

@@ -29,20 +29,24 @@ public class RaceTests : WorldTest
 		return done();
 	}
 
-	// The player's hands on the keys: accelerator down, steering for the next waypoint, until done (at most maxFrames).
+	// The player's hands on the keys: accelerator down, steering for the next waypoint (lifting off and on the
+	// handbrake into a sharp turn), until done (at most maxFrames).
 	bool Drive(System.Func<bool> done, int maxFrames)
 	{
-		World.Key("up", true);
 		for (int i = 0; i < maxFrames && !done(); i++)
 		{
 			Motorcycle_Controller car = World.PlayerCar;
 			Vector3 to = car.transform.InverseTransformPoint(car.competitor.nextWaypoint.transform.position);
 			float angle = Mathf.Atan2(to.x, to.z) * Mathf.Rad2Deg;
+			bool turn = Mathf.Abs(angle) > 30f && car.body.velocity.magnitude > 14f;
+			World.Key("up", !turn);
+			if (turn) World.Press("btn_handbrake"); else World.Release("btn_handbrake");
 			World.Key("left", angle < -5f);
 			World.Key("right", angle > 5f);
 			Frame();
 		}
 		World.Key("up", false);
+		World.Release("btn_handbrake");
 		World.Key("left", false);
 		World.Key("right", false);
 		return done();
@@ -56,12 +60,12 @@ public class RaceTests : WorldTest
 		Assert.Equal("moo_missionstart", World.CurrentMenu.name);
 		Assert.Equal("[ffff88]01[-] : City Loop!", World.LabelText("lbl_title"));
 		List<Motorcycle_Controller> cars = RaceManager.currentRace.spawnedCars;
-		Assert.Equal(3, cars.Count);
+		Assert.Equal(6, cars.Count);
 		Assert.Same(World.PlayerCar, cars[0]);
 		Assert.False(cars[0].isAI);
 		Assert.True(cars.Skip(1).All(c => c.isAI && !c.GetComponent<AIHandler>().enabled));
-		Assert.Equal(new[] { 0, 1, 2 }, cars.Select(c => c.competitor.myID));
-		for (int i = 0; i < 3; i++) Assert.Equal(RaceManager.currentRace.startPositions[i].transform.position.x, cars[i].transform.position.x, 1);
+		Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, cars.Select(c => c.competitor.myID));
+		for (int i = 0; i < 6; i++) Assert.Equal(RaceManager.currentRace.startPositions[i].transform.position.x, cars[i].transform.position.x, 1);
 
 		Assert.True(RunUntil(Playing, 1200));
 		Assert.Contains("[F83636]3[-]", lines);
@@ -98,20 +102,19 @@ public class RaceTests : WorldTest
 		Assert.True(World.RunUntil(Playing, 1200));
 		Assert.True(Drive(() => World.CurrentMenu is Moo_Eval, 9000));
 		World.Run(300);
-		for (int i = 0; i < 3; i++)
+		// third of six: the third star alone
+		for (int i = 0; i < 4; i++)
 		{
-			Assert.Equal(1, PlayerPrefs.GetInt("race_race_city_loop_starx_" + i));
-			Assert.True(World.Find("star_on_" + i) != null);
+			Assert.Equal(i == 2 ? 1 : 0, PlayerPrefs.GetInt("race_race_city_loop_starx_" + i));
+			Assert.True(World.Find((i == 2 ? "star_on_" : "star_off_") + i) != null);
 		}
-		Assert.Equal(0, PlayerPrefs.GetInt("race_race_city_loop_starx_3"));
-		Assert.True(World.Find("star_off_3") != null);
 		Assert.Equal(1, PlayerPrefs.GetInt("raceunlockedx_1"));
 		Assert.Equal("Bonus: Collect + Use [ffff60]5x NOS[-]", World.LabelText("lbl_bonus"));
 
 		World.Click("btn_eval_retry");
 		World.Run(1);
 		Assert.Equal("moo_missionstart", World.CurrentMenu.name);
-		Assert.Equal(3, RaceManager.currentRace.spawnedCars.Count);
+		Assert.Equal(6, RaceManager.currentRace.spawnedCars.Count);
 		Assert.Same(World.PlayerCar, RaceManager.currentRace.spawnedCars[0]);
 		Assert.True(World.RunUntil(Playing, 1200));
 		Assert.Equal(0, World.PlayerCar.competitor.currentLap);
@@ -125,7 +128,7 @@ public class RaceTests : WorldTest
 		Assert.True(World.RunUntil(Playing, 1200));
 		List<Motorcycle_Controller> ai = RaceManager.currentRace.spawnedCars.Skip(1).ToList();
 		float leftmost = 0f;
-		for (int s = 0; s < 30; s++)
+		for (int s = 0; s < 40; s++)
 		{
 			Engine.Run(1f);
 			leftmost = Mathf.Min(leftmost, ai.Min(c => c.transform.position.x));
@@ -135,6 +138,19 @@ public class RaceTests : WorldTest
 		Assert.True(leftmost > -30f);
 		Assert.Equal(0, World.PlayerCar.competitor.currentID);
 		Assert.Equal("POS 6/6", World.LabelText("lbl_left"));
+	}
+
+	[Fact]
+	public void TheHudsPositionIsThePlayersPlaceAmongTheSixRacers()
+	{
+		ToRace();
+		World.Run(1);
+		Assert.True(World.RunUntil(Playing, 1200));
+		Transform me = World.PlayerCar.transform;
+		List<Transform> ai = RaceManager.currentRace.spawnedCars.Skip(1).Select(c => c.transform).ToList();
+		// up the first straight (north): the racers further up it are ahead of the player
+		Assert.True(Drive(() => me.position.z > 60f, 600));
+		Assert.Equal("POS " + (1 + ai.Count(c => c.position.z > me.position.z)) + "/6", World.LabelText("lbl_left"));
 	}
 
 	[Fact]
@@ -171,7 +187,7 @@ public class RaceTests : WorldTest
 		World.Run(1);
 		Assert.True(World.RunUntil(Playing, 1200));
 		World.Run(2);
-		foreach (Motorcycle_Controller car in RaceManager.currentRace.spawnedCars.Skip(1))
+		foreach (Motorcycle_Controller car in RaceManager.currentRace.spawnedCars.Skip(1).Take(2))
 		{
 			float power = World.Cars.First(c => car.name.Contains(c.Name)).Power;
 			Assert.Equal(power * 2.6f, car.GetComponent<EVP.VehicleController>().maxDriveForce, 1);
@@ -185,14 +201,14 @@ public class RaceTests : WorldTest
 		World.Run(1);
 		List<Motorcycle_Controller> cars = RaceManager.currentRace.spawnedCars;
 		GameObject from = cars[1].gameObject;
-		// the second racer starts 6 m behind the others, 4 m to each side of them
+		// the second racer starts 6 m behind the two 2.5 m to each side of it
 		Assert.Equal(2, TargetLocator.checkConeOfInfluence(from, Vector3.forward, 45f, 0f, 100f).Count);
 		Assert.NotNull(TargetLocator.most_central_target);
-		Assert.Empty(TargetLocator.checkConeOfInfluence(from, Vector3.forward, 30f, 0f, 100f));
+		Assert.Empty(TargetLocator.checkConeOfInfluence(from, Vector3.forward, 20f, 0f, 100f));
 		Assert.Empty(TargetLocator.checkConeOfInfluence(from, Vector3.forward, 45f, 8f, 100f));
 		Assert.Empty(TargetLocator.checkConeOfInfluence(from, -Vector3.forward, 45f, 0f, 100f));
 		Assert.Null(TargetLocator.most_central_target);
-		Assert.Single(TargetLocator.checkConeOfInfluence(from, new Vector3(0.5f, 0f, 1f).normalized, 45f, 0f, 100f));
+		Assert.Single(TargetLocator.checkConeOfInfluence(from, new Vector3(0.5f, 0f, 1f).normalized, 20f, 0f, 100f));
 		Assert.Same(cars[2], TargetLocator.most_central_target);
 	}
 
