@@ -108,6 +108,7 @@ public class RaceTests : WorldTest
 			Assert.Equal(i == 2 ? 1 : 0, PlayerPrefs.GetInt("race_race_city_loop_starx_" + i));
 			Assert.True(World.Find((i == 2 ? "star_on_" : "star_off_") + i) != null);
 		}
+		Assert.Equal(new[] { "img_position_2" }, World.Named("img_position_").Select(g => g.name));
 		Assert.Equal(1, PlayerPrefs.GetInt("raceunlockedx_1"));
 		Assert.Equal("Bonus: Collect + Use [ffff60]5x NOS[-]", World.LabelText("lbl_bonus"));
 

@@ -41,7 +41,7 @@ public class Moo_Eval : MooMenu {
 
 	public override void safePoppingUp(){
 
-		if (RaceManager.currentRace != null && !gotInitialPosition) {
+		if (RaceManager.lastRace != null && !gotInitialPosition) {
 			FrameTicker.fullUpdateFrames = 25;
 			int pos = RaceManager.getPositionForCompetitor (0);
 			for (int i = 0; i < 6; i++) {
