@@ -15,7 +15,8 @@ public static partial class World
 		BuildGarage();
 		BuildPickups();
 		BuildMission();
-		BuildRace();
+		BuildRace(0, "race_city_loop", "City Loop", Vector3.zero);
+		BuildRace(1, "race_south_loop", "South Loop", new Vector3(0f, 0f, -300f));
 		BuildTraffic();
 		BuildWater();
 		BuildBarrier();
@@ -168,16 +169,17 @@ public static partial class World
 		sp.SMRenderer.sharedMesh = Mesh(PrimitiveType.Capsule);
 	}
 
-	// A race round a loop: the start positions, the waypoints that the racers steer for, and the "x_race_" triggers
-	// that count the laps (under sub_triggers, which the race turns on).
-	static void BuildRace()
+	// A race round a loop (the city's, or the same loop south of the city for the next race): the start positions,
+	// the waypoints that the racers steer for, and the "x_race_" triggers that count the laps (under sub_triggers,
+	// which the race turns on).
+	static void BuildRace(int number, string name, string title, Vector3 at)
 	{
-		GameObject race = Root("race_0", new Vector3(0f, 0f, 0f));
+		GameObject race = Root("race_" + number, at);
 		Transform t = race.transform;
 		RaceHandler rh = Add<RaceHandler>(race);
-		rh.raceNumber = 0;
-		rh.myName = "race_city_loop";
-		rh.raceTitle = "City Loop";
+		rh.raceNumber = number;
+		rh.myName = name;
+		rh.raceTitle = title;
 		rh.raceDescription = "Three laps round the block. Top three gets the stars!";
 		rh.myBonusType = RaceHandler.BONUSTYPE.NOSBOOSTx5;
 		rh.introPostarget = Node("intro_cam", t, new Vector3(10f, 6f, -10f));
@@ -200,7 +202,7 @@ public static partial class World
 			Box(trig, new Vector3(0f, 2f, 0f), new Vector3(30f, 4f, 30f), true);
 			RaceWaypointTrigger rwt = Add<RaceWaypointTrigger>(trig);
 			rwt.myIndex = i;
-			rwt.myName = "race_city_loop_" + i;
+			rwt.myName = name + "_" + i;
 		}
 	}
 

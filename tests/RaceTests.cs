@@ -77,6 +77,25 @@ public class RaceTests : WorldTest
 	}
 
 	[Fact]
+	public void TheSecondRaceIsRefusedWhileLockedAndPlaysOnceTheFirstHasUnlockedIt()
+	{
+		NewWorldToLevelGrid();
+		World.Click("btn_races");
+		World.Click("vs1");
+		World.Run(1);
+		Assert.Equal("moo_select", World.CurrentMenu.name);
+		Assert.Null(RaceManager.currentRace);
+		// as a top-three finish of the first race leaves it
+		PlayerPrefs.SetInt("raceunlockedx_1", 1);
+		World.Click("vs1");
+		World.Run(1);
+		Assert.Equal("[ffff88]02[-] : South Loop!", World.LabelText("lbl_title"));
+		Assert.Equal(-280f, World.PlayerCar.transform.position.z, 1);
+		Assert.True(World.RunUntil(Playing, 1200));
+		Assert.True(Drive(() => World.PlayerCar.competitor.currentID == 2, 1200));
+	}
+
+	[Fact]
 	public void TheWaypointTriggersCountTheLapsAndTheHudShowsLapPositionAndTheLastLap()
 	{
 		ToRace();
