@@ -188,6 +188,17 @@ public static partial class World
 		rh.startPositions = new GameObject[RaceManager.MAX_COMPETITORS];
 		for (int i = 0; i < rh.startPositions.Length; i++) rh.startPositions[i] = Node("start_position_" + i, t, new Vector3((i - 2.5f) * 2.5f, 0f, 20f - (i % 2) * 6f));
 
+		// pick-ups across the first straight and along the far side, on while the race is (under its level bits)
+		foreach (Vector3 place in new[] { new Vector3(-4f, 0f, 80f), new Vector3(0f, 0f, 80f), new Vector3(4f, 0f, 80f), new Vector3(40f, 0f, 110f) })
+		{
+			GameObject p = Node("race_pickup", rh.levelBits, place);
+			Shape("crate", p.transform, PrimitiveType.Cube, new Vector3(0f, 1f, 0f), Vector3.one * 1.5f);
+			Box(p, new Vector3(0f, 1f, 0f), new Vector3(2f, 2f, 2f), true);
+			RacePickup rp = Add<RacePickup>(p);
+			rp.m_isCollectable = true;
+			rp.m_alwaysEnabled = true;
+		}
+
 		Vector3[] loop = { new Vector3(0f, 0f, 50f), new Vector3(0f, 0f, 110f), new Vector3(80f, 0f, 110f), new Vector3(80f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 50f) };
 		GameObject waypoints = Node("waypoints", t);
 		GameObject triggers = Node("sub_triggers", t, Vector3.zero, false);

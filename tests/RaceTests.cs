@@ -233,7 +233,7 @@ public class RaceTests : WorldTest
 	}
 
 	[Fact]
-	public void AWeaponGivenToARacerIsHeldShownAndTheAIFiresItARandomOneSettles()
+	public void AWeaponGivenToARacerIsHeldShownAndTheAIFiresIt()
 	{
 		ToRace();
 		World.Run(1);
@@ -258,13 +258,28 @@ public class RaceTests : WorldTest
 		Vector3 fired = missile.transform.position;
 		World.Run(30);
 		Assert.True((missile.transform.position - fired).magnitude > 10f);
+	}
 
-		// a random weapon flickers through the kinds, then settles on one
-		Competitor other = RaceManager.currentRace.spawnedCars[1].competitor;
-		other.setRandomWeapon();
-		World.Run(30);
-		Assert.Equal(Competitor.WeaponType.weapon_none, other.currentWeapon);
-		Assert.True(World.RunUntil(() => other.currentWeapon != Competitor.WeaponType.weapon_none, 120));
+	[Fact]
+	public void RacersTakeWeaponsFromThePickUpsTheAIFiresItsAndThePlayersTapDeploysTheirs()
+	{
+		ToRace();
+		World.Run(1);
+		Assert.True(World.RunUntil(Playing, 1200));
+		Competitor me = World.PlayerCar.competitor;
+		List<Competitor> ai = RaceManager.currentRace.spawnedCars.Skip(1).Select(c => c.competitor).ToList();
+		Competitor armed = null;
+		// through the pick-ups across the first straight (a random weapon each, settling after a flicker), a racer
+		// ahead of the player taking one too
+		Assert.True(Drive(() => (armed = armed ?? ai.FirstOrDefault(c => c.currentWeapon != Competitor.WeaponType.weapon_none)) != null && me.currentWeapon != Competitor.WeaponType.weapon_none, 900));
+		Assert.Equal(Competitor.WeaponType.weapon_none, armed.currentWeapon);
+		Assert.Contains("Tap or shake to deploy weapon!", lines);
+		World.Tap(0.5f, 0.5f);
+		Assert.Equal(Competitor.WeaponType.weapon_none, me.currentWeapon);
+		Stopper slick = Object.FindObjectsOfType<Stopper>().Single(x => x._launchedBy == World.PlayerCar && x.gameObject.activeSelf);
+		Assert.True(World.RunUntil(() => !slick.gameObject.activeSelf, 1800));
+		Assert.NotSame(World.PlayerCar, slick._currentTarget);
+		Assert.True(slick._currentTarget.competitor.weaponSkidTime > Time.time);
 	}
 
 	[Fact]

@@ -775,6 +775,8 @@ Competitor : MonoBehaviour {
 		if (isPlayerVehicle)
 		{
 			updateTutorial();
+			// a tap or a shake deploys the weapon held
+			if (_currentWeapon != WeaponType.weapon_none && (Input.GetMouseButtonDown(0) || Input.acceleration.sqrMagnitude > 4f)) launchCurrentWeapon();
 		}
 	}
 
