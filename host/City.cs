@@ -15,7 +15,8 @@ public static partial class World
 		BuildGarage();
 		BuildPickups();
 		BuildMission();
-		BuildRace();
+		BuildRace(0, "race_city_loop", "City Loop", Vector3.zero);
+		BuildRace(1, "race_south_loop", "South Loop", new Vector3(0f, 0f, -300f));
 		BuildTraffic();
 		BuildWater();
 		BuildBarrier();
@@ -195,25 +196,37 @@ public static partial class World
 		return mh;
 	}
 
-	// A race round a loop: the start positions, the waypoints that the racers steer for, and the "x_race_" triggers
-	// that count the laps (under sub_triggers, which the race turns on).
-	static void BuildRace()
+	// A race round a loop (the city's, or the same loop south of the city for the next race): the start positions,
+	// the waypoints that the racers steer for, and the "x_race_" triggers that count the laps (under sub_triggers,
+	// which the race turns on).
+	static void BuildRace(int number, string name, string title, Vector3 at)
 	{
-		GameObject race = Root("race_0", new Vector3(0f, 0f, 0f));
+		GameObject race = Root("race_" + number, at);
 		Transform t = race.transform;
 		RaceHandler rh = Add<RaceHandler>(race);
-		rh.raceNumber = 0;
-		rh.myName = "race_city_loop";
-		rh.raceTitle = "City Loop";
+		rh.raceNumber = number;
+		rh.myName = name;
+		rh.raceTitle = title;
 		rh.raceDescription = "Three laps round the block. Top three gets the stars!";
 		rh.myBonusType = RaceHandler.BONUSTYPE.NOSBOOSTx5;
 		rh.introPostarget = Node("intro_cam", t, new Vector3(10f, 6f, -10f));
 		rh.previewPosTarget = Node("preview_cam", t, new Vector3(0f, 10f, -20f));
 		rh.levelBits = Node("level_bits", t, Vector3.zero, false);
-		rh.startPositions = new GameObject[3];
-		for (int i = 0; i < rh.startPositions.Length; i++) rh.startPositions[i] = Node("start_position_" + i, t, new Vector3((i - 1) * 4f, 0f, 20f - (i % 2) * 6f));
+		rh.startPositions = new GameObject[RaceManager.MAX_COMPETITORS];
+		for (int i = 0; i < rh.startPositions.Length; i++) rh.startPositions[i] = Node("start_position_" + i, t, new Vector3((i - 2.5f) * 2.5f, 0f, 20f - (i % 2) * 6f));
 
-		Vector3[] loop = { new Vector3(0f, 0f, 50f), new Vector3(0f, 0f, 110f), new Vector3(80f, 0f, 110f), new Vector3(80f, 0f, 0f), new Vector3(0f, 0f, 0f) };
+		// pick-ups across the first straight and along the far side, on while the race is (under its level bits)
+		foreach (Vector3 place in new[] { new Vector3(-4f, 0f, 80f), new Vector3(0f, 0f, 80f), new Vector3(4f, 0f, 80f), new Vector3(40f, 0f, 110f) })
+		{
+			GameObject p = Node("race_pickup", rh.levelBits, place);
+			Shape("crate", p.transform, PrimitiveType.Cube, new Vector3(0f, 1f, 0f), Vector3.one * 1.5f);
+			Box(p, new Vector3(0f, 1f, 0f), new Vector3(2f, 2f, 2f), true);
+			RacePickup rp = Add<RacePickup>(p);
+			rp.m_isCollectable = true;
+			rp.m_alwaysEnabled = true;
+		}
+
+		Vector3[] loop = { new Vector3(0f, 0f, 50f), new Vector3(0f, 0f, 110f), new Vector3(80f, 0f, 110f), new Vector3(80f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 50f) };
 		GameObject waypoints = Node("waypoints", t);
 		GameObject triggers = Node("sub_triggers", t, Vector3.zero, false);
 		for (int i = 0; i < loop.Length; i++)
@@ -224,10 +237,10 @@ public static partial class World
 			Waypoint(waypoints.transform, rh, i, loop[i], RaceWaypoint.WaypointLocation.loc_center);
 			Waypoint(waypoints.transform, rh, i, loop[i] + side, RaceWaypoint.WaypointLocation.loc_right);
 			GameObject trig = Node("x_race_" + i, triggers.transform, loop[i]);
-			Box(trig, new Vector3(0f, 2f, 0f), new Vector3(16f, 4f, 16f), true);
+			Box(trig, new Vector3(0f, 2f, 0f), new Vector3(30f, 4f, 30f), true);
 			RaceWaypointTrigger rwt = Add<RaceWaypointTrigger>(trig);
 			rwt.myIndex = i;
-			rwt.myName = "race_city_loop_" + i;
+			rwt.myName = name + "_" + i;
 		}
 	}
 
