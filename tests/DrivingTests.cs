@@ -430,7 +430,12 @@ public class DrivingTests : WorldTest
 	[Fact]
 	public void CameraChasesTheCarSwitchesViewFromTheHudAndWidensWithTheBoost()
 	{
-		Motorcycle_Controller car = Cruising();
+		// on the ground beside the road: the random start may put the car astride the road's kerb, two wheels up, and a
+		// car that isn't all grounded keeps the boost's wide view
+		Motorcycle_Controller car = FreePlay();
+		car.transform.position = new Vector3(6f, 0f, car.transform.position.z);
+		World.Press("btn_forward");
+		World.Run(240);
 		Camera cam = Camera.main;
 		Vector3 behind = car.transform.InverseTransformPoint(cam.transform.position);
 		Assert.True(behind.z < -3f && behind.z > -20f);

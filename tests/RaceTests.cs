@@ -10,6 +10,14 @@ public class RaceTests : WorldTest
 		return RaceManager.currentRace != null && RaceManager.currentRace.myState == RaceHandler.RaceState.PLAYING && !Moo_MissionStart.doingIntro;
 	}
 
+	// From a new world into the first race, until its countdown is over.
+	static void ToPlayingRace()
+	{
+		ToRace();
+		World.Run(1);
+		Assert.True(World.RunUntil(Playing, 1200));
+	}
+
 	// The instructor's lines that showed while the frames ran.
 	readonly HashSet<string> lines = new HashSet<string>();
 
@@ -98,9 +106,7 @@ public class RaceTests : WorldTest
 	[Fact]
 	public void TheWaypointTriggersCountTheLapsAndTheHudShowsLapPositionAndTheLastLap()
 	{
-		ToRace();
-		World.Run(1);
-		Assert.True(World.RunUntil(Playing, 1200));
+		ToPlayingRace();
 		Competitor me = World.PlayerCar.competitor;
 		Assert.True(Drive(() => me.currentLap == 1, 3600));
 		World.Run(2);
@@ -116,9 +122,7 @@ public class RaceTests : WorldTest
 	[Fact]
 	public void FinishingTheThirdLapKeepsTheStarsUnlocksTheNextRaceAndRetryStartsItAgain()
 	{
-		ToRace();
-		World.Run(1);
-		Assert.True(World.RunUntil(Playing, 1200));
+		ToPlayingRace();
 		Assert.True(Drive(() => World.CurrentMenu is Moo_Eval, 9000));
 		World.Run(300);
 		// third of six: the third star alone
@@ -143,9 +147,7 @@ public class RaceTests : WorldTest
 	[Fact]
 	public void TheAICompetitorsDriveTheRaceLoopOnTheirOwnWhileThePlayerWaits()
 	{
-		ToRace();
-		World.Run(1);
-		Assert.True(World.RunUntil(Playing, 1200));
+		ToPlayingRace();
 		List<Motorcycle_Controller> ai = RaceManager.currentRace.spawnedCars.Skip(1).ToList();
 		float leftmost = 0f;
 		for (int s = 0; s < 40; s++)
@@ -163,9 +165,7 @@ public class RaceTests : WorldTest
 	[Fact]
 	public void TheHudsPositionIsThePlayersPlaceAmongTheSixRacers()
 	{
-		ToRace();
-		World.Run(1);
-		Assert.True(World.RunUntil(Playing, 1200));
+		ToPlayingRace();
 		Transform me = World.PlayerCar.transform;
 		List<Transform> ai = RaceManager.currentRace.spawnedCars.Skip(1).Select(c => c.transform).ToList();
 		// up the first straight (north): the racers further up it are ahead of the player
@@ -176,9 +176,7 @@ public class RaceTests : WorldTest
 	[Fact]
 	public void CancellingARaceFromTheHudShowsTheEvaluationWithoutStarsOrUnlock()
 	{
-		ToRace();
-		World.Run(1);
-		Assert.True(World.RunUntil(Playing, 1200));
+		ToPlayingRace();
 		Drive(() => false, 600);
 		World.Press("btn_exit");
 		World.Run(60);
@@ -203,9 +201,7 @@ public class RaceTests : WorldTest
 	[Fact]
 	public void TheFirstRacesLeadingAIRacersGetTheirEarlyRubberBandBoost()
 	{
-		ToRace();
-		World.Run(1);
-		Assert.True(World.RunUntil(Playing, 1200));
+		ToPlayingRace();
 		World.Run(2);
 		foreach (Motorcycle_Controller car in RaceManager.currentRace.spawnedCars.Skip(1).Take(2))
 		{
@@ -235,9 +231,7 @@ public class RaceTests : WorldTest
 	[Fact]
 	public void AWeaponGivenToARacerIsHeldShownAndTheAIFiresIt()
 	{
-		ToRace();
-		World.Run(1);
-		Assert.True(World.RunUntil(Playing, 1200));
+		ToPlayingRace();
 		Competitor me = World.PlayerCar.competitor;
 		me.setWeapon(Competitor.WeaponType.weapon_oilslick);
 		Assert.True(RunUntil(() => lines.Contains("Tap or shake to deploy weapon!"), 10));
@@ -263,9 +257,7 @@ public class RaceTests : WorldTest
 	[Fact]
 	public void RacersTakeWeaponsFromThePickUpsTheAIFiresItsAndThePlayersTapDeploysTheirs()
 	{
-		ToRace();
-		World.Run(1);
-		Assert.True(World.RunUntil(Playing, 1200));
+		ToPlayingRace();
 		Competitor me = World.PlayerCar.competitor;
 		List<Competitor> ai = RaceManager.currentRace.spawnedCars.Skip(1).Select(c => c.competitor).ToList();
 		Competitor armed = null;
@@ -285,9 +277,7 @@ public class RaceTests : WorldTest
 	[Fact]
 	public void ACannonFiredAtTheRacerAheadHitsItAndSpinsItOut()
 	{
-		ToRace();
-		World.Run(1);
-		Assert.True(World.RunUntil(Playing, 1200));
+		ToPlayingRace();
 		World.Run(90);
 		Competitor me = World.PlayerCar.competitor;
 		me.setWeapon(Competitor.WeaponType.weapon_cannon);
@@ -311,9 +301,7 @@ public class RaceTests : WorldTest
 	[Fact]
 	public void AnOilSlickSkidsTheCarThatMeetsIt()
 	{
-		ToRace();
-		World.Run(1);
-		Assert.True(World.RunUntil(Playing, 1200));
+		ToPlayingRace();
 		Competitor me = World.PlayerCar.competitor;
 		me.setWeapon(Competitor.WeaponType.weapon_oilslick);
 		World.Run(30);
