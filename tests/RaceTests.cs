@@ -124,7 +124,10 @@ public class RaceTests : WorldTest
 	{
 		ToPlayingRace();
 		Assert.True(Drive(() => World.CurrentMenu is Moo_Eval, 9000));
+		List<string> log = Log();
 		World.Run(300);
+		// the racers still holding a weapon find no race to aim in
+		Assert.DoesNotContain(log, m => m.Contains("Exception"));
 		// third of six: the third star alone
 		for (int i = 0; i < 4; i++)
 		{

@@ -17,6 +17,8 @@ public class TargetLocator : MonoBehaviour
 	{
 		most_central_target = null;
 		_currentTargets.Clear();
+		// the race just ended: no racers left to aim at (an AI racer may still hold a weapon)
+		if( RaceManager.currentRace == null ) return _currentTargets;
 
 		Vector3 posA = inObject.transform.position;
 		float maxDot = 0.0f;
