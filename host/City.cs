@@ -98,11 +98,11 @@ public static partial class World
 		GameObject set = Node("garage_set", garage);
 		Shape("turntable", set.transform, PrimitiveType.Cylinder, new Vector3(0f, -0.05f, 0f), new Vector3(8f, 0.05f, 8f));
 		Node("named_turntable_spawnpoint", set, new Vector3(0f, 0.05f, 0f));
-		// the garage set stays up in play (Screen_Manager.ShowHud turns it off; KeepObjectAwake back on)
-		Add<KeepObjectAwake>(garage).targetObject = set;
 		GameObject cam = Node("GarageCamera", garage, new Vector3(0f, 2f, -6f));
 		Add<Camera>(cam).enabled = false;
 		Add<GarageCamera>(cam);
+		// the garage camera's object is kept up (KeepObjectAwake turns it back on); the set beside it goes in play
+		Add<KeepObjectAwake>(garage).targetObject = cam;
 	}
 
 	// Packages to collect: a row across the road in front of the start (a car that drives straight on meets one),

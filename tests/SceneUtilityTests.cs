@@ -53,11 +53,14 @@ public class SceneUtilityTests : WorldTest
 	}
 
 	[Fact]
-	public void TheGarageSetIsKeptUpInPlay()
+	public void TheGarageCameraIsKeptUpInPlay()
 	{
 		NewWorldToFreePlay();
-		Assert.True(GameManager.playerInGame);
-		Assert.NotNull(GameObject.Find("garage_set"));
+		Assert.Null(GameObject.Find("garage_set"));
+		GameObject cam = GameObject.Find("GarageCamera");
+		cam.SetActive(false);
+		World.Run(2);
+		Assert.True(cam.activeSelf);
 	}
 
 	[Fact]
