@@ -12,6 +12,7 @@ static class Program
 		"  run <frames>              run frames (60 a second)\n" +
 		"  click <name or path>      tap a widget (a MooButton, a setting)\n" +
 		"  press <name> / release <name>   hold or lift a finger on a widget (HUD buttons)\n" +
+		"  click|press|release <name>#<n>  the n-th active widget of that name, as `labels` lists them\n" +
 		"  key <name> down|up        a key (Unity names: up, down, left, right, space, w, a, s, d)\n" +
 		"  axis <name> <value>       an input axis (Horizontal, Vertical)\n" +
 		"  tilt <x> <y> <z>          the device's tilt (Input.acceleration)\n" +

@@ -104,22 +104,32 @@ public static partial class World
 	}
 
 	// ---- a player's hands ---------------------------------------------------------------------------------------
+	/// <summary>A widget as Find has it, or by "name#n": the n-th active one of that name (1 = the first), in scene order as `labels` lists them.</summary>
+	static GameObject Widget(string name)
+	{
+		int hash = name.LastIndexOf('#'), n;
+		if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out n)) return Find(name);
+		string bare = name.Substring(0, hash);
+		return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
+			.Where(g => g.name == bare && g.activeInHierarchy).Skip(n - 1).FirstOrDefault();
+	}
+
 	/// <summary>A tap on a widget (NGUI's press, release and click); false when no active widget has that name.</summary>
 	public static bool Click(string name)
 	{
-		return UICamera.Click(Find(name));
+		return UICamera.Click(Widget(name));
 	}
 
 	/// <summary>A finger held down on a widget (a HUD button); false when no active widget has that name.</summary>
 	public static bool Press(string name)
 	{
-		return UICamera.Press(Find(name), true);
+		return UICamera.Press(Widget(name), true);
 	}
 
 	/// <summary>The finger lifted from a widget.</summary>
 	public static bool Release(string name)
 	{
-		return UICamera.Press(Find(name), false);
+		return UICamera.Press(Widget(name), false);
 	}
 
 	/// <summary>Picks an item of a popup list, as a player's choice in the opened list.</summary>
