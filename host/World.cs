@@ -111,7 +111,7 @@ public static partial class World
 		if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out n)) return Find(name);
 		string bare = name.Substring(0, hash);
 		return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
-			.Where(g => g.name == bare && g.activeInHierarchy).Skip(n - 1).FirstOrDefault();
+			.Where(g => g.name == bare).Skip(n - 1).FirstOrDefault();
 	}
 
 	/// <summary>A tap on a widget (NGUI's press, release and click); false when no active widget has that name.</summary>
