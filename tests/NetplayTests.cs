@@ -407,6 +407,19 @@ public class NetplayTests : WorldTest
 	}
 
 	[Fact]
+	public void AReconnectAskedInTheLobbyConnectsAgainToTheLobby()
+	{
+		ToLobby("BOBO");
+		Assert.True(World.RunUntil(() => World.Find("sub_login") != null, 600));
+		Moo_Netplay.reconnectToRoom();
+		World.Run(60);
+		// the connect that the menu starts may meet the disconnect still under way: then the player takes Back
+		World.Click("btn_back_error");
+		Assert.True(World.RunUntil(() => World.Find("sub_login") != null, 600));
+		Assert.False(PhotonNetwork.inRoom);
+	}
+
+	[Fact]
 	public void AFullRoomIsListedButCannotBeJoined()
 	{
 		ToLobby("BOBO");

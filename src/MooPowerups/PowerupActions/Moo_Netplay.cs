@@ -442,7 +442,7 @@ public class Moo_Netplay : MooMenu {
 
 	public static void reconnectToRoom(){
 		if (PhotonNetwork.inRoom || PhotonNetwork.insideLobby) {
-			cachedRoomNameForReconnect = PhotonNetwork.room.name;
+			cachedRoomNameForReconnect = PhotonNetwork.room != null ? PhotonNetwork.room.name : string.Empty;
 			NetplayManager.disconnect();
 			show();
 		} else {
