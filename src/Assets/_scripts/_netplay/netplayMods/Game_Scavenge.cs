@@ -68,6 +68,7 @@ public class Game_Scavenge : MonoBehaviour
         return scoreList[inPosition].Key;
     }
 
+    // a player without a score comes after everyone
     public static int getPlayerPosition(int inPlayer)
     {
         List<KeyValuePair<int, int>> scoreList = sortedScores();
@@ -78,7 +79,7 @@ public class Game_Scavenge : MonoBehaviour
                 return i;
             }
         }
-        return 0;
+        return scoreList.Count;
     }
 
     public static bool isPlayerConnected(int inPlayer)
