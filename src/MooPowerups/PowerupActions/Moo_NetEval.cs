@@ -156,8 +156,8 @@ public class Moo_NetEval : MooMenu{
 		}
 
 		txt_name_1.transform.localScale = Vector3.one;
-		txt_name_1.transform.localScale = Vector3.one;
-		txt_name_1.transform.localScale = Vector3.one;
+		txt_name_2.transform.localScale = Vector3.one;
+		txt_name_3.transform.localScale = Vector3.one;
 
 		txt_name_1.text = "loading...";
 		txt_name_2.text = "loading...";
