@@ -26,7 +26,7 @@ public class NetplayDebug : MonoBehaviour {
     {
         if(!netplayEnabled){return;}
         Debug.Log(gameObject.name+":: OnPhotonJoinRoomFailed got called. This can happen if the room is not existing or full or closed.");
-      Debug.Log("Cause: " + cause);
+      Debug.Log("Cause: " + string.Join(", ", cause));
     }
 
 
