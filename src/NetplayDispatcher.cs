@@ -509,19 +509,19 @@ public class NetplayDispatcher : Photon.MonoBehaviour
                 else if(predictedServerMode == MODE_COUNTDOWN) {
                     float countdownTimeLeft = modeTimeLeft * 0.001f;
                     if(countdownTimeLeft < 3.0f) {
-                        if(lastFloatTimeLeft == 1.0f || lastFloatTimeLeft >= 3.0f) {
+                        if(lastFloatTimeLeft == -1.0f || lastFloatTimeLeft >= 3.0f) {
                             Instructor.flash("3");
                             SoundHandler.playClip(SoundHandler.Sounds.clip_countdown_321);
                         }
                     }
                     if(countdownTimeLeft < 2.0f) {
-                        if(lastFloatTimeLeft == 1.0f || lastFloatTimeLeft >= 2.0f) {
+                        if(lastFloatTimeLeft == -1.0f || lastFloatTimeLeft >= 2.0f) {
                             SoundHandler.playClip(SoundHandler.Sounds.clip_countdown_321);
                             Instructor.flash("2");
                         }
                     }
                     if(countdownTimeLeft < 1.0f) {
-                        if(lastFloatTimeLeft == 1.0f || lastFloatTimeLeft >= 1.0f) {
+                        if(lastFloatTimeLeft == -1.0f || lastFloatTimeLeft >= 1.0f) {
                             SoundHandler.playClip(SoundHandler.Sounds.clip_countdown_321);
                             Instructor.flash("1");
                         }
