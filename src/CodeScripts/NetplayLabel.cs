@@ -70,8 +70,8 @@ public class NetplayLabel : MonoBehaviour
 				{
 					float num2 = Mathf.Sign(CamSmoothFollow.self.transform.InverseTransformPoint(_targetObject.transform.position).x);
 					float d = 1f - Mathf.Clamp(Mathf.Abs(num), -1f, 1f);
-					targetTransform.localPosition = Vector3.forward + Vector3.up * yOffset + Vector3.right * xOffset * num2 * d;
 					targetTransform.parent = CamSmoothFollow.self.transform;
+					targetTransform.localPosition = Vector3.forward + Vector3.up * yOffset + Vector3.right * xOffset * num2 * d;
 				}
 				else
 				{
@@ -83,6 +83,10 @@ public class NetplayLabel : MonoBehaviour
 		else
 		{
 			Debug.Log("Cleaning up label for player id " + _playerID);
+			if (targetTransform != null)
+			{
+				UnityEngine.Object.DestroyImmediate(targetTransform.gameObject);
+			}
 			UnityEngine.Object.DestroyImmediate(base.gameObject);
 		}
 	}
