@@ -54,7 +54,7 @@ public class NetplayButtons : MonoBehaviour
             newButtonObject.transform.parent = sourceButton.transform.parent;
             newButtonObject.transform.localPosition = sourceButton.transform.localPosition;
             newButtonObject.transform.localScale = sourceButton.transform.localScale;
-            newButton.transform.localPosition += Vector3.up * (-yOffset * i + (-yOffset * .5f));
+            newButton.transform.localPosition += Vector3.up * (-yOffset * (currentButtonList.Count - 1) + (-yOffset * .5f));
 
             // set the data for the button!
             RoomInfo curRoom = allRooms[i];
