@@ -4,16 +4,32 @@ using Xunit;
 
 public class AdJobTests : WorldTest
 {
-	[Fact]
-	public void AdInitialiserShowsItsInterstitialOnceLoaded()
+	static void AddAdInitialiser()
 	{
-		List<string> log = Log();
 		AdInitialiser ads = new GameObject("ads").AddComponent<AdInitialiser>();
 		ads.interstitialID = "inter-1";
 		ads.bannerID = "banner-1";
 		Engine.Frames(5);
+	}
+
+	[Fact]
+	public void AdInitialiserShowsItsInterstitialOnceLoaded()
+	{
+		List<string> log = Log();
+		AddAdInitialiser();
 		Assert.Single(log.FindAll(l => l == "InterstitialAd.Show: inter-1"));
 		Assert.Contains("BannerView loaded: banner-1 (shown)", log);
+	}
+
+	[Fact]
+	public void AdInitialiserLoadedAgainWithItsSceneAddsNoSecondAds()
+	{
+		List<string> log = Log();
+		AddAdInitialiser();
+		AddAdInitialiser();
+		Assert.Single(log.FindAll(l => l == "InterstitialAd.Show: inter-1"));
+		Assert.Single(GoogleMobileAds.Api.BannerView.OnScreen);
+		Assert.Single(Object.FindObjectsOfType<AdInitialiser>());
 	}
 
 	[Fact]

@@ -14,6 +14,11 @@ public class AdInitialiser : MonoBehaviour {
 
     // Use this for initialization
     void Start() {
+        if (self != null) {
+            DestroyImmediate(gameObject);
+            return;
+        }
+        self = this;
         client = new GoogleMobileAds.Android.InterstitialClient();
 
         DontDestroyOnLoad(gameObject);
