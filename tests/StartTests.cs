@@ -32,4 +32,14 @@ public class StartTests : WorldTest
 		Assert.Equal(driven, PlayerPrefs.GetFloat("stat_distance"));
 		System.IO.File.Delete(prefs);
 	}
+
+	[Fact]
+	public void TheDriftGameLoadsTheDriftCity()
+	{
+		World.Boot();
+		Assert.True(World.ToGarage());
+		Screen_Manager.Instance.GotoLoadingGameScene(false);
+		Assert.True(World.RunUntil(() => GameManager.Instance.ass.isDone));
+		Assert.Equal(Screen_Manager.SCENE_NAME_DRIFTCITY, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+	}
 }

@@ -227,7 +227,7 @@ public class Screen_Manager : MonoBehaviour
 		//Cleanup any ads which might be lingering before starting a lvl
 		IAS_Manager.Instance.ResetMainBanners(-1);
 
-		GameManager.Instance.loadScene( SCENE_NAME_STUNTCITY );
+		GameManager.Instance.loadScene( SCENE_NAME_CITY );
 	}
 	
 	public void GameSceneFinishedLoading()
@@ -306,7 +306,7 @@ public class Screen_Manager : MonoBehaviour
 
 		if( debugTimer > 0 )
 		{
-			debugTimer -= Time.fixedDeltaTime;
+			debugTimer -= Time.deltaTime;
 			if( debugTimer <= 0 )
 			{
 				debugTimer = 0;
