@@ -78,6 +78,17 @@ public class MenuGarageTests : WorldTest
 	}
 
 	[Fact]
+	public void TheMainSceneLoadedAgainKeepsOnlyTheFirstGameManager()
+	{
+		World.Boot();
+		Assert.True(World.ToGarage());
+		GameManager first = GameManager.Instance;
+		Screen_Manager.Instance.GotoMainMenu();
+		Assert.True(World.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Screen_Manager.SCENE_NAME_MAIN));
+		Assert.Equal(new[] { first }, Object.FindObjectsOfType<GameManager>());
+	}
+
+	[Fact]
 	public void ShowLastMenuReopensTheMenuThatOpenedTheCurrentOne()
 	{
 		World.Boot();

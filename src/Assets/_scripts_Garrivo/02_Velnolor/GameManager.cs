@@ -37,6 +37,7 @@ public class GameManager : MonoBehaviour
 		if( Instance != null && Instance != this )
 		{
 			Debug.Log( "Duplicate GameManager instance." );
+			Destroy( gameObject );
 			return;
 		}
 		Instance = this;
