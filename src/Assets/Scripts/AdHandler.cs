@@ -115,6 +115,7 @@ public class AdHandler : MonoBehaviour {
 
         if (attemptTheShow){
             interstitialView.Show();
+            _interstitialLoading = false;
         }
 
         loadInterstitial();
@@ -153,9 +154,13 @@ public class AdHandler : MonoBehaviour {
             quickDebug("Loading interstitial..");
 
 
+            if (interstitialView != null) {
+                interstitialView.Destroy();
+            }
             interstitialView = new GoogleMobileAds.Api.InterstitialAd(self.interstitialID);
             interstitialView.LoadAd(new GoogleMobileAds.Api.AdRequest.Builder().Build());
             interstitialTimeSinceLoadCalled = 0f;
+            _interstitialLoading = true;
         }
     }
 
