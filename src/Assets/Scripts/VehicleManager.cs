@@ -106,7 +106,7 @@ public class VehicleManager : MonoBehaviour
 			int unVal = inController.nosUnlockValue;
 			string unlockFlag = TT.blue("" + unVal);
 			string curVal = TT.blue(""+CollectableManager.getCollCache((int)inController.collectableUnlockType));
-			if(unVal == 0) curVal = TT.blue("0.00");
+			if(CollectableManager.getCollCache((int)inController.collectableUnlockType) == 0) curVal = TT.blue("0");
 			return "Collect " + unlockFlag + TT.yellow(" ") + CollectableManager.nameForCollectableType(inController.collectableUnlockType) + " to unlock. (" + curVal + "/" + unlockFlag + ")";            
 		}
 		else if(inController.myUnlockType == Motorcycle_Controller.UNLOCKTYPE.CHEEVIES)

@@ -179,7 +179,7 @@ public class MooManager : MonoBehaviour
 	{
 		get
 		{
-			return !(this.currentMenu.lastOpenedBy == null);
+			return this.currentMenu != null && !(this.currentMenu.lastOpenedBy == null);
 		}
 	}
 

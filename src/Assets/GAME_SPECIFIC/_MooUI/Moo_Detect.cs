@@ -313,7 +313,7 @@ public class Moo_Detect : MooMenu {
 	public static Moo_Detect self;
 
 	public void destroySubs() {
-		for (int i = transform.childCount - 1; i > 0; i--) {
+		for (int i = transform.childCount - 1; i >= 0; i--) {
 			DestroyImmediate(transform.GetChild(0).gameObject);
 		}
 	}

@@ -300,6 +300,7 @@ public class DebugLogger : MonoBehaviour {
 	IEnumerator doScreenie(){
 		yield return new WaitForEndOfFrame();
 		
+		if(lastScreenieTexture != null) Destroy(lastScreenieTexture);
 		lastScreenieTexture = new Texture2D(Screen.width,Screen.height,TextureFormat.RGB24, false);
 		lastScreenieTexture.ReadPixels (new Rect(0,0,Screen.width, Screen.height), 0, 0 );
 		lastScreenieTexture.Apply();

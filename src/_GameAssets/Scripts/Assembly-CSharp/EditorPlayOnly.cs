@@ -6,7 +6,7 @@ public class EditorPlayOnly : MonoBehaviour {
 	private void Start () {
 		
 		
-		if(Application.platform != RuntimePlatform.WindowsEditor){
+		if(!Application.isEditor){
 			DestroyImmediate(gameObject);
 		}
 		

@@ -528,13 +528,13 @@ public class Moo_Purchase : MooMenu {
 	{
         GameManager.playerInGarage = false;
 
-		isOpen = true;
+		isOpen = false;
 		base.popDown(forced);
 	}
 
     public override void didPopDown(bool forced = false)
     {
-        isOpen = true;
+        isOpen = false;
         base.didPopDown(forced);
     }
 
