@@ -81,6 +81,19 @@ public class WorldObjectTests : WorldTest
 		Assert.DoesNotContain(mesh.triangles, v => v >= mesh.vertices.Length);
 	}
 
+	[Fact]
+	public void ARoadsLightsAndSupportsSpacedOneApartStandAtEachSegment()
+	{
+		MeshCore.MCRoad rd = new GameObject("road").AddComponent<MeshCore.MCRoad>();
+		rd.lengthSegs = 4;
+		rd.sideObjectsLeft = rd.hasMiddleSupports = true;
+		rd.sideObjectsSpacing = rd.middleSupportSpacing = 1;
+		rd.updateAll();
+		Assert.Equal(5, Enumerable.Range(0, rd.transform.childCount).Count(i => rd.transform.GetChild(i).name == "roadLight_blank"));
+		// a support is a box of 6 quads
+		Assert.Equal((4 * 12 + 5 * 6) * 6, rd.GetComponent<MeshFilter>().sharedMesh.triangles.Length);
+	}
+
 	// The car put at the start of a lane (at x = 40 the boost pad and the cone ahead, at x = 60 the portal), accelerator down.
 	static Motorcycle_Controller DriveUpTheLane(float x)
 	{

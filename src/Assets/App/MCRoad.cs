@@ -1424,7 +1424,7 @@ namespace MeshCore {
 				if( hasMiddleSupports )
 				{
 					if( middleSupportSpacing < 1 ) middleSupportSpacing = 1;
-					if( middleSupportOffset > middleSupportSpacing ) middleSupportOffset = middleSupportSpacing;
+					if( middleSupportOffset >= middleSupportSpacing ) middleSupportOffset = middleSupportSpacing - 1;
 					if( i % middleSupportSpacing == middleSupportOffset ) {
 						doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_SUPPORTS_BOTTOM_18);
 						doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_SUPPORTS_TOP_20);
@@ -1450,7 +1450,7 @@ namespace MeshCore {
 				if( sideObjectsLeft || sideObjectsRight )
 				{
 					if( sideObjectsSpacing < 1 ) sideObjectsSpacing = 1;
-					if( sideObjectsOffset > sideObjectsSpacing ) sideObjectsOffset = sideObjectsSpacing;
+					if( sideObjectsOffset >= sideObjectsSpacing ) sideObjectsOffset = sideObjectsSpacing - 1;
 					if( i % sideObjectsSpacing == sideObjectsOffset ) {
 						if( sideObjectsLeft ) currentNumLights++;
 						if( sideObjectsRight ) currentNumLights++;
@@ -1492,7 +1492,7 @@ namespace MeshCore {
 				if( sideObjectsLeft || sideObjectsRight )
 				{
 					if( sideObjectsSpacing < 1 ) sideObjectsSpacing = 1;
-					if( sideObjectsOffset > sideObjectsSpacing ) sideObjectsOffset = sideObjectsSpacing;
+					if( sideObjectsOffset >= sideObjectsSpacing ) sideObjectsOffset = sideObjectsSpacing - 1;
 					if( i % sideObjectsSpacing == sideObjectsOffset ) {
 						if( sideObjectsLeft ) { doSideStrip(0,i,true,saveVectors,TYPE_LIGHTS_SIDE_24); }
 						if( sideObjectsLeft ) currentLight++;
@@ -1820,7 +1820,7 @@ namespace MeshCore {
 					bool flipTextures = false;
 					if( tunnelFlippedSkinSpacing > -1 ) {
 						if( tunnelFlippedSkinSpacing < 1 ) tunnelFlippedSkinSpacing = 1;
-						if( tunnelFlippedSkinOffset > tunnelFlippedSkinSpacing ) tunnelFlippedSkinOffset = tunnelFlippedSkinSpacing;
+						if( tunnelFlippedSkinOffset >= tunnelFlippedSkinSpacing ) tunnelFlippedSkinOffset = tunnelFlippedSkinSpacing - 1;
 						if( i % tunnelFlippedSkinSpacing == tunnelFlippedSkinOffset ) {
 							flipTextures = !flipTextures;
 						}
@@ -1918,7 +1918,7 @@ namespace MeshCore {
 					int workr4 = c+3;
 					for( int i2 = 0; i2 < N; i2++ ) {
 						if( tunnelRingSpacing < 1 ) tunnelRingSpacing = 1;
-						if( tunnelRingOffset > tunnelRingSpacing ) tunnelRingOffset = tunnelRingSpacing;
+						if( tunnelRingOffset >= tunnelRingSpacing ) tunnelRingOffset = tunnelRingSpacing - 1;
 						if( i2 % tunnelRingSpacing == tunnelRingOffset )
 						{
 							float depth3 = lengthSegs;
