@@ -413,7 +413,8 @@ namespace MeshCore {
 			if( ANY_DISABLE ) return;
 			if( nextRoad != null ) {
 				worldEndPos = nextRoad.worldStartPos;
-				endRotation = nextRoad.startRotation;
+				Quaternion roadRot = Quaternion.Inverse(nextRoad.transform.rotation) * transform.rotation;
+				endRotation = nextRoad.startRotation * Quaternion.Inverse(roadRot);
 				bankEnd = nextRoad.bankStart;
 				segmentWidthEnd = nextRoad.segmentWidthStart;
 				sidewalkHeightEnd = nextRoad.sidewalkHeightStart;
@@ -1094,8 +1095,8 @@ namespace MeshCore {
 				myLights[currentLight].transform.localPosition = baked_pos;
 					if( sideObjectsRelativeAngle )
 					{
-						if( !left ) { myLights[currentLight].transform.forward = tempTransform.right * -1; }
-						if( left ) { myLights[currentLight].transform.forward = tempTransform.right * 1; }
+						if( !left ) { myLights[currentLight].transform.forward = transform.TransformDirection(loopRight2) * -1; }
+						if( left ) { myLights[currentLight].transform.forward = transform.TransformDirection(loopRight2) * 1; }
 						myLights[currentLight].transform.localEulerAngles = new Vector3(0, myLights[currentLight].transform.localEulerAngles.y, myLights[currentLight].transform.localEulerAngles.z);
 
 					}
@@ -1278,7 +1279,7 @@ namespace MeshCore {
 					for( int i2 = 0; i2 < spineSegs.Count-1; i2++ )
 					{
 						Vector3 setTo = leftGroundSegs[i][i2];
-						setTo.y = leftGroundSegs[i][0].y;
+						setTo.y = leftGroundSegs[i][spineSegs.Count-1].y;
 						leftGroundSegs[i][i2] = setTo;
 					}
 				}
@@ -1294,7 +1295,7 @@ namespace MeshCore {
 					for( int i2 = 0; i2 < spineSegs.Count-1; i2++ )
 					{
 						Vector3 setTo = rightGroundSegs[i][i2];
-						setTo.y = rightGroundSegs[i][0].y;
+						setTo.y = rightGroundSegs[i][spineSegs.Count-1].y;
 						rightGroundSegs[i][i2] = setTo;
 					}
 				}
@@ -2851,6 +2852,9 @@ namespace MeshCore {
 				MeshFilter triggerMeshFilter = triggerObject.GetComponent<MeshFilter>();
 				if( triggerMeshFilter == null ) {
 					triggerMeshFilter = triggerObject.AddComponent<MeshFilter>();
+				}
+				if( triggerMeshFilter.sharedMesh != null && triggerMeshFilter.sharedMesh != lastMesh ) {
+					DestroyImmediate(triggerMeshFilter.sharedMesh);
 				}
 				triggerMeshFilter.mesh = triggerMesh;
 
