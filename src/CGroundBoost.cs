@@ -71,7 +71,7 @@ public class CGroundBoost : CObject {
 	public override void ResetObject() {
 		base.ResetObject();
 		m_state = PickupState.state_ready;
-		showMesh(true, false);
+		showMesh(currentlyEnabled, false);
 		_regeneratingTime = 0;
 	}
 }

@@ -70,6 +70,7 @@ public class CObject : MonoBehaviour {
 		// see if we should disable this object now
 		if(m_destroyInMissionMode && MissionManager.currentMission != null) {
 			Destroy(this.gameObject);
+			return;
 		}
 		if(this is CZombie){isMovingObject = true;}
 		if(this is CVehicle){isMovingObject = true;}
@@ -96,7 +97,7 @@ public class CObject : MonoBehaviour {
 	public virtual void PositionChanged(){}//override if we need to re-register (we don't at the moment)
 
 	public Motorcycle_Controller getCarParent(Transform inTransform) {
-		if(inTransform == Motorcycle_Controller.playerCar.transform) {
+		if(inTransform.GetComponent<Motorcycle_Controller>() != null) {
 			return inTransform.GetComponent<Motorcycle_Controller>();
 		}
 		if(inTransform.parent == null) {return null;}

@@ -159,6 +159,32 @@ public class WorldObjectTests : WorldTest
 	}
 
 	[Fact]
+	public void ATrafficCarThatMeetsTheConeTakesItsFuel()
+	{
+		Motorcycle_Controller car = Play();
+		car.transform.position = car.body.position = new Vector3(40f, 0f, 45f);
+		// the camera catches up: the cone is near the player
+		World.Run(120);
+		CGroundBoost cone = GameObject.Find("cone_0").GetComponent<CGroundBoost>();
+		Motorcycle_Controller traffic = FirstTrafficCar().GetComponent<Motorcycle_Controller>();
+		float fuel = traffic.boostFuel;
+		traffic.transform.position = traffic.body.position = cone.transform.position;
+		World.Run(2);
+		Assert.Equal(CObject.PickupState.state_regenerating, cone.m_state);
+		Assert.Equal(fuel + 0.24f, traffic.boostFuel, 2);
+	}
+
+	[Fact]
+	public void AFenceFindsTheBodyOfWhatMeetsItAboveItsCollider()
+	{
+		Motorcycle_Controller car = Play();
+		FenceCollider fence = GameObject.Find("fence_0").GetComponent<FenceCollider>();
+		// its own body, which it takes when its cell shows
+		Assert.NotNull(fence.GetComponent<Rigidbody>());
+		Assert.Same(car.body, fence.findRigidParent(car.transform.Find("Collider")));
+	}
+
+	[Fact]
 	public void APortalPutsTheCarAtItsExitHeadingOutAtTheExitsSpeed()
 	{
 		Motorcycle_Controller car = DriveUpTheLane(60f);

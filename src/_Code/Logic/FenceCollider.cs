@@ -49,7 +49,7 @@ public class FenceCollider : CObject
 
 	public Rigidbody findRigidParent(Transform t)
 	{
-		if ( t.GetComponent<Rigidbody>() != _myBody ) { return t.GetComponent<Rigidbody>(); }
+		if ( t.GetComponent<Rigidbody>() != null && t.GetComponent<Rigidbody>() != _myBody ) { return t.GetComponent<Rigidbody>(); }
 		if ( t.parent != null ) { return findRigidParent(t.parent); }
 		return null;
 	}
