@@ -168,10 +168,21 @@ public class MissionTests : WorldTest
 		Assert.Empty(mh.spawnedCars);
 	}
 
-	[Fact]
-	public void CancelDuringTheIntroEndsTheMission()
+	[Theory]
+	[InlineData(false, false)]
+	[InlineData(true, false)]	// a mission without an end object
+	[InlineData(false, true)]	// a scene without the player's GPS
+	public void CancelDuringTheIntroEndsTheMission(bool noEnd, bool noGps)
 	{
-		MissionHandler mh = StartFromGrid();
+		MissionHandler mh = StartFromGrid(m =>
+		{
+			if (noEnd) m.endObject = null;
+			if (noGps)
+			{
+				Object.Destroy(GameObject.Find("PlayerGPS"));
+				PlayerGPSHandler.self = null;
+			}
+		});
 		World.Run(30);
 		World.Click("btn_cancel");
 		World.Run(1);

@@ -148,7 +148,9 @@ public class MissionManager : MonoBehaviour {
     public static void MissionEnded(MissionHandler inMission, bool wasCancelled = false) {
         Instructor.lastTotalScore = 0f;
 
-        currentMission.endObject.transform.parent = currentMission.transform;
+        if(currentMission.endObject != null) {
+            currentMission.endObject.transform.parent = currentMission.transform;
+        }
 
         currentMission.end(wasCancelled);
         if(MissionStarter.self != null) {
@@ -156,7 +158,9 @@ public class MissionManager : MonoBehaviour {
         }
 
         Moo_Eval.show();
-        PlayerGPSHandler.self.endMission(inMission);
+        if(PlayerGPSHandler.self != null) {
+            PlayerGPSHandler.self.endMission(inMission);
+        }
 
 		UpdateMissions (false, true);
 
