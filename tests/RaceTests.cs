@@ -190,6 +190,19 @@ public class RaceTests : WorldTest
 	}
 
 	[Fact]
+	public void ARaceCancelledWhileThePlayersCarIsGoneEndsAndShowsTheEvaluation()
+	{
+		ToPlayingRace();
+		// as before the player's car has spawned
+		Object.Destroy(World.PlayerCar.gameObject);
+		Motorcycle_Controller.playerCar = null;
+		World.Press("btn_exit");
+		World.Run(60);
+		Assert.Null(RaceManager.currentRace);
+		Assert.Equal("moo_eval", World.CurrentMenu.name);
+	}
+
+	[Fact]
 	public void PositionsRankTheRacersByDistanceTheHigherSlotWinningATie()
 	{
 		RaceManager.resetVehicle();

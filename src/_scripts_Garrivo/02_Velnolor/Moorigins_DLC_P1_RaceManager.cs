@@ -120,7 +120,10 @@ public class RaceManager : MonoBehaviour
 		public static void raceEnded( RaceHandler inRace, bool wasCancelled = false, bool restarting = false )
 		{
 			Debug.LogError( "Removed the CameraSwitch.Instance.gotoMenuCamera(); ! //TODO: disconnect the camera via the camera system");
-			Motorcycle_Controller.playerCar.competitor.AIOutro();
+			if( Motorcycle_Controller.playerCar != null )
+			{
+				Motorcycle_Controller.playerCar.competitor.AIOutro();
+			}
 			Instructor.lastTotalScore = 0;
 			currentRace.end( wasCancelled );
 
@@ -287,8 +290,8 @@ public class RaceManager : MonoBehaviour
 		{
 			for( int ii=0; ii<20; ii++ )
 			{
-				int a = 1 + (int)( UnityEngine.Random.value * (float)MAX_COMPETITORS - 1f );
-				int b = 1 + (int)( UnityEngine.Random.value * (float)MAX_COMPETITORS - 1f );
+				int a = Mathf.Min( 1 + (int)( UnityEngine.Random.value * (float)MAX_COMPETITORS - 1f ), MAX_COMPETITORS - 1 );
+				int b = Mathf.Min( 1 + (int)( UnityEngine.Random.value * (float)MAX_COMPETITORS - 1f ), MAX_COMPETITORS - 1 );
 
 				swapCompetitors( a, b );
 			}
