@@ -229,9 +229,10 @@ public static partial class World
 		Vector3[] loop = { new Vector3(0f, 0f, 50f), new Vector3(0f, 0f, 110f), new Vector3(80f, 0f, 110f), new Vector3(80f, 0f, 0f), new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 50f) };
 		GameObject waypoints = Node("waypoints", t);
 		GameObject triggers = Node("sub_triggers", t, Vector3.zero, false);
+		// the last point closes the loop on the first (a lap is highestWaypointIndex waypoints): it heads as the first does
 		for (int i = 0; i < loop.Length; i++)
 		{
-			Vector3 next = loop[(i + 1) % loop.Length];
+			Vector3 next = loop[(i + 1) % (loop.Length - 1)];
 			Vector3 side = Vector3.Cross(Vector3.up, (next - loop[i]).normalized) * 4f;
 			Waypoint(waypoints.transform, rh, i, loop[i] - side, RaceWaypoint.WaypointLocation.loc_left);
 			Waypoint(waypoints.transform, rh, i, loop[i], RaceWaypoint.WaypointLocation.loc_center);

@@ -74,6 +74,9 @@ public class RaceTests : WorldTest
 		Assert.True(cars.Skip(1).All(c => c.isAI && !c.GetComponent<AIHandler>().enabled));
 		Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, cars.Select(c => c.competitor.myID));
 		for (int i = 0; i < 6; i++) Assert.Equal(RaceManager.currentRace.startPositions[i].transform.position.x, cars[i].transform.position.x, 1);
+		// the waypoints that close the loop stand where its first do, beside the road
+		List<RaceWaypoint> left = RaceManager.currentRace._waypointList.Where(w => w.m_Location == RaceWaypoint.WaypointLocation.loc_left).ToList();
+		Assert.Equal(left.Single(w => w.m_Index == 0).transform.position, left.Single(w => w.m_Index == 5).transform.position);
 
 		Assert.True(RunUntil(Playing, 1200));
 		Assert.Contains("[F83636]3[-]", lines);
