@@ -48,6 +48,7 @@ public static partial class World
 		GameObject sun = Root("Sun", new Vector3(0f, 100f, 0f));
 		sun.transform.eulerAngles = new Vector3(50f, -30f, 0f);
 		Light light = Add<Light>(sun);
+		light.type = LightType.Directional;
 		light.shadows = LightShadows.Hard;
 
 		GameObject cam = Root("Main Camera", new Vector3(0f, 5f, -10f));

@@ -449,9 +449,11 @@ namespace UnityEngine
 	}
 
 	public enum LightShadows { None, Hard, Soft }
+	public enum LightType { Spot, Directional, Point, Area }
 
 	public partial class Light : Behaviour
 	{
+		[field: SerializeField] public LightType type { get; set; } = LightType.Point;
 		[field: SerializeField] public float intensity { get; set; } = 1f;
 		[field: SerializeField] public Color color { get; set; } = Color.white;
 		[field: SerializeField] public float range { get; set; } = 10f;
