@@ -44,7 +44,10 @@ static class Statics
 			}
 			// a readonly collection keeps its object: its contents go back
 			object now = s.Field.GetValue(null);
-			if (now is IList list && first is IList items && !list.IsFixedSize)
+			Type kind = now != null && now.GetType().IsGenericType ? now.GetType().GetGenericTypeDefinition() : null;
+			if (now is Array slots && first is Array values)
+				Array.Copy(values, slots, slots.Length);
+			else if (now is IList list && first is IList items && !list.IsFixedSize)
 			{
 				list.Clear();
 				foreach (object o in items) list.Add(o);
@@ -53,6 +56,14 @@ static class Statics
 			{
 				map.Clear();
 				foreach (DictionaryEntry e in entries) map.Add(e.Key, e.Value);
+			}
+			else if (kind == typeof(HashSet<>) || kind == typeof(Queue<>) || kind == typeof(Stack<>))
+			{
+				// a hash set, queue or stack: cleared, then given its first items (a stack's from the bottom up)
+				Type type = now.GetType();
+				type.GetMethod("Clear").Invoke(now, null);
+				MethodInfo add = type.GetMethod(kind == typeof(Queue<>) ? "Enqueue" : kind == typeof(Stack<>) ? "Push" : "Add");
+				foreach (object o in (IEnumerable)(kind == typeof(Stack<>) ? Reversed(first, type) : first)) add.Invoke(now, new[] { o });
 			}
 		}
 	}
