@@ -17,6 +17,21 @@ public class SceneUtilityTests : WorldTest
 	}
 
 	[Fact]
+	public void TheMaterialSwitchersMaterialsGetTheirShadersBackWhenItGoes()
+	{
+		Material road = new Material(Shader.Find("Diffuse"));
+		MaterialSwitcher switcher = new GameObject("switcher").AddComponent<MaterialSwitcher>();
+		switcher.switchableMaterials = new[] { road };
+		switcher.switchedShader = Shader.Find("Unlit/Color");
+		switcher.switcherEnabled = true;
+		Engine.Frame();
+		Assert.Same(switcher.switchedShader, road.shader);
+		Object.Destroy(switcher.gameObject);
+		Engine.Frame();
+		Assert.Same(Shader.Find("Diffuse"), road.shader);
+	}
+
+	[Fact]
 	public void TheCitysEditorHelpersAreGoneAtPlay()
 	{
 		World.Boot();

@@ -18,6 +18,13 @@ public class MaterialSwitcher : MonoBehaviour
 		self = this;
 	}
 
+	// the materials are shared assets: they get their own shaders back when the switcher goes
+	void OnDestroy()
+	{
+		switcherEnabled = false;
+		Update();
+	}
+
 	void Update()
 	{
 		if( switcherEnabled == switched ) return;
