@@ -743,7 +743,7 @@ public class Instructor : MonoBehaviour
 		{
 			if(RaceManager.currentRace == null && !NetplayManager.onlineMode)
 			{
-				if(MissionManager.lastMission != null || Moo_Eval.doingRaceEval)
+				if(MissionManager.lastMission != null)
 				{
 					float preTime = 0;
 					
