@@ -92,9 +92,9 @@ public class MissionTarget : MonoBehaviour
 			_transform = transform;
 		}
 		
-		_transform.position = _cachedTransform.position + Vector3.up*heightAdjust *(Mathf.Sin(Time.time*sinPeriod))*sinAmplitude;	
+		_transform.position = _cachedTransform.position + Vector3.up*(heightAdjust + Mathf.Sin(Time.time*sinPeriod)*sinAmplitude);	
 		_transform.localEulerAngles += Vector3.up * Time.deltaTime * spinSpeed;
-		transform.eulerAngles = Vector3.zero;
+		transform.eulerAngles = new Vector3(0, _transform.eulerAngles.y, 0);
 
 		//update marker
 		if((myMarkerId > -1) && isFriendly)
