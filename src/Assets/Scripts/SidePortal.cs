@@ -37,6 +37,7 @@ public class SidePortal : MonoBehaviour
 				
 				if(matchX && diffX < 50.0f) doUpdate = true;
 				if(matchZ && diffZ < 50.0f) doUpdate = true;
+				if(matchY && !matchX && !matchZ) doUpdate = true;
 				
 			}
 		}
