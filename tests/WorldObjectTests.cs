@@ -81,6 +81,19 @@ public class WorldObjectTests : WorldTest
 		Assert.DoesNotContain(mesh.triangles, v => v >= mesh.vertices.Length);
 	}
 
+	[Fact]
+	public void ARoadsLightsAndSupportsSpacedOneApartStandAtEachSegment()
+	{
+		MeshCore.MCRoad rd = new GameObject("road").AddComponent<MeshCore.MCRoad>();
+		rd.lengthSegs = 4;
+		rd.sideObjectsLeft = rd.hasMiddleSupports = true;
+		rd.sideObjectsSpacing = rd.middleSupportSpacing = 1;
+		rd.updateAll();
+		Assert.Equal(5, Enumerable.Range(0, rd.transform.childCount).Count(i => rd.transform.GetChild(i).name == "roadLight_blank"));
+		// a support is a box of 6 quads
+		Assert.Equal((4 * 12 + 5 * 6) * 6, rd.GetComponent<MeshFilter>().sharedMesh.triangles.Length);
+	}
+
 	// The car put at the start of a lane (at x = 40 the boost pad and the cone ahead, at x = 60 the portal), accelerator down.
 	static Motorcycle_Controller DriveUpTheLane(float x)
 	{
@@ -143,6 +156,32 @@ public class WorldObjectTests : WorldTest
 		Assert.True(World.RunUntil(() => cone.m_state == CObject.PickupState.state_ready, 600));
 		Assert.Equal(8f, Time.time - hit, 0);
 		Assert.Equal(CObject.PickupState.state_ready, pad.m_state);
+	}
+
+	[Fact]
+	public void ATrafficCarThatMeetsTheConeTakesItsFuel()
+	{
+		Motorcycle_Controller car = Play();
+		car.transform.position = car.body.position = new Vector3(40f, 0f, 45f);
+		// the camera catches up: the cone is near the player
+		World.Run(120);
+		CGroundBoost cone = GameObject.Find("cone_0").GetComponent<CGroundBoost>();
+		Motorcycle_Controller traffic = FirstTrafficCar().GetComponent<Motorcycle_Controller>();
+		float fuel = traffic.boostFuel;
+		traffic.transform.position = traffic.body.position = cone.transform.position;
+		World.Run(2);
+		Assert.Equal(CObject.PickupState.state_regenerating, cone.m_state);
+		Assert.Equal(fuel + 0.24f, traffic.boostFuel, 2);
+	}
+
+	[Fact]
+	public void AFenceFindsTheBodyOfWhatMeetsItAboveItsCollider()
+	{
+		Motorcycle_Controller car = Play();
+		FenceCollider fence = GameObject.Find("fence_0").GetComponent<FenceCollider>();
+		// its own body, which it takes when its cell shows
+		Assert.NotNull(fence.GetComponent<Rigidbody>());
+		Assert.Same(car.body, fence.findRigidParent(car.transform.Find("Collider")));
 	}
 
 	[Fact]

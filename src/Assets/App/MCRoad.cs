@@ -413,7 +413,8 @@ namespace MeshCore {
 			if( ANY_DISABLE ) return;
 			if( nextRoad != null ) {
 				worldEndPos = nextRoad.worldStartPos;
-				endRotation = nextRoad.startRotation;
+				Quaternion roadRot = Quaternion.Inverse(nextRoad.transform.rotation) * transform.rotation;
+				endRotation = nextRoad.startRotation * Quaternion.Inverse(roadRot);
 				bankEnd = nextRoad.bankStart;
 				segmentWidthEnd = nextRoad.segmentWidthStart;
 				sidewalkHeightEnd = nextRoad.sidewalkHeightStart;
@@ -1094,8 +1095,8 @@ namespace MeshCore {
 				myLights[currentLight].transform.localPosition = baked_pos;
 					if( sideObjectsRelativeAngle )
 					{
-						if( !left ) { myLights[currentLight].transform.forward = tempTransform.right * -1; }
-						if( left ) { myLights[currentLight].transform.forward = tempTransform.right * 1; }
+						if( !left ) { myLights[currentLight].transform.forward = transform.TransformDirection(loopRight2) * -1; }
+						if( left ) { myLights[currentLight].transform.forward = transform.TransformDirection(loopRight2) * 1; }
 						myLights[currentLight].transform.localEulerAngles = new Vector3(0, myLights[currentLight].transform.localEulerAngles.y, myLights[currentLight].transform.localEulerAngles.z);
 
 					}
@@ -1278,7 +1279,7 @@ namespace MeshCore {
 					for( int i2 = 0; i2 < spineSegs.Count-1; i2++ )
 					{
 						Vector3 setTo = leftGroundSegs[i][i2];
-						setTo.y = leftGroundSegs[i][0].y;
+						setTo.y = leftGroundSegs[i][spineSegs.Count-1].y;
 						leftGroundSegs[i][i2] = setTo;
 					}
 				}
@@ -1294,7 +1295,7 @@ namespace MeshCore {
 					for( int i2 = 0; i2 < spineSegs.Count-1; i2++ )
 					{
 						Vector3 setTo = rightGroundSegs[i][i2];
-						setTo.y = rightGroundSegs[i][0].y;
+						setTo.y = rightGroundSegs[i][spineSegs.Count-1].y;
 						rightGroundSegs[i][i2] = setTo;
 					}
 				}
@@ -1424,7 +1425,7 @@ namespace MeshCore {
 				if( hasMiddleSupports )
 				{
 					if( middleSupportSpacing < 1 ) middleSupportSpacing = 1;
-					if( middleSupportOffset > middleSupportSpacing ) middleSupportOffset = middleSupportSpacing;
+					if( middleSupportOffset >= middleSupportSpacing ) middleSupportOffset = middleSupportSpacing - 1;
 					if( i % middleSupportSpacing == middleSupportOffset ) {
 						doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_SUPPORTS_BOTTOM_18);
 						doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_SUPPORTS_TOP_20);
@@ -1450,7 +1451,7 @@ namespace MeshCore {
 				if( sideObjectsLeft || sideObjectsRight )
 				{
 					if( sideObjectsSpacing < 1 ) sideObjectsSpacing = 1;
-					if( sideObjectsOffset > sideObjectsSpacing ) sideObjectsOffset = sideObjectsSpacing;
+					if( sideObjectsOffset >= sideObjectsSpacing ) sideObjectsOffset = sideObjectsSpacing - 1;
 					if( i % sideObjectsSpacing == sideObjectsOffset ) {
 						if( sideObjectsLeft ) currentNumLights++;
 						if( sideObjectsRight ) currentNumLights++;
@@ -1492,7 +1493,7 @@ namespace MeshCore {
 				if( sideObjectsLeft || sideObjectsRight )
 				{
 					if( sideObjectsSpacing < 1 ) sideObjectsSpacing = 1;
-					if( sideObjectsOffset > sideObjectsSpacing ) sideObjectsOffset = sideObjectsSpacing;
+					if( sideObjectsOffset >= sideObjectsSpacing ) sideObjectsOffset = sideObjectsSpacing - 1;
 					if( i % sideObjectsSpacing == sideObjectsOffset ) {
 						if( sideObjectsLeft ) { doSideStrip(0,i,true,saveVectors,TYPE_LIGHTS_SIDE_24); }
 						if( sideObjectsLeft ) currentLight++;
@@ -1820,7 +1821,7 @@ namespace MeshCore {
 					bool flipTextures = false;
 					if( tunnelFlippedSkinSpacing > -1 ) {
 						if( tunnelFlippedSkinSpacing < 1 ) tunnelFlippedSkinSpacing = 1;
-						if( tunnelFlippedSkinOffset > tunnelFlippedSkinSpacing ) tunnelFlippedSkinOffset = tunnelFlippedSkinSpacing;
+						if( tunnelFlippedSkinOffset >= tunnelFlippedSkinSpacing ) tunnelFlippedSkinOffset = tunnelFlippedSkinSpacing - 1;
 						if( i % tunnelFlippedSkinSpacing == tunnelFlippedSkinOffset ) {
 							flipTextures = !flipTextures;
 						}
@@ -1918,7 +1919,7 @@ namespace MeshCore {
 					int workr4 = c+3;
 					for( int i2 = 0; i2 < N; i2++ ) {
 						if( tunnelRingSpacing < 1 ) tunnelRingSpacing = 1;
-						if( tunnelRingOffset > tunnelRingSpacing ) tunnelRingOffset = tunnelRingSpacing;
+						if( tunnelRingOffset >= tunnelRingSpacing ) tunnelRingOffset = tunnelRingSpacing - 1;
 						if( i2 % tunnelRingSpacing == tunnelRingOffset )
 						{
 							float depth3 = lengthSegs;
@@ -2851,6 +2852,9 @@ namespace MeshCore {
 				MeshFilter triggerMeshFilter = triggerObject.GetComponent<MeshFilter>();
 				if( triggerMeshFilter == null ) {
 					triggerMeshFilter = triggerObject.AddComponent<MeshFilter>();
+				}
+				if( triggerMeshFilter.sharedMesh != null && triggerMeshFilter.sharedMesh != lastMesh ) {
+					DestroyImmediate(triggerMeshFilter.sharedMesh);
 				}
 				triggerMeshFilter.mesh = triggerMesh;
 
