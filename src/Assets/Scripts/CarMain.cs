@@ -117,6 +117,10 @@ public class CarMain : MonoBehaviour
 
     void checkStunts()
     {
+        if (myController != Motorcycle_Controller.playerCar)
+        {
+            return;
+        }
         if (carResetCooldown > 0f)
         {
             return;
@@ -537,8 +541,10 @@ public class CarMain : MonoBehaviour
 
     private void Update()
     {
-        
-        m_bBrakeRelease = SendInput(false, m_bBrakeRelease);
+        if (myController == Motorcycle_Controller.playerCar)
+        {
+            m_bBrakeRelease = SendInput(false, m_bBrakeRelease);
+        }
     }
 
 
