@@ -422,6 +422,25 @@ public class WorldObjectTests : WorldTest
 	}
 
 	[Fact]
+	public void ATrafficCarWithCarsAheadOnBothSidesStopsDead()
+	{
+		Motorcycle_Controller player = Play();
+		CVehicle car = FirstTrafficCar(), other = CObjectManager.alwaysEnabledObjects.OfType<CVehicle>().First(v => v != car);
+		Motorcycle_Controller mc = car.GetComponent<Motorcycle_Controller>();
+		Assert.True(World.RunUntil(() => car.transform.position.z > 40f, 600));
+		car.transform.eulerAngles = new Vector3(0f, 3f, 0f);
+		// the player's car 6 m ahead and 1.5 m to the left, the other traffic car as far to the right, both facing it
+		player.transform.position = car.transform.position + car.transform.forward * 6f - car.transform.right * 1.5f;
+		player.transform.forward = -car.transform.forward;
+		player.body.velocity = Vector3.zero;
+		other.transform.position = car.transform.position + car.transform.forward * 6f + car.transform.right * 1.5f;
+		other.transform.forward = -car.transform.forward;
+		Assert.True(World.RunUntil(() => mc.cachedBrake == 1f, 5));
+		Assert.Equal(0f, mc.cachedInSpeed);
+		Assert.Equal(0f, mc.cachedInSteer);
+	}
+
+	[Fact]
 	public void WithTheSpawnersDebugModeATrafficCarDrawsItsPathAsATrailAboveTheRoad()
 	{
 		// the city's spawner as a developer ticks it

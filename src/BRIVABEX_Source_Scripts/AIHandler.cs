@@ -1104,6 +1104,11 @@ public class AIHandler : MonoBehaviour
                 {
                     obstacleFrontRight = true;
                 }
+
+                if (obstacleFrontLeft && obstacleFrontRight)
+                {
+                    obstacleFront = true;
+                }
             }
 
             if (colliderPosition.z < -(avoidance_check_forward_distance * 0.6f) && colliderPosition.z > -(avoidance_check_forward_distance * 1.5f))
@@ -1116,11 +1121,6 @@ public class AIHandler : MonoBehaviour
                 if (colliderPosition.x < m_AI_avoidance_check_side_distance && colliderPosition.x > 0f)
                 {
                     obstacleBehindRight = true;
-                }
-
-                if (obstacleFrontLeft && obstacleFrontRight)
-                {
-                    obstacleFront = true;
                 }
             }
         }
@@ -1151,7 +1151,7 @@ public class AIHandler : MonoBehaviour
 		if (doPoint)
 		{
             transform.forward = forwardOverride; 
-		} else {
+		} else if (!doResetPosition) {
 			transform.localEulerAngles += new Vector3(0f, 180f, 0f);
 		}
 
