@@ -498,6 +498,11 @@ public class DrivingTests : WorldTest
 		}
 		Assert.Contains(true, blueLit);
 		Assert.Contains(false, blueLit);
+		// toggled, though it has no siren's sound: its lamps go off and on again
+		patrol.ToggleSirens();
+		Assert.False(blue.enabled);
+		patrol.ToggleSirens();
+		Assert.True(blue.enabled);
 	}
 
 	[Fact]

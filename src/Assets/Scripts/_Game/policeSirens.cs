@@ -160,10 +160,13 @@ public class policeSirens : MonoBehaviour
     {
         moop_enabled = !moop_enabled;
         setLightState(moop_enabled);
-        sirenAudio.enabled = moop_enabled;
-        if (moop_enabled)
+        if (sirenAudio)
         {
-            sirenAudio.Play();
+            sirenAudio.enabled = moop_enabled;
+            if (moop_enabled)
+            {
+                sirenAudio.Play();
+            }
         }
     }
     void setLightState(bool state)
