@@ -59,6 +59,7 @@ public class AIGPSHandler : MonoBehaviour
 		NavAgent.Stop();
 
 		IsNavAgentPaused = true;
+		enabled = false;
     }
 
 	bool IsNavAgentPaused = true;
