@@ -653,11 +653,6 @@ public class CamSmoothFollow : MonoBehaviour
 
 		mouseDown = Input.GetMouseButton( 0 );
 
-
-		if( mouseDown ) {
-			Debug.DebugBreak();
-		}
-
 		bool allowanceToDrag = ( GameManager.playerInGarage || ClearSettings.inScreenieMode || GameManager.playerInGame );
 
 		if( Motorcycle_Controller.playerCar != null ) {
