@@ -17,7 +17,7 @@ public class CarScaler : MonoBehaviour
 	{
 		if(scaleFactor < 1.0f)
 		{
-			scaleFactor += (1.0f - scaleFactor) * Time.fixedDeltaTime*4;
+			scaleFactor += (1.0f - scaleFactor) * Time.deltaTime*4;
 
 			if(scaleFactor > 0.99f)
 			{
