@@ -128,13 +128,14 @@ public class RaceTests : WorldTest
 		World.Run(300);
 		// the racers still holding a weapon find no race to aim in
 		Assert.DoesNotContain(log, m => m.Contains("Exception"));
-		// third of six: the third star alone
+		// second of six: the second and third stars
 		for (int i = 0; i < 4; i++)
 		{
-			Assert.Equal(i == 2 ? 1 : 0, PlayerPrefs.GetInt("race_race_city_loop_starx_" + i));
-			Assert.True(World.Find((i == 2 ? "star_on_" : "star_off_") + i) != null);
+			bool on = i == 1 || i == 2;
+			Assert.Equal(on ? 1 : 0, PlayerPrefs.GetInt("race_race_city_loop_starx_" + i));
+			Assert.True(World.Find((on ? "star_on_" : "star_off_") + i) != null);
 		}
-		Assert.Equal(new[] { "img_position_2" }, World.Named("img_position_").Select(g => g.name));
+		Assert.Equal(new[] { "img_position_1" }, World.Named("img_position_").Select(g => g.name));
 		Assert.Equal(1, PlayerPrefs.GetInt("raceunlockedx_1"));
 		Assert.Equal("Bonus: Collect + Use [ffff60]5x NOS[-]", World.LabelText("lbl_bonus"));
 
@@ -153,14 +154,19 @@ public class RaceTests : WorldTest
 		ToPlayingRace();
 		List<Motorcycle_Controller> ai = RaceManager.currentRace.spawnedCars.Skip(1).ToList();
 		float leftmost = 0f;
-		for (int s = 0; s < 40; s++)
+		bool braked = false;
+		for (int s = 0; s < 45; s++)
 		{
 			Engine.Run(1f);
 			leftmost = Mathf.Min(leftmost, ai.Min(c => c.transform.position.x));
+			braked |= ai.Any(c => c.cachedBrake > 0f);
 		}
-		// round the loop (x 0..80), never sent off to the traffic's waypoints (x -30..-100)
+		// round the loop (x 0..80, wide of its corners as they pass each other), never sent off along the traffic's
+		// route (x -30..-100)
 		Assert.True(ai.All(c => c.competitor.currentLap >= 1));
-		Assert.True(leftmost > -30f);
+		Assert.True(leftmost > -35f);
+		// braking into the loop's corners
+		Assert.True(braked);
 		Assert.Equal(0, World.PlayerCar.competitor.currentID);
 		Assert.Equal("POS 6/6", World.LabelText("lbl_left"));
 	}
@@ -269,6 +275,9 @@ public class RaceTests : WorldTest
 		Assert.True(Drive(() => (armed = armed ?? ai.FirstOrDefault(c => c.currentWeapon != Competitor.WeaponType.weapon_none)) != null && me.currentWeapon != Competitor.WeaponType.weapon_none, 900));
 		Assert.Equal(Competitor.WeaponType.weapon_none, armed.currentWeapon);
 		Assert.Contains("Tap or shake to deploy weapon!", lines);
+		// on, until a racer is close behind on the player's line
+		Transform t = World.PlayerCar.transform;
+		Assert.True(Drive(() => ai.Any(c => { Vector3 at = t.InverseTransformPoint(c.transform.position); return at.z < -4f && at.z > -12f && Mathf.Abs(at.x) < 1.5f && Vector3.Angle(c.transform.forward, t.forward) < 5f; }), 1800));
 		World.Tap(0.5f, 0.5f);
 		Assert.Equal(Competitor.WeaponType.weapon_none, me.currentWeapon);
 		Stopper slick = Object.FindObjectsOfType<Stopper>().Single(x => x._launchedBy == World.PlayerCar && x.gameObject.activeSelf);
@@ -278,7 +287,7 @@ public class RaceTests : WorldTest
 	}
 
 	[Fact]
-	public void ACannonFiredAtTheRacerAheadHitsItAndSpinsItOut()
+	public void ACannonFiredAtARacerAheadHitsTheRacerInItsWayAndSpinsItOut()
 	{
 		ToPlayingRace();
 		World.Run(90);
@@ -292,13 +301,19 @@ public class RaceTests : WorldTest
 		Assert.NotNull(target);
 		Assert.NotSame(World.PlayerCar, target);
 		Assert.Equal(Competitor.WeaponType.weapon_none, me.currentWeapon);
-		float speed = target.body.velocity.magnitude;
-		Assert.True(World.RunUntil(() => target.competitor.weaponSpinoutTime > Time.time, 60));
+		// it meets the racer in its way first, short of its target: that one spins out
+		List<Motorcycle_Controller> cars = RaceManager.currentRace.spawnedCars;
+		List<float> speeds = cars.Select(c => c.body.velocity.magnitude).ToList();
+		Motorcycle_Controller hit = null;
+		Assert.True(World.RunUntil(() => (hit = cars.FirstOrDefault(c => c.competitor.weaponSpinoutTime > Time.time)) != null, 60));
+		Assert.NotSame(target, hit);
+		Assert.NotSame(World.PlayerCar, hit);
 		Assert.False(cannon.gameObject.activeSelf);
-		Assert.True(speed > 5f && target.body.velocity.magnitude < 1f);
-		Vector3 turning = target.body.angularVelocity;
+		Assert.True(speeds[cars.IndexOf(hit)] > 5f && hit.body.velocity.magnitude < 1f);
+		Vector3 turning = hit.body.angularVelocity;
 		World.Run(20);
-		Assert.True(target.body.angularVelocity.magnitude > turning.magnitude);
+		Assert.True(hit.body.angularVelocity.magnitude > turning.magnitude);
+		Assert.False(target.competitor.weaponSpinoutTime > Time.time);
 	}
 
 	[Fact]

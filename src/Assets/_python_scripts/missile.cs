@@ -151,7 +151,10 @@ public class Missile : Weapon
 			{
 				Motorcycle_Controller MC = obj.gameObject.transform.parent.gameObject.GetComponent<Motorcycle_Controller>();
 				if(MC != null && MC != _launchedBy)
+				{
+					_currentTarget = MC.competitor != null ? MC : null;
 					asplode();
+				}
 			}
 		}
 	}

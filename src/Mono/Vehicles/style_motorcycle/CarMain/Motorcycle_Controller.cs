@@ -2360,7 +2360,7 @@ public class Motorcycle_Controller : MonoBehaviour
                 if (_vControl != null) {
                     if (!isAI) {
                         _vControl.steeringLimit = LeechManager.self.steerLimitEnabled;
-                        _vControl.steeringLimitRatio = (drifting) ? LeechManager.self.steerLimitNormal : LeechManager.self.steerLimitDrift;
+                        _vControl.steeringLimitRatio = (drifting) ? LeechManager.self.steerLimitDrift : LeechManager.self.steerLimitNormal;
                     } else
                     {
                         _vControl.steeringLimit = true;

@@ -151,7 +151,7 @@ Competitor : MonoBehaviour {
 				lastOffsetUpdateTime = Time.time;
 				int wayCount = RaceManager.lastRace.highestWaypointIndex;
 				if (raceType == 0) {
-					raceType = UnityEngine.Random.Range (1, 2);
+					raceType = UnityEngine.Random.Range (1, 3);
 				}
 				if (raceType == 1) {
 					if (currentID < 7) {
@@ -334,7 +334,7 @@ Competitor : MonoBehaviour {
 
 			_chosingWeapon = true;
 
-			if (_currentWeapon == WeaponType.weapon_random)
+			if (_currentWeapon == WeaponType.weapon_none)
 			{
 				float r = Random.value;
 
@@ -649,7 +649,7 @@ Competitor : MonoBehaviour {
 		if (doDebug) Debug.Log (" cur=" + currentID + " targ="  + targetID + " wrap=" + wrapWaypoint(currentID) + " wraptarg=" + wrapWaypoint(targetID));
 
 
-		if (nextWaypoint != null)
+		if (nextWaypoint != null && nextWaypoint.m_Index != wrapWaypoint(targetID))
 		{
 			currentWaypoint = nextWaypoint;
 		}
@@ -1070,7 +1070,7 @@ Competitor : MonoBehaviour {
 
 		bool isStarting = RaceManager.lastRace.myState == RaceHandler.RaceState.INTRO || RaceManager.lastRace.myState == RaceHandler.RaceState.INIT;
 
-		bool aiAdvanced = !isStarting && !isReversing && (_timeSinceReverse > 1 || _timeSinceReverse == -1) && !isFlashing && myController.doingCinematic;
+		bool aiAdvanced = !isStarting && !isReversing && (_timeSinceReverse > 1 || _timeSinceReverse == -1) && !isFlashing && !myController.doingCinematic;
 
 		if (!isStarting && !doneIntroBoost && isPlayerVehicle && RaceManager.doneBoostExample && RaceManager.doneDriftExample
 		    && RaceManager.doneBoostExample2 && RaceManager.doneDriftExample2)
@@ -1627,8 +1627,9 @@ Competitor : MonoBehaviour {
 			{
 				if (coll.rigidbody == null || isCar)
 				{
-					coll.relativeVelocity.Scale (new Vector3 (1,0,1));
-					float rVelocity = Vector3.Dot (coll.contacts[0].normal, coll.relativeVelocity);
+					Vector3 relativeVelocity = coll.relativeVelocity;
+					relativeVelocity.Scale (new Vector3 (1,0,1));
+					float rVelocity = Vector3.Dot (coll.contacts[0].normal, relativeVelocity);
 
 
 					if (!isCar && rVelocity > 22)
@@ -1736,7 +1737,7 @@ Competitor : MonoBehaviour {
 				int waypointShift = currentWaypoint.m_Index - _unstickRestorationPoint.m_Index;
 				
 				
-				setWaypoint(targetID - waypointShift);
+				setWaypoint(currentID - waypointShift);
 
 
 
