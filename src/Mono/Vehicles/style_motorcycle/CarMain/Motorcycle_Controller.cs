@@ -428,9 +428,9 @@ public class Motorcycle_Controller : MonoBehaviour
 
     public void addRollDegrees(float inDegrees)
     {
-        Quaternion rot90 = Quaternion.AngleAxis(inDegrees, Vector3.forward);
+        Quaternion roll = Quaternion.AngleAxis(inDegrees, Vector3.forward);
         Quaternion curr = body.rotation;
-        body.transform.eulerAngles = (curr * rot90).eulerAngles;
+        body.transform.eulerAngles = (curr * roll).eulerAngles;
     }
 
     //returns current roll in degrees
@@ -1069,8 +1069,7 @@ public class Motorcycle_Controller : MonoBehaviour
                 endDrift();
             }
 
-            var tmpSteerAngle = _vControl.steerAngle;
-            spinnerAngleTarg = tmpSteerAngle * 0.5f;
+            spinnerAngleTarg = _vControl.steerAngle * 0.5f;
             if (drifting) {
                 if (boostLevel <= 1) {
                     boostFuel += Time.deltaTime * 0.2f;             //generate nitro from drifting!
@@ -1307,8 +1306,7 @@ public class Motorcycle_Controller : MonoBehaviour
             competitor.weapon_detail_stopsign = addSub("weapon_detail_stopsign", Vector3.forward * -2.0f);
             competitor.weapon_detail_oilslick = addSub("weapon_detail_oilslick", Vector3.forward * -2.0f);
 
-            GameObject tmp = Instantiate(VehicleManager.self.CarHudPrefab);
-            hudObject = tmp.GetComponent<CarHud>();
+            hudObject = Instantiate(VehicleManager.self.CarHudPrefab).GetComponent<CarHud>();
             hudObject.myController = this;
             hudObject.transform.localEulerAngles = Vector3.zero;
             hudObject.transform.localPosition = hud_spawn_point.transform.localPosition;
@@ -1339,8 +1337,8 @@ public class Motorcycle_Controller : MonoBehaviour
 
         _carSync = GetComponent<CarSync>();
         if (remoteNetworkVehicle) {
-            NetplayLabel ngPlay = (Instantiate(NetplayManager.self.prefab_NetplayLabel) as GameObject).GetComponent<NetplayLabel>();
-            ngPlay.initialise(markerObj, _carSync.photonView.ownerId);
+            NetplayLabel label = Instantiate(NetplayManager.self.prefab_NetplayLabel).GetComponent<NetplayLabel>();
+            label.initialise(markerObj, _carSync.photonView.ownerId);
             Debug.Log("Creating label for owner: " + _carSync.photonView.ownerId);
         }
     }
@@ -1961,8 +1959,8 @@ public class Motorcycle_Controller : MonoBehaviour
         }
     }
 
-    private float brakingFrameCount1 = 0;
-    private float brakingFrameCount2 = 0;
+    private float driftExampleBrakeTime = 0;
+    private float driftExample2BrakeTime = 0;
     public void doubleBraked(bool state) {
         if (isAI) {
             return;
@@ -1973,23 +1971,23 @@ public class Motorcycle_Controller : MonoBehaviour
         }
 
         if (state) {
-            brakingFrameCount1 += Time.unscaledDeltaTime;
+            driftExampleBrakeTime += Time.unscaledDeltaTime;
         } else {
-            brakingFrameCount1 = 0;
+            driftExampleBrakeTime = 0;
         }
 
-        if (RaceManager.doingDriftExample && brakingFrameCount1 >= 0.14f) {
+        if (RaceManager.doingDriftExample && driftExampleBrakeTime >= 0.14f) {
             RaceManager.doneDriftExample = true;
             RaceManager.doingDriftExample = false;
         }
 
         if (state) {
-            brakingFrameCount2 += Time.unscaledDeltaTime;
+            driftExample2BrakeTime += Time.unscaledDeltaTime;
         } else {
-            brakingFrameCount2 = 0;
+            driftExample2BrakeTime = 0;
         }
 
-        if (RaceManager.doingDriftExample2 && brakingFrameCount2 >= 0.5f) {
+        if (RaceManager.doingDriftExample2 && driftExample2BrakeTime >= 0.5f) {
             RaceManager.doneDriftExample2 = true;
             RaceManager.doingDriftExample2 = false;
             PlayerPrefs.SetInt("tutorialRace", 0);
@@ -2619,32 +2617,32 @@ public class Motorcycle_Controller : MonoBehaviour
     public float bikeCorrectLeanMultiplier = 20;
     public float bikeRotationLerpSpeedX = 2;
 
-    void OnTriggerEnter(Collider obj) {
+    void OnTriggerEnter(Collider other) {
         if (remoteNetworkVehicle) {
             return;
         }
-        ProcessTriggers(obj);
+        ProcessTriggers(other);
     }
-    private void ProcessTriggers(Collider obj, bool stay = false) {
-        if (obj.tag == "AirCorrectTrigger") {
+    private void ProcessTriggers(Collider other, bool stay = false) {
+        if (other.tag == "AirCorrectTrigger") {
             airCorrectTimer = 4f;
         }
 
-        if (obj.tag == "FlyTriggerForward") {
-            float horz = float.Parse(obj.name);
-            body.AddForce(obj.transform.forward * horz);
+        if (other.tag == "FlyTriggerForward") {
+            float horz = float.Parse(other.name);
+            body.AddForce(other.transform.forward * horz);
         }
 
-        if (obj.tag == "MinVeloTrigger") {
+        if (other.tag == "MinVeloTrigger") {
             airCorrectTimer = 1f;
-            body.velocity = body.velocity.magnitude * obj.transform.forward;
+            body.velocity = body.velocity.magnitude * other.transform.forward;
             body.angularVelocity = body.angularVelocity * 0.99f;
         }
 
-        if (obj.tag == "NegateVeloTrigger" && !stay) {
+        if (other.tag == "NegateVeloTrigger" && !stay) {
             //reverse velocity
             body.velocity *= -1;
-            float minSpeed = float.Parse(obj.name);
+            float minSpeed = float.Parse(other.name);
             float spd = GetComponent<Rigidbody>().velocity.magnitude;
             if (spd < minSpeed) {
                 Vector3 veloTarg = body.velocity.normalized * minSpeed;
@@ -2652,25 +2650,25 @@ public class Motorcycle_Controller : MonoBehaviour
             }
         }
 
-        if (obj.tag == "CannonTrigger" && !stay) {
+        if (other.tag == "CannonTrigger" && !stay) {
             //redirect velocity to forward
-            float speedVal = float.Parse(obj.name);
+            float speedVal = float.Parse(other.name);
 
             if(CarMain.Instance != null) {
                 speedVal *= 0.7488f;
             }
-            body.velocity = obj.transform.forward * speedVal;
+            body.velocity = other.transform.forward * speedVal;
 
             body.angularVelocity = Vector3.zero;
         }
 
-        if (obj.tag == "RedirectTrigger" && !stay) {
+        if (other.tag == "RedirectTrigger" && !stay) {
             float currVeloMag = body.velocity.magnitude;
-            body.velocity = obj.transform.forward * currVeloMag;
+            body.velocity = other.transform.forward * currVeloMag;
         }
 
         if (isPlayerCar) {
-            if (!stay && obj.tag == "TunnelTrigger") {
+            if (!stay && other.tag == "TunnelTrigger") {
                 _tunnelCount++;
 
                 if (CamSmoothFollow.targetIndex == 0 && !m_finishedRace) {
@@ -2678,7 +2676,7 @@ public class Motorcycle_Controller : MonoBehaviour
                 }
             }
 
-            if (!stay && obj.tag == "GravityTrigger") {
+            if (!stay && other.tag == "GravityTrigger") {
                 _gravityCount++;
 
                 if (!isAI && CameraSwitch.Instance != null && CamSmoothFollow.targetIndex == 0 && !m_finishedRace) {
@@ -2686,11 +2684,11 @@ public class Motorcycle_Controller : MonoBehaviour
                 }
             }
 
-            if (!stay && obj.tag == "LoopTrigger") {
+            if (!stay && other.tag == "LoopTrigger") {
                 _hoopCount++;
             }
 
-            if (obj != null && obj.CompareTag("Water") && _carMain)
+            if (other != null && other.CompareTag("Water") && _carMain)
             {
                 GetComponent<CarMain>().resetVehicle(true);
             }
@@ -2715,17 +2713,17 @@ public class Motorcycle_Controller : MonoBehaviour
     private int _gravityCount = 0;
 
     #region Physics
-    void OnTriggerExit(Collider obj) {
+    void OnTriggerExit(Collider other) {
 
         if (isPlayerCar) {
 
             if (this == playerCar) {
-                if (obj != null && obj.CompareTag("Water")) {
+                if (other != null && other.CompareTag("Water")) {
                     CamSmoothFollow.stuckInWater = false;
                 }
             }
 
-            if (obj.tag == "TunnelTrigger") {
+            if (other.tag == "TunnelTrigger") {
                 _tunnelCount--;
 
                 if (_tunnelCount <= 0) {
@@ -2737,7 +2735,7 @@ public class Motorcycle_Controller : MonoBehaviour
                 }
             }
 
-            if (obj.tag == "LoopTrigger") {
+            if (other.tag == "LoopTrigger") {
                 _hoopCount--;
 
                 if (_hoopCount <= 0) {
@@ -2745,7 +2743,7 @@ public class Motorcycle_Controller : MonoBehaviour
                 }
             }
 
-            if (obj.tag == "GravityTrigger") {
+            if (other.tag == "GravityTrigger") {
                 _gravityCount--;
 
                 if (_gravityCount <= 0) {
