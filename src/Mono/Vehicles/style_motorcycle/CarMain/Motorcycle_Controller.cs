@@ -1118,9 +1118,9 @@ public class Motorcycle_Controller : MonoBehaviour
             if (NetplayManager.onlineMode) {
                 if (Game_Scavenge.active || Game_Race.active) {
                     if (NetplayManager.dispatcherInstance != null) {
-                        if (NetplayDispatcher.predictedServerMode == 2 ||
-                            NetplayDispatcher.predictedServerMode == 0 ||
-                            NetplayDispatcher.predictedServerMode == 1) {
+                        if (NetplayDispatcher.predictedServerMode == NetplayDispatcher.MODE_COUNTDOWNBUFFER ||
+                            NetplayDispatcher.predictedServerMode == NetplayDispatcher.MODE_INIT ||
+                            NetplayDispatcher.predictedServerMode == NetplayDispatcher.MODE_COUNTDOWN) {
                             if (NetplayManager.dispatcherInstance.hasSynceed) {
                                 return true;
                             }
