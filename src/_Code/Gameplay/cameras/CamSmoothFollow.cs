@@ -854,7 +854,7 @@ public class CamSmoothFollow : MonoBehaviour
 
 		Vector3 difference = myPos - targetPos;
 		float yaw = Mathf.Atan2( difference.z, difference.x ) * Mathf.Rad2Deg * -1 - 90;
-		float heightstuff = Mathf.Atan2( difference.y, difference.magnitude ) * 180 / Mathf.PI;
+		float pitch = Mathf.Atan2( difference.y, difference.magnitude ) * 180 / Mathf.PI;
 
 
 
@@ -886,14 +886,14 @@ public class CamSmoothFollow : MonoBehaviour
 
 
 		lerpYaw += ( yaw - lerpYaw ) * m_TrackingLerpFactor;
-		lerpPitch += ( heightstuff - lerpPitch ) * m_TrackingLerpFactor;
+		lerpPitch += ( pitch - lerpPitch ) * m_TrackingLerpFactor;
 
 		upsidedownval += ( upsidedowntarg - upsidedownval ) * m_TrackingLerpFactor * 0.1f;
 
 
 		lerpYaw = yaw; // NO LERP FOR XZ ROTATION OR EVERYTHING BREAKS!
-		float currentHeight = 0f;
-		currentHeight += upsidedownval * 1;
+		float roll = 0f;
+		roll += upsidedownval * 1;
 
 		if( CarMain.accelerometerControls && TiltQuat.self != null && RaceManager.midRace && trackingSwitch ) {
 			tiltLerpTarg = TiltQuat.self.weightedXPos * 35f;
@@ -906,13 +906,13 @@ public class CamSmoothFollow : MonoBehaviour
 		}
 
 
-		currentHeight -= tiltLerpActual;
+		roll -= tiltLerpActual;
 
 		if( instant ) {
-			_thisRigidBody.MoveRotation( Quaternion.Euler( new Vector3( yaw, heightstuff, currentHeight ) ) );
+			_thisRigidBody.MoveRotation( Quaternion.Euler( new Vector3( yaw, pitch, roll ) ) );
 		}
 		else {
-			_thisRigidBody.MoveRotation( Quaternion.Euler( new Vector3( lerpPitch, lerpYaw, currentHeight ) ) );
+			_thisRigidBody.MoveRotation( Quaternion.Euler( new Vector3( lerpPitch, lerpYaw, roll ) ) );
 		}
 
 
@@ -1010,8 +1010,8 @@ public class CamSmoothFollow : MonoBehaviour
 			Vector3 targetedVector = usedTarget.transform.forward * -1;
 
 			if( orbitOffsetTarg != 0 ) {
-				float angleThing = orbitOffset - 90f + -usedTarget.transform.eulerAngles.y;
-				targetedVector += new Vector3( Mathf.Cos( angleThing * Mathf.Deg2Rad ), 0, Mathf.Sin( angleThing * Mathf.Deg2Rad ) ) * 8;
+				float orbitAngle = orbitOffset - 90f + -usedTarget.transform.eulerAngles.y;
+				targetedVector += new Vector3( Mathf.Cos( orbitAngle * Mathf.Deg2Rad ), 0, Mathf.Sin( orbitAngle * Mathf.Deg2Rad ) ) * 8;
 				targetedVector.Normalize();
 			}
 
@@ -1122,9 +1122,9 @@ public class CamSmoothFollow : MonoBehaviour
 			float customizableLerp = m_mainLerp;
 
 			if( cachedVehicle != null ) {
-				float speedThing = Mathf.Abs( cachedVehicle.speedPercentClampedAbs );
+				float speedPercent = Mathf.Abs( cachedVehicle.speedPercentClampedAbs );
 
-				customizableLerp += m_cheeseFactor * speedThing;
+				customizableLerp += m_cheeseFactor * speedPercent;
 			}
 
 
@@ -1139,22 +1139,22 @@ public class CamSmoothFollow : MonoBehaviour
 			}
 			else {
 
-				Vector3 customInstant = ( positionToGo - _thisRigidBody.position ) * customizableLerp * Time.deltaTime;
+				Vector3 nextPosition = ( positionToGo - _thisRigidBody.position ) * customizableLerp * Time.deltaTime;
 
-				customInstant += _thisRigidBody.position;
+				nextPosition += _thisRigidBody.position;
 
 				if( stuckInWater ) {
-					if( customInstant.y < _thisRigidBody.position.y ) {
-						customInstant.y = _thisRigidBody.position.y;
+					if( nextPosition.y < _thisRigidBody.position.y ) {
+						nextPosition.y = _thisRigidBody.position.y;
 					}
 				}
 
 				if( !GameManager.liteMode && shakeEnabled ) {
-					customInstant += _thisTransform.right * actualShakeVector.x;
-					customInstant += _thisTransform.up * actualShakeVector.y;
+					nextPosition += _thisTransform.right * actualShakeVector.x;
+					nextPosition += _thisTransform.up * actualShakeVector.y;
 				}
 
-				_thisRigidBody.MovePosition( customInstant );
+				_thisRigidBody.MovePosition( nextPosition );
 			}
 		}
 	}
