@@ -120,9 +120,9 @@ public class Moo_Purchase : MooMenu {
     private void checkConnections(bool subState = true) {
 		//
 		if (spawnPoint == null) {
-			var fakeDebug = GameObject.Find("named_turntable_spawnpoint");
-			if (fakeDebug != null) {
-				spawnPoint = fakeDebug.transform;
+			var turntable = GameObject.Find("named_turntable_spawnpoint");
+			if (turntable != null) {
+				spawnPoint = turntable.transform;
 			}
 		}
 		if (spawnPoint == null) {
@@ -141,8 +141,8 @@ public class Moo_Purchase : MooMenu {
 			&& !(colObj is WheelCollider)
 			&& !(colObj is MeshCollider)
 		) {
-			MonitorJoint inCollider = colObj.GetComponent<MonitorJoint>();
-			if (inCollider == null) {
+			MonitorJoint joint = colObj.GetComponent<MonitorJoint>();
+			if (joint == null) {
 				colObj.transform.GetComponent<Collider>().enabled = false;
 			}
 		}
@@ -371,10 +371,10 @@ public class Moo_Purchase : MooMenu {
         Motorcycle_Controller controller = previewCar.GetComponent<Motorcycle_Controller>();
 
 		if (controller.colourRenderer != null){
-			Color thingy = controller.getColor();
-			slider_red.value = thingy.r;
-			slider_green.value = thingy.g;
-			slider_blue.value = thingy.b;
+			Color colour = controller.getColor();
+			slider_red.value = colour.r;
+			slider_green.value = colour.g;
+			slider_blue.value = colour.b;
 			slider_parent.gameObject.SetActive(true);
 			slider_nospray.gameObject.SetActive(false);
 		}
@@ -748,9 +748,9 @@ public class Moo_Purchase : MooMenu {
 		if (inString == "btn_testMission") {
 			popDown();
 			//
-			MissionHandler targSLA = LevelManager.handlerForLevel(0);
-			if(targSLA != null) {
-				MissionManager.startMission(targSLA, false);
+			MissionHandler levelHandler = LevelManager.handlerForLevel(0);
+			if(levelHandler != null) {
+				MissionManager.startMission(levelHandler, false);
 			}
 			else {
 				Debug.Log("that handler is null");
