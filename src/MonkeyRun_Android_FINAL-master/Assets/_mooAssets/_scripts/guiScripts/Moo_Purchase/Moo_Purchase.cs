@@ -184,9 +184,9 @@ public class Moo_Purchase : MooMenu {
 			checkConnections(true);
 			//
 			Vector3 finalSpawnPoint = new Vector3(
-				Mathf.Cos(CamSmoothFollow.staticOrbitOffset * 0.017453292f),
+				Mathf.Cos(CamSmoothFollow.staticOrbitOffset * Mathf.Deg2Rad),
 				CamSmoothFollow.self.orbitOffsetY,
-				Mathf.Sin(CamSmoothFollow.staticOrbitOffset * 0.017453292f)
+				Mathf.Sin(CamSmoothFollow.staticOrbitOffset * Mathf.Deg2Rad)
 			);
             finalSpawnPoint *= cachedController._garageCameraDistance;
             finalSpawnPoint += cachedController._garageCameraHeight * Vector3.up;
