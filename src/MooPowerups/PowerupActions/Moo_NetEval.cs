@@ -259,7 +259,7 @@ public class Moo_NetEval : MooMenu{
 		get {
 			
 			if (NetplayDispatcher.predictedServerMode == 5) {
-				return (float)NetplayDispatcher.modeTimeLeft * .001f;
+				return NetplayDispatcher.modeTimeLeft * .001f;
 			}
 			
 			return 0.0f;
@@ -331,16 +331,16 @@ public class Moo_NetEval : MooMenu{
 		MooManager.self.showMenu ("moo_shop",false,"moo_vselect");
 	}
 	
-	private string b(string inString){
+	private string blue(string inString){
 		return TT.blue (inString);
 	}
 	
-	private string c(string inString){
+	private string grey(string inString){
 		return TT.grey (inString);
 	}
 
-	private string bp(int inVal){
-		return b("$" + TT.price(inVal));
+	private string bluePrice(int inVal){
+		return blue("$" + TT.price(inVal));
 	}
 
 	public override void didPopUp() {
