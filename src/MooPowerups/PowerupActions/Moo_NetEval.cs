@@ -258,7 +258,7 @@ public class Moo_NetEval : MooMenu{
 	public float getCountdownTime{
 		get {
 			
-			if (NetplayDispatcher.predictedServerMode == 5) {
+			if (NetplayDispatcher.predictedServerMode == NetplayDispatcher.MODE_MENU) {
 				return NetplayDispatcher.modeTimeLeft * .001f;
 			}
 			
@@ -269,7 +269,7 @@ public class Moo_NetEval : MooMenu{
 	public override void safeFixedUpdate() {
 		base.safeFixedUpdate ();
 
-		if (NetplayDispatcher.predictedServerMode != 5 && NetplayDispatcher.predictedServerMode != 0) {
+		if (NetplayDispatcher.predictedServerMode != NetplayDispatcher.MODE_MENU && NetplayDispatcher.predictedServerMode != NetplayDispatcher.MODE_INIT) {
 			//close this because the network mode has changed.
 			if (this.state == MooMenu.stateType.state_up) {
 				popDown(false);
