@@ -261,10 +261,10 @@ public class Moo_Netplay : MooMenu {
 					if (!UnityEngine.Input.GetMouseButton(0)){
 
 					string thisRoomList = "";
-					RoomInfo[] ri = NetplayManager.getRoomList ();
+					RoomInfo[] rooms = NetplayManager.getRoomList ();
 
 					for (int i=0;i<NetplayManager.numRoomsAvailable ();i++) {
-						thisRoomList += ri [i].name;
+						thisRoomList += rooms [i].name;
 					}
 
 					if (thisRoomList != lastRoomList || thisRoomList == "") {
