@@ -41,14 +41,14 @@ public class DebugLogger : MonoBehaviour {
 	}
 	// Register OnLogCallbackHandler to Application.RegisterLogCallback.
 	void RegisterLogCallback() {
-		Application.logMessageReceived += HandleHandleLogCallbackhandler;
+		Application.logMessageReceived += HandleLogMessage;
 	}
 	// Unlink callback, could be useful during performance tests.
 	void UnlinkLogCallback() {
-		Application.logMessageReceived -= HandleHandleLogCallbackhandler;
+		Application.logMessageReceived -= HandleLogMessage;
 	}
 	// Callback handler.
-	void HandleHandleLogCallbackhandler(string inCondition, string inStackTrace, LogType inType) {
+	void HandleLogMessage(string inCondition, string inStackTrace, LogType inType) {
 		// Add Log.
 		if (lastMessage == inCondition){
 			repeatedMessageCounter++;	
@@ -83,21 +83,21 @@ public class DebugLogger : MonoBehaviour {
 		
 		if(Input.GetMouseButtonUp(0)) {
 			//touch  detect!
-			float twh = Screen.width;
-			float thr = Screen.height;
+			float screenWidth = Screen.width;
+			float screenHeight = Screen.height;
 			
-			float thX = Input.mousePosition.x;
-			float tvY = Input.mousePosition.y;
+			float tapX = Input.mousePosition.x;
+			float tapY = Input.mousePosition.y;
 			
 			bool twoIsOn = false;
 			bool foursIsOn = false;
 			
 			//left right top bottom
-			if(thX > twh * 0.5f && thX < twh * 0.75f) twoIsOn = true;
-			if(thX > twh * 0.75f && thX < twh * 1f) twoIsOn = false;
+			if(tapX > screenWidth * 0.5f && tapX < screenWidth * 0.75f) twoIsOn = true;
+			if(tapX > screenWidth * 0.75f && tapX < screenWidth * 1f) twoIsOn = false;
 			
-			if(tvY > thr * 0.75f && tvY < thr * 1f) foursIsOn = false;
-			if(tvY > thr * 0.5f && tvY < thr * 0.75f) foursIsOn = true;
+			if(tapY > screenHeight * 0.75f && tapY < screenHeight * 1f) foursIsOn = false;
+			if(tapY > screenHeight * 0.5f && tapY < screenHeight * 0.75f) foursIsOn = true;
 			
 				
 			
