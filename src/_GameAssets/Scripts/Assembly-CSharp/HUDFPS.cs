@@ -46,12 +46,12 @@ public class HUDFPS : MonoBehaviour
 	
 		if(timeleft <= 0.0)
 		{
-			float fps = accum / frames;
-			float ms = 0;
+			float frameTime = accum / frames;
+			float fps = 0;
 			
-			if(fps != 0) ms = 1.0f / fps;
+			if(frameTime != 0) fps = 1.0f / frameTime;
 			
-			string format = System.String.Format("{0:F2} ({1:F4}) ",ms,fps);
+			string format = System.String.Format("{0:F2} ({1:F4}) ",fps,frameTime);
 			
 			vals.Insert(0,format);
 			
@@ -59,8 +59,8 @@ public class HUDFPS : MonoBehaviour
 				vals.RemoveAt(vals.Count -1);
 			}
 			
-			for(int rt = 1; rt < vals.Count; rt++){
-				format = format + " | "+vals[rt];
+			for(int i = 1; i < vals.Count; i++){
+				format = format + " | "+vals[i];
 				
 			}
 			
