@@ -2,13 +2,11 @@ using UnityEngine;
 
 public class DestroyPanel : MonoBehaviour {
 
-	int fc;
+	int fixedFrames;
 	void FixedUpdate () {
-		fc ++;
-		if(fc == 25){
-			UIPanel panella = GetComponent<UIPanel>();
-			
-			DestroyImmediate(panella);
+		fixedFrames ++;
+		if(fixedFrames == 25){
+			DestroyImmediate(GetComponent<UIPanel>());
 			
 			DestroyImmediate(this);
 		}
