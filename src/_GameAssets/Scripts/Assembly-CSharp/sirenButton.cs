@@ -8,8 +8,8 @@ public class sirenButton : MonoBehaviour {
 	}
 	
 	void LateUpdate(){
-		float to = (policeSirens.Instance != null)? 1 : 0;
-		if(spritey.alpha != to) spritey.alpha = to;
+		float targetAlpha = (policeSirens.Instance != null)? 1 : 0;
+		if(spritey.alpha != targetAlpha) spritey.alpha = targetAlpha;
 	}
 	
 	void OnPress (bool state){
