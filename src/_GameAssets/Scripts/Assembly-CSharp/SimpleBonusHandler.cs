@@ -312,12 +312,12 @@ public class SimpleBonusHandler : MonoBehaviour {
 		if(!didShowIntro && GameManager.Instance != null && StateManager.shouldThingsTick){
 			if(startTime == 0) startTime = Time.time;
 			if(!StateManager.doingMissionIntro && Time.time > startTime + 2f && Screen_Manager.loadInFrames <= -1 && MissionManager.currentMission == null && RaceManager.currentRace == null ){
-				registerStunt(0,0,true, string.Empty);
-				registerStunt(1,0,true, string.Empty);
-				registerStunt(3,0,true, string.Empty);
-				registerStunt(4,0,true, string.Empty);
-				registerStunt(5,0,true, string.Empty);
-				registerStunt(6,0,true, string.Empty);
+				registerStunt(ID_LENGTH,0,true, string.Empty);
+				registerStunt(ID_AIR,0,true, string.Empty);
+				registerStunt(ID_DRIFT,0,true, string.Empty);
+				registerStunt(ID_BOOST,0,true, string.Empty);
+				registerStunt(ID_GLIDE,0,true, string.Empty);
+				registerStunt(ID_VANDAL,0,true, string.Empty);
 				didShowIntro = true;
 			}
 			
