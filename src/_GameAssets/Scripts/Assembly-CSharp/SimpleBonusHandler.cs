@@ -131,13 +131,13 @@ public class SimpleBonusHandler : MonoBehaviour {
 		inLabel.flashing = false;
 	}
 	
-	public static void justText(string inVal){
+	public static void justText(string inText){
 		if(Instance != null){
-		 	Instance.registerStunt(0,0,false,inVal);
+		 	Instance.registerStunt(0,0,false,inText);
 		}
 	}
 	
-	public void registerStunt(int labelID, float inValue, bool doingIntro = false, string otherStuff = ""){
+	public void registerStunt(int labelID, float inValue, bool doingIntro = false, string inText = ""){
 		
 		if(labelID >= labels.Count) return;
 		
@@ -173,7 +173,7 @@ public class SimpleBonusHandler : MonoBehaviour {
 		
 		
 		
-		if(otherStuff == string.Empty){
+		if(inText == string.Empty){
 			if(doingIntro){
 				if(labelID == ID_LENGTH){
 					sl.text = "Best Jump: " + TT.blue(PlayerPrefs.GetFloat(startBit + ID_LENGTH,0).ToString("F2")) + "m";
@@ -246,7 +246,7 @@ public class SimpleBonusHandler : MonoBehaviour {
 				}
 			}
 		}else{
-			sl.text = otherStuff;	
+			sl.text = inText;	
 		}
 		
 	}
