@@ -40,7 +40,6 @@ public class ClearSettings : MonoBehaviour {
 	public Vector3 GetPointOnLine(Vector3 start, Vector3 end, float t)
     {
         float magnitude = ( end - start ).magnitude;
-        Vector3 output = start + GetFirstDerivative(start,end) * t * magnitude;
-		return output;
+		return start + GetFirstDerivative(start,end) * t * magnitude;
     }
 }
