@@ -62,7 +62,7 @@ public class CrashLogger : MonoBehaviour {
 
         Instance.lastRestoreTime = Time.time;
 
-        string ep_v3 = "||[[" +
+        string vectorText = "||[[" +
                 worldPosition.x.ToString("F2") + "||"
                         + worldPosition.y.ToString("F2") + "||"
                         + worldPosition.z.ToString("F2") + "||"
@@ -79,17 +79,17 @@ public class CrashLogger : MonoBehaviour {
 
 
 
-        string mycat = isNormal ? "RestoredNormal" : "RestoredFlipped";
-        mycat = (isCar?"Car":"Bike")+mycat;
+        string category = isNormal ? "RestoredNormal" : "RestoredFlipped";
+        category = (isCar?"Car":"Bike")+category;
 
-        mycat += mode.ToString();
+        category += mode.ToString();
 
         if (Instance.useDebugLogging)
         {
-            Debug.Log("|" + mycat + ep_v3);
+            Debug.Log("|" + category + vectorText);
         }
 
-        GoogleAnalytics.Instance.LogEvent(mycat, ep_v3);
+        GoogleAnalytics.Instance.LogEvent(category, vectorText);
 
         // DEBUGGING
         if (Instance.useDebugBoxes)
@@ -113,7 +113,7 @@ public class CrashLogger : MonoBehaviour {
 
         Instance.lastCrashTime = Time.time;
 
-        string ep_v3 = "||[[" +
+        string vectorText = "||[[" +
                 worldPosition.x.ToString("F2") + "||"
                         + worldPosition.y.ToString("F2") + "||"
                         + worldPosition.z.ToString("F2") + "||"
@@ -123,15 +123,15 @@ public class CrashLogger : MonoBehaviour {
                         + magnitude.ToString("F2") + "||"
                 + "]]";
 
-        string mycat = "PlayerCrashed" + mode.ToString();
+        string category = "PlayerCrashed" + mode.ToString();
 
         if (Instance.useDebugLogging)
         {
-            Debug.Log("|" + mycat + "Mag: " + magnitude + "  " + ep_v3);
+            Debug.Log("|" + category + "Mag: " + magnitude + "  " + vectorText);
         }
 
 
-        GoogleAnalytics.Instance.LogEvent(mycat, ep_v3);
+        GoogleAnalytics.Instance.LogEvent(category, vectorText);
 
         // DEBUGGING
         if (Instance.useDebugBoxes)
