@@ -43,7 +43,7 @@ public class CPortal : CObject
 		}
 	}
 
-	void OnTriggerEnter(Collider obj)
+	void OnTriggerEnter(Collider other)
 	{
 		if(isStart && state == CollectableState.state_ready) {
 			// go directly to target
@@ -117,7 +117,7 @@ public class CPortal : CObject
 				}
 				outScale += (TARG_SCALE - outScale)/10f;
 				if(outScale > (TARG_SCALE-0.015f)) {
-					outScale = 1.5f;
+					outScale = TARG_SCALE;
 					hidePortal();
 					state = CollectableState.state_ready;
 				}
