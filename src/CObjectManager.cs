@@ -66,16 +66,16 @@ public class CObjectManager : MonoBehaviour
 
 	public static void ResetTraffic() {
 		// this only cleans the traffic not the curveblocks etc
-		List<CObject> deleted = new List<CObject>();
+		List<CObject> vehicles = new List<CObject>();
 		for(int cnt = 0; cnt < movingObjects.Count; cnt ++) {
 			for(int car = 0; car < movingObjects[cnt].Count; car ++) {
 				if(movingObjects[cnt][car] != null && movingObjects[cnt][car] is CVehicle) {
-					deleted.Add(movingObjects[cnt][car]);
+					vehicles.Add(movingObjects[cnt][car]);
 				}
 			}
 		}
-		foreach(CObject d in deleted) {
-			d.ResetObject();
+		foreach(CObject vehicle in vehicles) {
+			vehicle.ResetObject();
 		}
 	}
 
@@ -106,7 +106,7 @@ public class CObjectManager : MonoBehaviour
 					gridArray.RemoveAt(i);
 					i --;
 				} else {
-					bool isShowing = gridArray[i].showMesh(inVal,true);
+					gridArray[i].showMesh(inVal,true);
 				}
 			}
 		}
@@ -283,24 +283,24 @@ public class CObjectManager : MonoBehaviour
 	}
 	public static CObject findNearestPickup(GameObject inSourceObject,float inMinDistance) {
 		float closest = -1;
-		CObject inObject = null;
-		float inMinimumSquared = inMinDistance * inMinDistance;
+		CObject nearest = null;
+		float minimumSquared = inMinDistance * inMinDistance;
 		foreach(CObject o in alwaysEnabledObjects) {
 			if(o != null) {
 				if(o.m_isCollectable && o.m_state == CObject.PickupState.state_ready) {
 					Vector3 pos = o.transform.position;
-					float rr = (pos - inSourceObject.transform.position).sqrMagnitude;
-					if (rr < inMinimumSquared)
+					float distanceSquared = (pos - inSourceObject.transform.position).sqrMagnitude;
+					if (distanceSquared < minimumSquared)
 					{
-						if(rr < closest || closest == -1) {
-							inObject = o;
-							closest = rr;
+						if(distanceSquared < closest || closest == -1) {
+							nearest = o;
+							closest = distanceSquared;
 						}
 					}
 				}
 			}
 		}
 
-		return inObject;
+		return nearest;
 	}
 }
