@@ -8,11 +8,11 @@ public class CGroundBoost : CObject {
 	public float boostTime = 2;
 	public float boostMultiplier = 1;
 
-	private float rv() {
+	private float randomAroundZero() {
 		return 0.5f - UnityEngine.Random.value;
 	}
 
-	private float hrv() {
+	private float randomHalfToOne() {
 		return 0.5f + UnityEngine.Random.value * 0.5f;
 	}
 
@@ -27,7 +27,7 @@ public class CGroundBoost : CObject {
 				if(onLeft) {
 					pushDir *= -1f;
 				}
-				pushDir.Scale(new Vector3(0.42f * hrv(), 0, 0.42f * hrv()));
+				pushDir.Scale(new Vector3(0.42f * randomHalfToOne(), 0, 0.42f * randomHalfToOne()));
 				pushDir += Vector3.up * 0.1f;
 				m_state = PickupState.state_regenerating;
 				_lastCar.boostFuel += 0.24f;
