@@ -41,14 +41,14 @@ public class LevelManager : MonoBehaviour
           sortedMissions.Add(null);
         }
         for (int i=0; i < Missions.Length; ++i) {
-          int num = Missions[i].missionNumber;
-          if (num < 0 || num >= sortedMissions.Count) {
+          int missionNumber = Missions[i].missionNumber;
+          if (missionNumber < 0 || missionNumber >= sortedMissions.Count) {
             continue;
           }
-          if (sortedMissions[num] != null) {
+          if (sortedMissions[missionNumber] != null) {
             continue;
           }
-          sortedMissions[num] = Missions[i];
+          sortedMissions[missionNumber] = Missions[i];
         }
         hasSortedMissions = true;
       }
@@ -93,15 +93,15 @@ public class LevelManager : MonoBehaviour
           Debug.Log("D");
         }
         for (int i=0; i < Races.Length; ++i) {
-          int num = Races[i].raceNumber;
+          int raceNumber = Races[i].raceNumber;
           if (dbg) {
             Debug.Log("E");
           }
-          if (num < sortedRaces.Count) {
-            if (sortedRaces[num] != null) {
+          if (raceNumber < sortedRaces.Count) {
+            if (sortedRaces[raceNumber] != null) {
               continue;
             }
-            sortedRaces[num] = Races[i];
+            sortedRaces[raceNumber] = Races[i];
           }
         }
         hasSortedRaces = true;
@@ -117,17 +117,17 @@ public class LevelManager : MonoBehaviour
   }
 
   public static int refreshRaceStars() {
-    int num = 0;
+    int stars = 0;
     for (int i=0; i < sortedRaces.Count; ++i) {
       if (sortedRaces[i] == null) {
         continue;
       }
-      if (sortedRaces[i].getStar(0)) ++num;
-      if (sortedRaces[i].getStar(1)) ++num;
-      if (sortedRaces[i].getStar(2)) ++num;
-      if (sortedRaces[i].getStar(3)) ++num;
+      if (sortedRaces[i].getStar(0)) ++stars;
+      if (sortedRaces[i].getStar(1)) ++stars;
+      if (sortedRaces[i].getStar(2)) ++stars;
+      if (sortedRaces[i].getStar(3)) ++stars;
     }
-    return num;
+    return stars;
   }
 
   public void Awake()
@@ -189,8 +189,8 @@ public class LevelManager : MonoBehaviour
 		Motorcycle_Controller player;
 		if (Motorcycle_Controller.playerCar == null) {
 			
-			int sv = VehicleManager.selectedVehicle;
-			GameObject toSpawn = VehicleManager.spawnAndEnableCar (VehicleManager.self.availableVehicles[sv], false, false, false, false, false, sv);
+			int vehicleIndex = VehicleManager.selectedVehicle;
+			GameObject toSpawn = VehicleManager.spawnAndEnableCar (VehicleManager.self.availableVehicles[vehicleIndex], false, false, false, false, false, vehicleIndex);
 			player = toSpawn.GetComponent<Motorcycle_Controller> ();
 		} 
 		else {
