@@ -156,10 +156,8 @@ public class NetplayDispatcher : Photon.MonoBehaviour
         if (inMode > NetplayDispatcher._predictedServerMode || (inMode == NetplayDispatcher.MODE_INIT && NetplayDispatcher._predictedServerMode == NetplayDispatcher.MODE_MENU)) {
             if (inMode > NetplayDispatcher._predictedServerMode) {
                 for (int i = NetplayDispatcher._predictedServerMode; i < inMode; i++) {
-                    int j = i + 1;
-
                     NetplayDispatcher._predictedServerMode = inMode; //this is not really needed
-                    NetplayDispatcher.processModeChanges(j);
+                    NetplayDispatcher.processModeChanges(i + 1);
                 }
             } else {
                 NetplayDispatcher._predictedServerMode = inMode;
@@ -194,27 +192,27 @@ public class NetplayDispatcher : Photon.MonoBehaviour
         Game_Race.updateSets(true);
     }
     public static string modeToName(int inMode) {
-        if(inMode == 0)
+        if(inMode == MODE_INIT)
         {
             return "MODE_INIT";
         }
-        if(inMode == 1)
+        if(inMode == MODE_COUNTDOWN)
         {
             return "MODE_COUNTDOWN";
         }
-        if(inMode == 2)
+        if(inMode == MODE_COUNTDOWNBUFFER)
         {
             return "MODE_COUNTDOWNBUFFER";
         }
-        if(inMode == 3)
+        if(inMode == MODE_PLAYING)
         {
             return "MODE_PLAYING";
         }
-        if(inMode == 4)
+        if(inMode == MODE_PLAYINGBUFFER)
         {
             return "MODE_PLAYINGBUFFER";
         }
-        if(inMode == 5)
+        if(inMode == MODE_MENU)
         {
             return "MODE_MENU";
         }
@@ -379,7 +377,7 @@ public class NetplayDispatcher : Photon.MonoBehaviour
         if(!firstPlace){
             return;
         }
-        bool changed = playerSkippedCountdown;
+        bool skippedBefore = playerSkippedCountdown;
 
 
         Motorcycle_Controller.playerCar.boostFuel = 1.0f;
@@ -388,7 +386,7 @@ public class NetplayDispatcher : Photon.MonoBehaviour
         playerSkippedCountdown = false;
 
 
-        if(changed != playerSkippedCountdown) {
+        if(skippedBefore != playerSkippedCountdown) {
             if(Game_Race.active) {
                 Game_Race.updateSets(false);
             }
@@ -472,7 +470,7 @@ public class NetplayDispatcher : Photon.MonoBehaviour
         {
             //Force the master to sync so it doesn't die on itself
             if(isMyDispatcher && PhotonNetwork.isMasterClient && !hasSynceed){
-                updateServerMode(1,0,serverTimestamp);
+                updateServerMode(1,MODE_INIT,serverTimestamp);
                 setSynced();
             }
             if(isMyDispatcher) {
@@ -582,11 +580,11 @@ public class NetplayDispatcher : Photon.MonoBehaviour
 
         if(stream.isReading)
         {
-            bool packetIsFromMaster = (byte)stream.ReceiveNext() > (byte)0 ? true : false;
+            bool packetIsFromMaster = (byte)stream.ReceiveNext() > 0 ? true : false;
             int packetServerMode = (int)stream.ReceiveNext();
             int packetStartTimestamp = (int)stream.ReceiveNext();
             int packetGameNumber = (int)stream.ReceiveNext();
-            bool packetHoldingForGarage = (byte)stream.ReceiveNext() > (byte)0 ? true : false;
+            bool packetHoldingForGarage = (byte)stream.ReceiveNext() > 0 ? true : false;
             //DONT PANIC:
             //Does not incorporate a redundency loop, server will spam down the state packet.
             if(!isMyDispatcher) {
@@ -611,8 +609,7 @@ public class NetplayDispatcher : Photon.MonoBehaviour
         if(readyForChatMessage && !doneInitialWelcome && isMyDispatcher) {
             if(Motorcycle_Controller.playerCar != null){
 
-                bool grounded = Motorcycle_Controller.playerCar.isGrounded;
-                if(grounded){ //send it when the player loads in.
+                if(Motorcycle_Controller.playerCar.isGrounded){ //send it when the player loads in.
                     doneInitialWelcome = true;
                     NetplayChatBox.addLine("Welcome, " + TT.blue( NetplayNames.getExternalName()) + "!");
                     if(Game_Race.active && !Game_Race.playerIsInTheCurrentRace){
@@ -624,13 +621,13 @@ public class NetplayDispatcher : Photon.MonoBehaviour
         }
         if(readyForChatMessage && isChatMessageWaiting && isMyDispatcher)
         {
-            string thisString = popOutgoingString();
-            if(thisString.IndexOf("[LOCAL]") == 0)
+            string nextString = popOutgoingString();
+            if(nextString.IndexOf("[LOCAL]") == 0)
             {
-                NetplayChatBox.addLine(thisString.Substring(7));
+                NetplayChatBox.addLine(nextString.Substring(7));
             }
             else {
-                outgoingChatString = thisString;
+                outgoingChatString = nextString;
                 NetplayChatBox.addLine(TT.realBlue("Me") + ": " + outgoingChatString);
 
             }
@@ -710,7 +707,7 @@ public class NetplayDispatcher : Photon.MonoBehaviour
             }
             if(pendingCoinID.Count > 0){
                 byte count = (byte) pendingCoinID.Count;
-                stream.SendNext((byte) count);
+                stream.SendNext(count);
                 for(int i=0;i<count;i++){
                     stream.SendNext(pendingCoinID[i]);
                 }
@@ -724,7 +721,7 @@ public class NetplayDispatcher : Photon.MonoBehaviour
             {
                 NetplayChatBox.addLine("Syncing with new players...");
                 sendCollectedListTonewPlayers = false;
-                stream.SendNext((byte)(byte)1);
+                stream.SendNext((byte)1);
                 if(isScavenge){
                     int[] collectedList = Game_Scavenge.getCollectedCoinList();
                     stream.SendNext(collectedList);
@@ -739,7 +736,7 @@ public class NetplayDispatcher : Photon.MonoBehaviour
                 }
             }
             else {
-                stream.SendNext((byte)(byte)0);
+                stream.SendNext((byte)0);
             }
 
             if(outgoingChatString != string.Empty)
@@ -757,43 +754,43 @@ public class NetplayDispatcher : Photon.MonoBehaviour
 
         if (stream.isReading) {
             //If gather then
-            if((byte)stream.ReceiveNext() > (byte)0) {
-                int thisValue = (byte) stream.ReceiveNext();
+            if((byte)stream.ReceiveNext() > 0) {
+                int score = (byte) stream.ReceiveNext();
 
-                Game_Gather.setPlayerScore(photonView.ownerId,thisValue,false);
+                Game_Gather.setPlayerScore(photonView.ownerId,score,false);
             }
 
             //If scavenge then
-            if((byte)stream.ReceiveNext() > (byte)0) {
-                int thisValue = (byte) stream.ReceiveNext();
+            if((byte)stream.ReceiveNext() > 0) {
+                int score = (byte) stream.ReceiveNext();
 
-                Game_Scavenge.setPlayerScore(photonView.ownerId,thisValue,false);
+                Game_Scavenge.setPlayerScore(photonView.ownerId,score,false);
             }
-            bool isIntList = false;
+            bool scoreWasUnique = false;
             //If race
-            if((byte)stream.ReceiveNext() > (byte)0) {
-                isIntList = Game_Race.isPlayerScoreUnique(photonView.ownerId);
-                int thisValue = (byte) stream.ReceiveNext();
+            if((byte)stream.ReceiveNext() > 0) {
+                scoreWasUnique = Game_Race.isPlayerScoreUnique(photonView.ownerId);
+                int score = (byte) stream.ReceiveNext();
 
-                Game_Race.setPlayerScore(photonView.ownerId,thisValue,false);
+                Game_Race.setPlayerScore(photonView.ownerId,score,false);
             }
-            byte coinCount = (byte) (byte) stream.ReceiveNext();
+            byte coinCount = (byte) stream.ReceiveNext();
             if(coinCount != 0){
                 for(int i=0;i<coinCount;i++){
-                    int coinID = (int) (int) stream.ReceiveNext();
+                    int coinID = (int) stream.ReceiveNext();
                   Debug.Log("Got recv packet " + i + " coin id " + coinID);
                     if(isGather){
-                        int collectedList = Game_Gather.collectedCoin(coinID,photonView.ownerId,false);
+                        Game_Gather.collectedCoin(coinID,photonView.ownerId,false);
                     }
                     if(isScavenge){
-                        int collectedList = Game_Scavenge.collectedCoin(coinID,photonView.ownerId,false);
+                        Game_Scavenge.collectedCoin(coinID,photonView.ownerId,false);
                     }
                     if(isRace){
-                        int collectedList = Game_Race.collectedCoin(coinID,photonView.ownerId,false);
+                        Game_Race.collectedCoin(coinID,photonView.ownerId,false);
                     }
                 }
             }
-            if((byte)stream.ReceiveNext() > (byte)0)
+            if((byte)stream.ReceiveNext() > 0)
             {
                 NetplayChatBox.addLine("Syncing with other players...");
                 int[] collectedList = (int[]) stream.ReceiveNext();
@@ -815,7 +812,7 @@ public class NetplayDispatcher : Photon.MonoBehaviour
                     }
                 }
             }
-            if((byte)stream.ReceiveNext() > (byte)0)
+            if((byte)stream.ReceiveNext() > 0)
             {
                 string receivedChatString = (string) stream.ReceiveNext();
                 if(receivedChatString != string.Empty){
