@@ -72,12 +72,12 @@ public class MooManager : MonoBehaviour
 	private void Awake()
 	{
 		MooManager.self = this;
-		foreach (Transform transform in base.transform)
+		foreach (Transform child in base.transform)
 		{
-			MooMenu component = transform.GetComponent<MooMenu>();
-			if (component != null)
+			MooMenu menu = child.GetComponent<MooMenu>();
+			if (menu != null)
 			{
-				this.menuList.Add(component);
+				this.menuList.Add(menu);
 			}
 		}
 	}
@@ -88,15 +88,15 @@ public class MooManager : MonoBehaviour
 
 	public void messageBoxOK(string inTitle, string inBody, Moo_MessageBox.okFunction inOKFunction, string oktext, string optionalOK = "empty")
 	{
-		Moo_MessageBox moo_MessageBox = this.getMenu("moo_messagebox") as Moo_MessageBox;
-		moo_MessageBox.prepareOKBox(inTitle, inBody, inOKFunction, oktext, optionalOK);
+		Moo_MessageBox messageBox = this.getMenu("moo_messagebox") as Moo_MessageBox;
+		messageBox.prepareOKBox(inTitle, inBody, inOKFunction, oktext, optionalOK);
 		this.showMenu("moo_messagebox", false, string.Empty);
 	}
 
 	public void messageBoxYesNo(string inTitle, string inBody, Moo_MessageBox.okFunction inNoFunction, string noText, Moo_MessageBox.okFunction inYesFunction, string yesText, string optionalNo = "empty", string optionalYes = "empty")
 	{
-		Moo_MessageBox moo_MessageBox = this.getMenu("moo_messagebox") as Moo_MessageBox;
-		moo_MessageBox.prepareYesNoBox(inTitle, inBody, inNoFunction, noText, inYesFunction, yesText, optionalNo, optionalYes);
+		Moo_MessageBox messageBox = this.getMenu("moo_messagebox") as Moo_MessageBox;
+		messageBox.prepareYesNoBox(inTitle, inBody, inNoFunction, noText, inYesFunction, yesText, optionalNo, optionalYes);
 		this.showMenu("moo_messagebox", false, string.Empty);
 	}
 
@@ -153,26 +153,26 @@ public class MooManager : MonoBehaviour
 
 	public MooMenu getMenu(string menuName)
 	{
-		MooMenu mooMenu = null;
-		foreach (MooMenu mooMenu2 in this.menuList)
+		MooMenu found = null;
+		foreach (MooMenu menu in this.menuList)
 		{
-			if (mooMenu2 != null)
+			if (menu != null)
 			{
-				if (mooMenu2.name.ToLower() == menuName.ToLower())
+				if (menu.name.ToLower() == menuName.ToLower())
 				{
-					if (mooMenu != null)
+					if (found != null)
 					{
-						UnityEngine.Debug.Log("getMenu multiple matches: " + mooMenu2.name);
+						UnityEngine.Debug.Log("getMenu multiple matches: " + menu.name);
 					}
-					mooMenu = mooMenu2;
+					found = menu;
 				}
 			}
 		}
-		if (mooMenu == null)
+		if (found == null)
 		{
 			UnityEngine.Debug.Log("No such menu: " + menuName);
 		}
-		return mooMenu;
+		return found;
 	}
 
 	public bool gotLastMenu
@@ -198,19 +198,19 @@ public class MooManager : MonoBehaviour
 
 	public void showMenu(string menuName, bool isReturningFromBackButton = false, string overridePrevious = "")
 	{
-		string text = string.Empty;
+		string previousMenu = string.Empty;
 		if (this.currentMenu != null)
 		{
-			text = this.currentMenu.name;
+			previousMenu = this.currentMenu.name;
 		}
 		if (overridePrevious != string.Empty)
 		{
-			text = overridePrevious;
+			previousMenu = overridePrevious;
 		}
 		MooMenu menu = this.getMenu(menuName);
 		if (menu != null)
 		{
-			this.showMenu(menu, isReturningFromBackButton, text);
+			this.showMenu(menu, isReturningFromBackButton, previousMenu);
 		}
 		else
 		{
@@ -266,9 +266,9 @@ public class MooManager : MonoBehaviour
 	{
 		if (MooManager.self != null)
 		{
-			foreach (MooMenu inMenu in MooManager.self.menuList)
+			foreach (MooMenu menu in MooManager.self.menuList)
 			{
-				MooManager.self.hideMenu(inMenu);
+				MooManager.self.hideMenu(menu);
 			}
 		}
 	}
