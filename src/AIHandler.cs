@@ -64,7 +64,7 @@ public class AIHandler : MonoBehaviour
         get{return _updateReason;}
         set
         {
-            _updateReason = (reasonType) value;
+            _updateReason = value;
             if (debugMode && value != reasonType.dontupdate)
             {
                 Debug.Log("Update Reason: " + _updateReason);
@@ -150,7 +150,7 @@ public class AIHandler : MonoBehaviour
     public float dotAngleBetweenWaypoints;
 
     NavMeshHit sampledHitPosition;
-    int ffc = 0;
+    int fixedFrameCount = 0;
 
     private bool validState
     {
@@ -482,7 +482,7 @@ public class AIHandler : MonoBehaviour
 
 	void FixedUpdate()
 	{
-        ffc++;
+        fixedFrameCount++;
 
 		if (Motorcycle_Controller.playerCar == null)
 		{
@@ -602,7 +602,7 @@ public class AIHandler : MonoBehaviour
             }
         }
         //Not In chase...
-		else if (onMesh && !isReversing && notStillreversingForLong && aggressiveDriving && (ffc%10 == 0))
+		else if (onMesh && !isReversing && notStillreversingForLong && aggressiveDriving && (fixedFrameCount%10 == 0))
         {
 			//check we have a okay route destination 5x per second when not reversing..
 			forceRepath(reasonType.timedRepath);
@@ -758,12 +758,12 @@ public class AIHandler : MonoBehaviour
 			float addFrontwardsStop = 0.0f;
 			float endBrake = 0f;
 
-            float clampF = Mathf.Clamp(vDistanceToNextPoint, 1f, float.PositiveInfinity);
-            if (clampF <= 1f)
+            float clampedDistance = Mathf.Clamp(vDistanceToNextPoint, 1f, float.PositiveInfinity);
+            if (clampedDistance <= 1f)
             {
-                clampF = 1f;
+                clampedDistance = 1f;
             }
-            float howMuchToSlow = 1f / clampF;
+            float howMuchToSlow = 1f / clampedDistance;
 
             if (cornerOne && cornerTwo && slowPoint1){
 				addFrontwardsStop += dotAngleBetweenWaypoints * howMuchToSlow * calcSpeed;
@@ -794,27 +794,27 @@ public class AIHandler : MonoBehaviour
 
         float avgAng = wantedAngle;
 
-        float changeMe = 1f;
-        float changeMeTwo = 0f;
+        float point1Weight = 1f;
+        float point2Weight = 0f;
         if (slowPoint1 && !nearPoint1)
         {
-            changeMe = 0.8f;
-            changeMeTwo = 0.2f;
+            point1Weight = 0.8f;
+            point2Weight = 0.2f;
         }
         if (slowPoint1 && nearPoint1)
         {
-            changeMe = 0.6f;
-            changeMeTwo = 0.4f;
+            point1Weight = 0.6f;
+            point2Weight = 0.4f;
         }
 
-        avgAng = (changeMe * wantedAngle) + (changeMeTwo * wantedAngle2);
+        avgAng = (point1Weight * wantedAngle) + (point2Weight * wantedAngle2);
 
         WantedAngle += avgAng;
 
 		if (!isReversing && notStillreversingForLong) {
             float howMuchMove = _myController.speedPercentClampedAbs;
 
-            _transform.localEulerAngles += Vector3.up * Time.fixedDeltaTime * wantedAngle * artificialTurnForce * 6f * changeMe * howMuchMove;
+            _transform.localEulerAngles += Vector3.up * Time.fixedDeltaTime * wantedAngle * artificialTurnForce * 6f * point1Weight * howMuchMove;
 		}
 
         if (!IsVehicleDestroyed)
@@ -864,8 +864,8 @@ public class AIHandler : MonoBehaviour
 
         if (!IsVehicleDestroyed)
         {
-            float idleCalc = (lastNoMovePosition - transform.position).sqrMagnitude;
-            if (idleCalc < 0.002f)
+            float movedSquared = (lastNoMovePosition - transform.position).sqrMagnitude;
+            if (movedSquared < 0.002f)
             {
                 noMoveTime += Time.fixedDeltaTime;
 
