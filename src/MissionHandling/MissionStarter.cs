@@ -297,7 +297,7 @@ public class MissionStarter : MonoBehaviour {
             Vector3 cameraPos = CamEffects.currentCamera.transform.position;
             cameraPos = cameraPos + (CamEffects.currentCamera.transform.forward * 0.1f);
 
-            Vector3 diff = ((Component)targetPerson).transform.position - cameraPos;
+            Vector3 diff = targetPerson.transform.position - cameraPos;
 
             float distance = diff.magnitude;
 
@@ -305,17 +305,17 @@ public class MissionStarter : MonoBehaviour {
             distanceNormalized = Mathf.Clamp01(this.superPosition.Evaluate(distanceNormalized));
             distanceNormalized = Mathf.Clamp01(distanceNormalized * distanceNormalized * distanceNormalized);
 
-            ((Component)this.previewSprite).transform.localScale = (1f - distanceNormalized) * new Vector3(1f, 1f, 1f);
+            this.previewSprite.transform.localScale = (1f - distanceNormalized) * new Vector3(1f, 1f, 1f);
 
-            int yes = Mathf.FloorToInt(distanceNormalized * 1000f);
-            yes = Mathf.Clamp(yes, 5, 24);
-            yes = 0;
-            this.dotObject.SetAnchor(((Component)targetPerson).gameObject, -yes, -yes, yes, yes);
+            int anchorMargin = Mathf.FloorToInt(distanceNormalized * 1000f);
+            anchorMargin = Mathf.Clamp(anchorMargin, 5, 24);
+            anchorMargin = 0;
+            this.dotObject.SetAnchor(targetPerson.gameObject, -anchorMargin, -anchorMargin, anchorMargin, anchorMargin);
             this.dotObject.hideIfOffScreen = true;
 
             arrowObject.SetActive(this.dotObject.isVisible);
 
-            arrowObject.transform.localEulerAngles = Vector3.forward * Mathf.Atan2(-((Component)this.dotObject).transform.position.y, -((Component)this.dotObject).transform.position.x) * 57.29578f;
+            arrowObject.transform.localEulerAngles = Vector3.forward * Mathf.Atan2(-this.dotObject.transform.position.y, -this.dotObject.transform.position.x) * Mathf.Rad2Deg;
 
 
             float adjust = distanceNormalized * 4000f;
