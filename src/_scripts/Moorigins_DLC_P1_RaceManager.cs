@@ -290,8 +290,8 @@ public class RaceManager : MonoBehaviour
 		{
 			for( int ii=0; ii<20; ii++ )
 			{
-				int a = Mathf.Min( 1 + (int)( UnityEngine.Random.value * (float)MAX_COMPETITORS - 1f ), MAX_COMPETITORS - 1 );
-				int b = Mathf.Min( 1 + (int)( UnityEngine.Random.value * (float)MAX_COMPETITORS - 1f ), MAX_COMPETITORS - 1 );
+				int a = Mathf.Min( 1 + (int)( UnityEngine.Random.value * MAX_COMPETITORS - 1f ), MAX_COMPETITORS - 1 );
+				int b = Mathf.Min( 1 + (int)( UnityEngine.Random.value * MAX_COMPETITORS - 1f ), MAX_COMPETITORS - 1 );
 
 				swapCompetitors( a, b );
 			}
