@@ -61,14 +61,14 @@ public class Stopper : Weapon
 
 		if( isOilSlick )
 		{
-			RaycastHit hit1;		
+			RaycastHit hit;		
 
 			Ray ray = new Ray( transform.position + Vector3.up * 10, Vector3.up * -1 );
 
-			if( Physics.Raycast( ray, out hit1, Mathf.Infinity, placementMask ) )
+			if( Physics.Raycast( ray, out hit, Mathf.Infinity, placementMask ) )
 			{
-				transform.position = hit1.point;
-				transform.forward = hit1.normal;
+				transform.position = hit.point;
+				transform.forward = hit.normal;
 			}
 		}
 		else
@@ -78,13 +78,13 @@ public class Stopper : Weapon
 			//aligned to the player for some reason...
 			transform.eulerAngles = new Vector3( 0, _launchedBy.transform.eulerAngles.y, 0 );
 
-			RaycastHit hit1;		
+			RaycastHit hit;		
 		
 			Ray ray = new Ray( transform.position + Vector3.up * 10, Vector3.up * -1 );
 			
-			if( Physics.Raycast( ray, out hit1, Mathf.Infinity, placementMask ) )
+			if( Physics.Raycast( ray, out hit, Mathf.Infinity, placementMask ) )
 			{
-				transform.position = hit1.point;
+				transform.position = hit.point;
 			}
 			GetComponent<Collider>().isTrigger = false;
 		}
@@ -152,16 +152,16 @@ public class Stopper : Weapon
 		PoolManager.unMake ( this.gameObject );
 	}
 
-	void OnTriggerEnter( Collider obj )
+	void OnTriggerEnter( Collider other )
 	{
 		if( isDummy == true ) return;
 
-		if( obj.gameObject != null && obj.gameObject.transform.parent != null )
+		if( other.gameObject != null && other.gameObject.transform.parent != null )
 		{
-			Motorcycle_Controller oc = obj.gameObject.transform.parent.gameObject.GetComponent<Motorcycle_Controller>();
-			if( oc != null )
+			Motorcycle_Controller car = other.gameObject.transform.parent.gameObject.GetComponent<Motorcycle_Controller>();
+			if( car != null )
 			{
-				_currentTarget = oc;
+				_currentTarget = car;
 
 				if( isOilSlick )
 				{

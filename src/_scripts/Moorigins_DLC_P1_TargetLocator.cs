@@ -24,9 +24,9 @@ public class TargetLocator : MonoBehaviour
 		float maxDot = 0.0f;
 		float linearSlope = Mathf.Cos( ( inDegrees ) * Mathf.Deg2Rad );
 
-		foreach( Motorcycle_Controller d in RaceManager.currentRace.spawnedCars )
+		foreach( Motorcycle_Controller car in RaceManager.currentRace.spawnedCars )
 		{
-			Vector3 posB = d.transform.position;
+			Vector3 posB = car.transform.position;
 			Vector3 dirAB = posB - posA;
 			Vector3 dirTargetA = dirAB.normalized;
 			float posSqrDist = dirAB.sqrMagnitude;
@@ -37,10 +37,10 @@ public class TargetLocator : MonoBehaviour
 			{
 				if( dot > maxDot )
 				{
-					most_central_target = d;
+					most_central_target = car;
 					maxDot = dot;
 				}
-				_currentTargets.Add( d );
+				_currentTargets.Add( car );
 			}
 		}
 		return _currentTargets;
