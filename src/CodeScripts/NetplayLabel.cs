@@ -56,22 +56,21 @@ public class NetplayLabel : MonoBehaviour
 			}
 			if (Motorcycle_Controller.playerCar != null && Time.time > lastUpdateTime + 0.25f)
 			{
-				float magnitude = (Motorcycle_Controller.playerCar.transform.position - _targetObject.transform.position).magnitude;
-				string text = magnitude.ToString("#");
-				_label.text = cachedName + "(" + text + "m)";
+				float distance = (Motorcycle_Controller.playerCar.transform.position - _targetObject.transform.position).magnitude;
+				_label.text = cachedName + "(" + distance.ToString("#") + "m)";
 			}
 			if (_targetObject != null)
 			{
-				Vector3 position = CamSmoothFollow.self.rigidPos;
-				Vector3 normalized = CamSmoothFollow.self.rigidRot * Vector3.forward;
-				Vector3 normalized2 = (_targetObject.transform.position - position).normalized;
-				float num = Vector3.Dot(normalized, normalized2);
-				if (num < 0f)
+				Vector3 cameraPos = CamSmoothFollow.self.rigidPos;
+				Vector3 cameraForward = CamSmoothFollow.self.rigidRot * Vector3.forward;
+				Vector3 toTarget = (_targetObject.transform.position - cameraPos).normalized;
+				float facing = Vector3.Dot(cameraForward, toTarget);
+				if (facing < 0f)
 				{
-					float num2 = Mathf.Sign(CamSmoothFollow.self.transform.InverseTransformPoint(_targetObject.transform.position).x);
-					float d = 1f - Mathf.Clamp(Mathf.Abs(num), -1f, 1f);
+					float side = Mathf.Sign(CamSmoothFollow.self.transform.InverseTransformPoint(_targetObject.transform.position).x);
+					float sideAmount = 1f - Mathf.Clamp(Mathf.Abs(facing), -1f, 1f);
 					targetTransform.parent = CamSmoothFollow.self.transform;
-					targetTransform.localPosition = Vector3.forward + Vector3.up * yOffset + Vector3.right * xOffset * num2 * d;
+					targetTransform.localPosition = Vector3.forward + Vector3.up * yOffset + Vector3.right * xOffset * side * sideAmount;
 				}
 				else
 				{
