@@ -4,7 +4,7 @@ public class AICrashHandler : MonoBehaviour {
 
 	public AIHandler SelfAIHandler;
 
-	void OnCollisionEnter(Collision Obj)
+	void OnCollisionEnter(Collision collision)
 	{
 	}
 }

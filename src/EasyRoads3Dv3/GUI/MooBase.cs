@@ -19,11 +19,11 @@ public class MooBase : MonoBehaviour {
     }
 
     public virtual void Awake() {
-        for (Transform pa = this.transform.parent; pa != null && !gotParent; pa = pa.parent) {
-            MooMenu mm = pa.GetComponent<MooMenu>();
-            if (mm != null) {
+        for (Transform ancestor = this.transform.parent; ancestor != null && !gotParent; ancestor = ancestor.parent) {
+            MooMenu menu = ancestor.GetComponent<MooMenu>();
+            if (menu != null) {
                 gotParent = true;
-                parentMenu = mm;
+                parentMenu = menu;
             }
         }
         if (gotParent) {
