@@ -143,27 +143,26 @@ public class Screen_Manager : MonoBehaviour
 		}
 		
 		CamSmoothFollow.self.transform.parent = null;
-		GameObject rot = GameObject.Find( "xx_named_Garage_Container" );
-		if( rot != null )
+		GameObject garageContainer = GameObject.Find( "xx_named_Garage_Container" );
+		if( garageContainer != null )
 		{
-			rot.transform.GetChild( 0 ).gameObject.SetActive( true );
+			garageContainer.transform.GetChild( 0 ).gameObject.SetActive( true );
 		}
 		
 		if( CamEffects.currentCamera != null )
 		{
-			if( rot != null )
+			if( garageContainer != null )
 			{
-				CamEffects.currentCamera.transform.position = rot.transform.position;
+				CamEffects.currentCamera.transform.position = garageContainer.transform.position;
 			}
 			CamEffects.currentCamera.enabled = false;
 		}
 		
 		StateManager.carSelectOpen();
 		
-		RaceHandler[] r = GameObject.FindObjectsOfType<RaceHandler>();
-		foreach( RaceHandler rr in r )
+		foreach( RaceHandler race in GameObject.FindObjectsOfType<RaceHandler>() )
 		{
-			rr.setTriggers( false, false );
+			race.setTriggers( false, false );
 		}
 		
 		NetplayDispatcher.playerSkippedCountdown = true;
@@ -246,10 +245,10 @@ public class Screen_Manager : MonoBehaviour
 	{
 		mobileHUD_handler.refresh();
 
-		GameObject rot = GameObject.Find( "xx_named_Garage_Container" );
-		if( rot != null )
+		GameObject garageContainer = GameObject.Find( "xx_named_Garage_Container" );
+		if( garageContainer != null )
 		{
-			rot.transform.GetChild( 0 ).gameObject.SetActive( false );
+			garageContainer.transform.GetChild( 0 ).gameObject.SetActive( false );
 		}
 
 		if( reloadHud || firstTime )
