@@ -12,7 +12,7 @@ public class WorldObjectTests : WorldTest
 		if (withPrefs != null) withPrefs();
 		SelectFirstCar();
 		World.Click("btn_play");
-		Assert.True(World.RunUntil(() => Screen_Manager.loadInFrames == -1f && World.PlayerCar != null, 600));
+		Assert.True(World.RunUntil(() => Screen_Manager.loadInTimer == -1f && World.PlayerCar != null, 600));
 		return World.PlayerCar;
 	}
 

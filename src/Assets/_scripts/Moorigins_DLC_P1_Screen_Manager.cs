@@ -204,7 +204,7 @@ public class Screen_Manager : MonoBehaviour
 		
 		CamEffects.currentCamera.enabled = false;
 		
-		loadInFrames = -1;
+		loadInTimer = -1;
 		GameManager.Instance.hideAllPrefabs();
 		Moo_Select.show();
 	}
@@ -240,7 +240,7 @@ public class Screen_Manager : MonoBehaviour
 		Moo_Detect.show();
 	}
 
-	public static float loadInFrames = -1;
+	public static float loadInTimer = -1;
 	public void ShowHud( bool reloadHud = true )
 	{
 		mobileHUD_handler.refresh();
@@ -287,19 +287,19 @@ public class Screen_Manager : MonoBehaviour
 			Moo_Detect.self.updateShadowDistance();
 		}
 
-		loadInFrames = 2.8f;
+		loadInTimer = 2.8f;
 		firstTime = false;
 	}
 	bool firstTime = true;
 
 	void Update()
 	{
-		if( loadInFrames > -1 )
+		if( loadInTimer > -1 )
 		{
-			loadInFrames -= Time.deltaTime;
-			if( loadInFrames <= -1 )
+			loadInTimer -= Time.deltaTime;
+			if( loadInTimer <= -1 )
 			{
-				loadInFrames = -1;
+				loadInTimer = -1;
 			}
 		}
 

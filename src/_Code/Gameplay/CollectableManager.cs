@@ -94,7 +94,7 @@ public class CollectableManager : MonoBehaviour
 			setCacheDirty();
 		}
 		
-		bool nowLoading = Screen_Manager.loadInFrames > 0f;
+		bool nowLoading = Screen_Manager.loadInTimer > 0f;
 		if ( wasLoading && !nowLoading ) {
 			setCacheDirty();
 		}

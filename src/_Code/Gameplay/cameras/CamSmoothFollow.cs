@@ -705,7 +705,7 @@ public class CamSmoothFollow : MonoBehaviour
 				mouseDown = false;
 			}
 
-			if( Screen_Manager.loadInFrames > 0 ) {
+			if( Screen_Manager.loadInTimer > 0 ) {
 				mouseDown = false;
 
 				orbitOffset = 0f;

@@ -141,7 +141,7 @@ public class SimpleBonusHandler : MonoBehaviour {
 		
 		if(labelID >= labels.Count) return;
 		
-		if(Screen_Manager.loadInFrames > -1) return;
+		if(Screen_Manager.loadInTimer > -1) return;
 		if(Moo_NetEval.showing) return;
 		
 		StatLabel sl = labels[labelID];
@@ -306,12 +306,12 @@ public class SimpleBonusHandler : MonoBehaviour {
 		
 		lastNumberOfActiveStunts = 0;
 		
-		if(Screen_Manager.loadInFrames > -1) didShowIntro = false;
+		if(Screen_Manager.loadInTimer > -1) didShowIntro = false;
 		
 		if((Game_Scavenge.active || Game_Race.active) ) didShowIntro = true;
 		if(!didShowIntro && GameManager.Instance != null && StateManager.shouldThingsTick){
 			if(startTime == 0) startTime = Time.time;
-			if(!StateManager.doingMissionIntro && Time.time > startTime + 2f && Screen_Manager.loadInFrames <= -1 && MissionManager.currentMission == null && RaceManager.currentRace == null ){
+			if(!StateManager.doingMissionIntro && Time.time > startTime + 2f && Screen_Manager.loadInTimer <= -1 && MissionManager.currentMission == null && RaceManager.currentRace == null ){
 				registerStunt(0,0,true, string.Empty);
 				registerStunt(1,0,true, string.Empty);
 				registerStunt(3,0,true, string.Empty);

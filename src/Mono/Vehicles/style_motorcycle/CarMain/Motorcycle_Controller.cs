@@ -832,7 +832,7 @@ public class Motorcycle_Controller : MonoBehaviour
             return;
         }
 
-        if (Screen_Manager.loadInFrames > -1) {
+        if (Screen_Manager.loadInTimer > -1) {
             return;
         }
 
@@ -2015,7 +2015,7 @@ public class Motorcycle_Controller : MonoBehaviour
         if (!RaceManager.isTutorialRace)
             return;
 
-        if (Screen_Manager.loadInFrames > -1) {
+        if (Screen_Manager.loadInTimer > -1) {
             return;
         }
 
