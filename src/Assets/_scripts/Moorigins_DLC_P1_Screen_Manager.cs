@@ -303,17 +303,17 @@ public class Screen_Manager : MonoBehaviour
 			}
 		}
 
-		if( debugTimer > 0 )
+		if( introEndTimer > 0 )
 		{
-			debugTimer -= Time.deltaTime;
-			if( debugTimer <= 0 )
+			introEndTimer -= Time.deltaTime;
+			if( introEndTimer <= 0 )
 			{
-				debugTimer = 0;
+				introEndTimer = 0;
 				StateManager.evalIntroClosed();
 				ShowHud( false );
 			}
 		}
 	}
 	public static bool initialTimeFix = false;
-	public static float debugTimer = 0;
+	public static float introEndTimer = 0;
 }

@@ -245,7 +245,7 @@ public class Moo_MissionStart : MooMenu {
 			if (RaceManager.currentRace != null) {
 				RaceManager.currentRace.myState = RaceHandler.RaceState.PLAYING;
 			}
-			Screen_Manager.debugTimer = 0.1f;
+			Screen_Manager.introEndTimer = 0.1f;
 		}
 		if (inString == "btn_cancel") {
 			if (MissionManager.currentMission != null) {
