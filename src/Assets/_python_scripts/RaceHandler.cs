@@ -32,10 +32,10 @@ public class RaceHandler : MonoBehaviour {
 	public bool doCull = true;
 
 
-	int _highestLevelIndex = 0;
+	int _highestWaypointIndex = 0;
 	public int highestWaypointIndex{
 		get{
-			return _highestLevelIndex;
+			return _highestWaypointIndex;
 		}
 	}
 	
@@ -46,9 +46,9 @@ public class RaceHandler : MonoBehaviour {
 			if(_waypointList.IndexOf(inPoint) == -1)
 			{
 				_waypointList.Add(inPoint);
-				if(inPoint.m_Index > _highestLevelIndex)
+				if(inPoint.m_Index > _highestWaypointIndex)
 				{
-					_highestLevelIndex = inPoint.m_Index;
+					_highestWaypointIndex = inPoint.m_Index;
 				}
 			}
 			else
@@ -74,7 +74,7 @@ public class RaceHandler : MonoBehaviour {
 		for(int i=0;i<_waypointList.Count;i++)
 			_waypointList[i] = null;
 		_waypointList.Clear();
-		_highestLevelIndex = -1;
+		_highestWaypointIndex = -1;
 	}
 	
 	public Motorcycle_Controller getFirstAICar()
@@ -106,8 +106,8 @@ public class RaceHandler : MonoBehaviour {
 				{
 					Vector3 scaled = inPosition - w.transform.position;
 					scaled.Scale(new Vector3(1.0f,4.0f,1.0f));
-					float x = scaled.sqrMagnitude;
-					if((x < closestDistance) || (closestDistance == -1))
+					float sqrDistance = scaled.sqrMagnitude;
+					if((sqrDistance < closestDistance) || (closestDistance == -1))
 					{
 						bool wasSkipped = false;
 						if(hasSkippedAlready == false && UnityEngine.Random.value < inChanceOfError)
@@ -118,7 +118,7 @@ public class RaceHandler : MonoBehaviour {
 						
 						if(wasSkipped == false)
 						{
-							closestDistance = x;
+							closestDistance = sqrDistance;
 							closestWaypoint = w;
 						}
 						wasSkipped = false;
@@ -357,32 +357,32 @@ public class RaceHandler : MonoBehaviour {
 		if(inVal && doCull)
 		{
 			RaceWaypointTrigger[] locations = GameObject.FindObjectsOfType<RaceWaypointTrigger>();
-			float disty = occludeDistance * occludeDistance;
+			float sqrOccludeDistance = occludeDistance * occludeDistance;
 
-			bool doCull = false;
+			bool showAll = false;
 			if(Application.isPlaying && Moo_Detect.qualityLevel == 0)
 			{
-				doCull = true;
+				showAll = true;
 			}
 
 			culls = GameObject.FindObjectsOfType<GroundCulling>();
 			foreach(var cull in culls){
 				Renderer renn = cull.GetComponent<Renderer>();
 				if(renn == null)continue;
-				if(forceAll || doCull == true) {
+				if(forceAll || showAll == true) {
 					renn.enabled = true;
 					continue;
 				}
-				bool foundVal = false;
+				bool nearCourse = false;
 				for(int i=0;i<locations.Length;i++){
-					if((locations[i].transform.position - renn.bounds.center).sqrMagnitude < disty)
+					if((locations[i].transform.position - renn.bounds.center).sqrMagnitude < sqrOccludeDistance)
 					{
 						renn.enabled = true;
-						foundVal = true;
+						nearCourse = true;
 						break;
 					}
 				}
-				if(foundVal == false)
+				if(nearCourse == false)
 				{
 					renn.enabled = false;
 				}
@@ -392,20 +392,20 @@ public class RaceHandler : MonoBehaviour {
 			foreach(var cull in roadseg){
 				Renderer renn = cull.GetComponent<Renderer>();
 				if(renn == null) continue;
-				if(forceAll || doCull == true) 	{
+				if(forceAll || showAll == true) 	{
 					renn.enabled = true;
 					continue;
 				}
-				bool foundVal = false;
+				bool nearCourse = false;
 				for(int i=0;i<locations.Length;i++){
-					if((locations[i].transform.position - renn.bounds.center).sqrMagnitude < disty)
+					if((locations[i].transform.position - renn.bounds.center).sqrMagnitude < sqrOccludeDistance)
 					{						
 						renn.enabled = true;
-						foundVal = true;
+						nearCourse = true;
 						break;
 					}
 				}
-				if(foundVal == false)
+				if(nearCourse == false)
 				{
 					renn.enabled = false;
 				}
@@ -415,42 +415,42 @@ public class RaceHandler : MonoBehaviour {
 			foreach(var cull in roadcross){
 				Renderer renn = cull.GetComponent<Renderer>();
 				if(renn == null)continue;
-				if(forceAll || doCull == true) 	{
+				if(forceAll || showAll == true) 	{
 					renn.enabled = true;
 					continue;
 				}
-				bool foundVal = false;
+				bool nearCourse = false;
 				for(int i=0;i<locations.Length;i++){
-					if((locations[i].transform.position - renn.bounds.center).sqrMagnitude < disty)
+					if((locations[i].transform.position - renn.bounds.center).sqrMagnitude < sqrOccludeDistance)
 					{						
 						renn.enabled = true;
-						foundVal = true;
+						nearCourse = true;
 						break;
 					}
 				}
-				if(foundVal == false)
+				if(nearCourse == false)
 				{
 					renn.enabled = false;
 				}
 			}
-			RoadMarker[] locss = GameObject.FindObjectsOfType<RoadMarker>();
-			foreach(var cull in locss){
+			RoadMarker[] roadMarkers = GameObject.FindObjectsOfType<RoadMarker>();
+			foreach(var cull in roadMarkers){
 				Renderer renn = cull.GetComponent<Renderer>();
 				if(renn == null)continue;
-				if(forceAll || doCull == true) {
+				if(forceAll || showAll == true) {
 					renn.enabled = true;
 					continue;
 				}
-				bool foundVal = false;
+				bool nearCourse = false;
 				for(int i=0;i<locations.Length;i++){
-					if((locations[i].transform.position - renn.bounds.center).sqrMagnitude < disty)
+					if((locations[i].transform.position - renn.bounds.center).sqrMagnitude < sqrOccludeDistance)
 					{
 						renn.enabled = true;
-						foundVal = true;
+						nearCourse = true;
 						break;
 					}
 				}
-				if(foundVal == false)
+				if(nearCourse == false)
 				{
 					renn.enabled = false;
 				}
@@ -597,12 +597,12 @@ public class RaceHandler : MonoBehaviour {
 			}	
 		}
 
-		MonitorJoint[] locs = GameObject.FindObjectsOfType<MonitorJoint>();
-		for(int i=locs.Length - 1;i>=0;i--)
+		MonitorJoint[] joints = GameObject.FindObjectsOfType<MonitorJoint>();
+		for(int i=joints.Length - 1;i>=0;i--)
 		{
-			if(locs[i] != null)
+			if(joints[i] != null)
 			{
-				DestroyImmediate(locs[i].gameObject);
+				DestroyImmediate(joints[i].gameObject);
 			}
 		}
 
