@@ -78,12 +78,12 @@ public class Missile : Weapon
 	{
 		if(!isDummy && _currentState == stateType.flying)
 		{
-			float deltaTime = Time.time - _startTime;
+			float flightTime = Time.time - _startTime;
 
-			bool canDie = deltaTime > 0.5f;
+			bool canDie = flightTime > 0.5f;
 			if(isCannon)
 			{
-				if(deltaTime < 0.2f){
+				if(flightTime < 0.2f){
 					GetComponent<Rigidbody>().velocity = transform.forward * 74f;
 				}
 			}
@@ -94,7 +94,7 @@ public class Missile : Weapon
 					Quaternion rotation = Quaternion.LookRotation(_currentTarget.transform.position - transform.position);
 					transform.rotation = Quaternion.Lerp(transform.rotation, rotation, 3.4f * Time.deltaTime);
 				}
-				if(deltaTime < 0.1f){
+				if(flightTime < 0.1f){
 					GetComponent<Rigidbody>().velocity = transform.forward * (_launchedBy.body.velocity.magnitude );
 				}else{
 					GetComponent<Rigidbody>().velocity = transform.forward * (44f );
@@ -104,7 +104,7 @@ public class Missile : Weapon
 
 			}
 
-			if(deltaTime > 4.444f)
+			if(flightTime > 4.444f)
 			{
 				asplode(true);
 				Puff.makePuff(transform.position, false);
@@ -143,13 +143,13 @@ public class Missile : Weapon
 		PoolManager.unMake(this.gameObject);
 	}
 
-	void OnTriggerEnter(Collider obj)
+	void OnTriggerEnter(Collider other)
 	{
-		if(!isDummy && _currentTarget != null && obj.gameObject != null)
+		if(!isDummy && _currentTarget != null && other.gameObject != null)
 		{
-			if(obj.gameObject.transform.parent != null)
+			if(other.gameObject.transform.parent != null)
 			{
-				Motorcycle_Controller MC = obj.gameObject.transform.parent.gameObject.GetComponent<Motorcycle_Controller>();
+				Motorcycle_Controller MC = other.gameObject.transform.parent.gameObject.GetComponent<Motorcycle_Controller>();
 				if(MC != null && MC != _launchedBy)
 				{
 					_currentTarget = MC.competitor != null ? MC : null;

@@ -8,8 +8,8 @@ public class RacePickupManager : MonoBehaviour {
 public class RacePickup : CObject {
 	private float _regeneratingTime;
 
-	void OnTriggerEnter(Collider inObj) {
-		Motorcycle_Controller car = inObj.GetComponentInParent<Motorcycle_Controller>();
+	void OnTriggerEnter(Collider other) {
+		Motorcycle_Controller car = other.GetComponentInParent<Motorcycle_Controller>();
 		if(m_state == PickupState.state_ready && car != null && car.competitor != null) {
 			_regeneratingTime = Time.time + 4f;
 			car.competitor.setWeapon(Competitor.WeaponType.weapon_random);
