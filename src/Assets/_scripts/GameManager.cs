@@ -88,7 +88,7 @@ public class GameManager : MonoBehaviour
 	{
 		if( inPrefab == null ) return;
 
-		GameObject made = (GameObject)Instantiate( inPrefab );
+		GameObject made = Instantiate( inPrefab );
 		made.name = inPrefab.name;
 		if( Rooter.self != null )
 		{

@@ -59,7 +59,7 @@ public class PoolManager : MonoBehaviour
 				Debug.LogError( "PoolManager: no prefab named " + inName );
 				return null;
 			}
-			made = (GameObject)Instantiate( prefab );
+			made = Instantiate( prefab );
 			made.name = inName;
 			made.transform.parent = transform;
 			poolNames[made] = inName;

@@ -360,7 +360,7 @@ public class Game_Scavenge : MonoBehaviour
         if (coll != null)
         {
             Debug.Log(" Despawning coin " + coll);
-            collPoints = (int)coll.networkValue;
+            collPoints = coll.networkValue;
             coll.despawnRespawn(true, false);
             collectedIDs.Add(objectID);
         }

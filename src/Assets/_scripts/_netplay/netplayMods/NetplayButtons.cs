@@ -47,7 +47,7 @@ public class NetplayButtons : MonoBehaviour
             }
 
             // instantiate an exact copy
-            GameObject newButtonObject = (GameObject)Instantiate(sourceButton.gameObject);
+            GameObject newButtonObject = Instantiate(sourceButton.gameObject);
             NetplayButtons newButton = newButtonObject.GetComponent<NetplayButtons>();
             currentButtonList.Add(newButton);
 

@@ -71,7 +71,7 @@ public class NetplayChatBox : MonoBehaviour
 					nL.transform.position = templateLabel.transform.position + yOffset;
 
 					nL.text = string.Empty;
-					nL.alpha = 0.5f + ((float)i / (float)numLines) * 0.5f;
+					nL.alpha = 0.5f + ((float)i / numLines) * 0.5f;
 
 					labels.Add (nL);
 				}
@@ -143,7 +143,7 @@ public class NetplayChatBox : MonoBehaviour
             {
                 for (int i = 0; i < numLines; i++)
                 {
-                    labels[i].alpha = 0.5f + ((float)i / (float)numLines) * 0.5f;
+                    labels[i].alpha = 0.5f + ((float)i / numLines) * 0.5f;
                 }
             }
         }
