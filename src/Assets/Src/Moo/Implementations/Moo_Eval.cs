@@ -44,7 +44,7 @@ public class Moo_Eval : MooMenu {
 		if (RaceManager.lastRace != null && !gotInitialPosition) {
 			FrameTicker.fullUpdateFrames = 25;
 			int pos = RaceManager.getPositionForCompetitor (0);
-			for (int i = 0; i < 6; i++) {
+			for (int i = 0; i < RaceManager.MAX_COMPETITORS; i++) {
 				if (i == pos) {
 					img_eval = img_eval_sources [i];
 					img_eval.SetActive (true);

@@ -234,7 +234,7 @@ public class Game_Scavenge : MonoBehaviour
                 return false;
             }
 
-            if (NetplayDispatcher.predictedServerMode != 3)
+            if (NetplayDispatcher.predictedServerMode != NetplayDispatcher.MODE_PLAYING)
             {
                 return false;
             }
@@ -420,7 +420,7 @@ public class Game_Scavenge : MonoBehaviour
     {
         if (!initOverride)
         {
-            if (NetplayDispatcher.predictedServerMode != 3)
+            if (NetplayDispatcher.predictedServerMode != NetplayDispatcher.MODE_PLAYING)
             {
                 return;
             }
@@ -433,7 +433,7 @@ public class Game_Scavenge : MonoBehaviour
 
     public static void addPlayerScore(int inPlayer, int inScore)
     {
-        if (NetplayDispatcher.predictedServerMode != 3)
+        if (NetplayDispatcher.predictedServerMode != NetplayDispatcher.MODE_PLAYING)
         {
             return;
         }

@@ -15,7 +15,7 @@ public class NetplayChatBox : MonoBehaviour
             if (!Game_Race.active) { return false; }
             if (NetplayManager.holdingForGarage) { return false; }
             if (Game_Race.gotFirstPlace < 0) { return false; }
-            if (NetplayDispatcher.predictedServerMode != 3) { return false; }
+            if (NetplayDispatcher.predictedServerMode != NetplayDispatcher.MODE_PLAYING) { return false; }
             return true;
         }
     }

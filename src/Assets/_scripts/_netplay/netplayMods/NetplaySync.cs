@@ -151,7 +151,7 @@ public abstract class NetplaySync : Photon.MonoBehaviour
         // if so, check the server mode
         if (flag_raceOrScavMatch)
         {
-            if (NetplayDispatcher.predictedServerMode == 1)
+            if (NetplayDispatcher.predictedServerMode == NetplayDispatcher.MODE_COUNTDOWN)
             {
                 enableSyncActualPosition = true;
             }
