@@ -151,8 +151,7 @@ public class Moo_Detect : MooMenu {
 			CamSmoothFollow.shakeEnabled = true;
 			
 			if (CamEffects.self == null) {
-				CamEffects myOBJ = GameObject.FindObjectOfType<CamEffects>();
-				CamEffects.self = myOBJ;
+				CamEffects.self = GameObject.FindObjectOfType<CamEffects>();
 			}
 			
 			if (CamEffects.self != null) {

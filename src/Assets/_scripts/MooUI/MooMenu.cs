@@ -61,8 +61,7 @@ public class MooMenu : MonoBehaviour {
 	}
 
 	public void populateSubComponents(Transform inTransform) {
-		MooBase[] lol = inTransform.GetComponents<MooBase>();
-		foreach (MooBase aMB in lol) {
+		foreach (MooBase aMB in inTransform.GetComponents<MooBase>()) {
 			if (notifyComponents.Contains(aMB))
 				continue;
 			notifyComponents.Add(aMB);

@@ -16,8 +16,7 @@ public class Tweenie : MonoBehaviour
 
 	public static Tweenie makeTweenie()
 	{
-		GameObject g = new GameObject( "Tweenie" );
-		return g.AddComponent<Tweenie>();
+		return new GameObject( "Tweenie" ).AddComponent<Tweenie>();
 	}
 
 	// destroyWhenDone: the tween removes its GameObject when it has reached end (for tweens that nobody keeps);

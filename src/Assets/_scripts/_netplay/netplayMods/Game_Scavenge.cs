@@ -147,8 +147,7 @@ public class Game_Scavenge : MonoBehaviour
         string part2 = isPlayer ? TT.realBlue("YOU") : NetplayManager.getExternalName(playerID);
         string part3 = spacer + TT.white("(") + TT.white(getPlayerScore(playerID)+" boxes") + TT.white(")");
 
-        string totalString = part1 + part2 + part3;
-        return totalString;
+        return part1 + part2 + part3;
     }
 
     public static void dumpScoreStrings()
@@ -212,9 +211,7 @@ public class Game_Scavenge : MonoBehaviour
             return false;
         }
 
-        bool output = (bool)PhotonNetwork.room.customProperties[roomFlag];
-
-        return output;
+        return (bool)PhotonNetwork.room.customProperties[roomFlag];
     }
 
     public static bool active

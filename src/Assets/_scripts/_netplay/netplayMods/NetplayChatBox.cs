@@ -61,19 +61,18 @@ public class NetplayChatBox : MonoBehaviour
 
 			if (needsInit) {
 				for (int i = 0; i < numLines; i++) {
-					GameObject ng = GameObject.Instantiate (templateLabel.gameObject);
-					UILabel nL = ng.GetComponent<UILabel> ();
-					nL.transform.parent = templateLabel.transform.parent;
-					nL.transform.localScale = templateLabel.transform.localScale;
+					UILabel newLabel = GameObject.Instantiate (templateLabel.gameObject).GetComponent<UILabel> ();
+					newLabel.transform.parent = templateLabel.transform.parent;
+					newLabel.transform.localScale = templateLabel.transform.localScale;
 
 					Vector3 yOffset = Vector3.up * (i * ySpacing);
 
-					nL.transform.position = templateLabel.transform.position + yOffset;
+					newLabel.transform.position = templateLabel.transform.position + yOffset;
 
-					nL.text = string.Empty;
-					nL.alpha = 0.5f + ((float)i / numLines) * 0.5f;
+					newLabel.text = string.Empty;
+					newLabel.alpha = 0.5f + ((float)i / numLines) * 0.5f;
 
-					labels.Add (nL);
+					labels.Add (newLabel);
 				}
 			}
 
