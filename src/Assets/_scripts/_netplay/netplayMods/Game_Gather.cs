@@ -84,10 +84,10 @@ public static class Game_Gather
         // owner 0 is the master's list for a new player: nobody to name
         if (ownerID > 0)
         {
-            string part1 = TT.green(NetplayManager.getExternalName(ownerID, local));
-            string part2 = TT.blue(" +" + collPoints);
-            string part3 = TT.white(string.Empty + getPlayerScore(ownerID));
-            NetplayChatBox.addLine(part1 + part2 + " = " + part3);
+            string nameText = TT.green(NetplayManager.getExternalName(ownerID, local));
+            string pointsText = TT.blue(" +" + collPoints);
+            string totalText = TT.white(string.Empty + getPlayerScore(ownerID));
+            NetplayChatBox.addLine(nameText + pointsText + " = " + totalText);
         }
 
         return collPoints;

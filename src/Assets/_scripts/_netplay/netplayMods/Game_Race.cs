@@ -157,10 +157,10 @@ public static class Game_Race
 
         if (ownerID > 0)
         {
-            string part1 = TT.green(NetplayManager.getExternalName(ownerID, local));
-            string part2 = TT.blue(" +1");
-            string part3 = TT.white(getPlayerScore(ownerID) + "/" + raceSet.Count);
-            NetplayChatBox.addLine(part1 + part2 + " = " + part3);
+            string nameText = TT.green(NetplayManager.getExternalName(ownerID, local));
+            string pointsText = TT.blue(" +1");
+            string totalText = TT.white(getPlayerScore(ownerID) + "/" + raceSet.Count);
+            NetplayChatBox.addLine(nameText + pointsText + " = " + totalText);
         }
 
         return 1;
@@ -325,10 +325,10 @@ public static class Game_Race
         bool finished = (raceSet.Count > 0 && score >= raceSet.Count && playerTimes.ContainsKey(playerID));
         string result = finished ? ("Finished " + TT.formatTime(playerTimes[playerID])) : (score + "/" + raceSet.Count + " boxes");
 
-        string part1 = TT.white(Game_Scavenge.getPositionString(whichPlace)) + ": ";
-        string part2 = isPlayer ? TT.realBlue("YOU") : NetplayManager.getExternalName(playerID);
-        string part3 = spacer + TT.white("(") + TT.white(result) + TT.white(")");
+        string placeText = TT.white(Game_Scavenge.getPositionString(whichPlace)) + ": ";
+        string nameText = isPlayer ? TT.realBlue("YOU") : NetplayManager.getExternalName(playerID);
+        string resultText = spacer + TT.white("(") + TT.white(result) + TT.white(")");
 
-        return part1 + part2 + part3;
+        return placeText + nameText + resultText;
     }
 }

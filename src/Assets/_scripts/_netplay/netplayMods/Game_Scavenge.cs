@@ -143,11 +143,11 @@ public class Game_Scavenge : MonoBehaviour
         bool isScoreUnique = isPlayerScoreUnique(playerID);
         bool isPlayer = (playerID == PhotonNetwork.player.ID);
 
-        string part1 = TT.white(getPositionString(whichPlace)) + ": ";
-        string part2 = isPlayer ? TT.realBlue("YOU") : NetplayManager.getExternalName(playerID);
-        string part3 = spacer + TT.white("(") + TT.white(getPlayerScore(playerID)+" boxes") + TT.white(")");
+        string placeText = TT.white(getPositionString(whichPlace)) + ": ";
+        string nameText = isPlayer ? TT.realBlue("YOU") : NetplayManager.getExternalName(playerID);
+        string scoreText = spacer + TT.white("(") + TT.white(getPlayerScore(playerID)+" boxes") + TT.white(")");
 
-        return part1 + part2 + part3;
+        return placeText + nameText + scoreText;
     }
 
     public static void dumpScoreStrings()
@@ -375,14 +375,14 @@ public class Game_Scavenge : MonoBehaviour
             }
         }
 
-        string part1 = TT.green(NetplayManager.getExternalName(ownerID, local));
-        string part2 = TT.blue(" +" + collPoints);
-        string part3 = TT.white("1");
+        string nameText = TT.green(NetplayManager.getExternalName(ownerID, local));
+        string pointsText = TT.blue(" +" + collPoints);
+        string totalText = TT.white("1");
         if (playerScores.ContainsKey(ownerID))
         {
-            part3 = TT.white(string.Empty + playerScores[ownerID]);
+            totalText = TT.white(string.Empty + playerScores[ownerID]);
         }
-        string broadcastString = part1 + part2 + " = " + part3;
+        string broadcastString = nameText + pointsText + " = " + totalText;
 
         NetplayChatBox.addLine(broadcastString);
 
