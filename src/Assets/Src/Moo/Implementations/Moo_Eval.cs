@@ -211,8 +211,8 @@ public class Moo_Eval : MooMenu {
 	}
 
 	public override void popUp(){
-		foreach (GameObject goo in buttons) {
-			goo.SetActive (true);
+		foreach (GameObject button in buttons) {
+			button.SetActive (true);
 		}
 		wasFirstRace = RaceManager.isTutorialRace; // You WERE but you AREN'T!
 		RaceManager.isTutorialRace = false;

@@ -38,12 +38,12 @@ public class Moo_MissionStart : MooMenu {
 		}
 		if (MissionManager.currentMission != null) {
 			if (charsCopied <= MissionManager.currentMission.missionText.Length && Time.time > lastUpdateTime + minUpdateTime) {
-				string str = string.Empty;
+				string typedText = string.Empty;
 				for (int i = 0; i < charsCopied; i++) {	
-					str += MissionManager.currentMission.missionText [i];
+					typedText += MissionManager.currentMission.missionText [i];
 				}
 
-				descriptionLabel.text = str;
+				descriptionLabel.text = typedText;
 				charsCopied++;
 				lastUpdateTime = Time.time;
 			}
@@ -96,10 +96,10 @@ public class Moo_MissionStart : MooMenu {
 					stringPrefix = ":nostar: No stars here! Strap in, driver.";
 				}
 
-				string str = string.Empty;
+				string typedText = string.Empty;
 				for (int i = 0; i < charsCopied; i++) {
 					if (i < stringPrefix.Length) {
-						str += stringPrefix [i];
+						typedText += stringPrefix [i];
 					}
 				}
 
