@@ -44,7 +44,7 @@ public class Moo_Eval : MooMenu {
 		if (RaceManager.lastRace != null && !gotInitialPosition) {
 			FrameTicker.fullUpdateFrames = 25;
 			int pos = RaceManager.getPositionForCompetitor (0);
-			for (int i = 0; i < 6; i++) {
+			for (int i = 0; i < RaceManager.MAX_COMPETITORS; i++) {
 				if (i == pos) {
 					img_eval = img_eval_sources [i];
 					img_eval.SetActive (true);
@@ -211,8 +211,8 @@ public class Moo_Eval : MooMenu {
 	}
 
 	public override void popUp(){
-		foreach (GameObject goo in buttons) {
-			goo.SetActive (true);
+		foreach (GameObject button in buttons) {
+			button.SetActive (true);
 		}
 		wasFirstRace = RaceManager.isTutorialRace; // You WERE but you AREN'T!
 		RaceManager.isTutorialRace = false;

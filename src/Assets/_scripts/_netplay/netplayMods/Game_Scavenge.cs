@@ -143,12 +143,11 @@ public class Game_Scavenge : MonoBehaviour
         bool isScoreUnique = isPlayerScoreUnique(playerID);
         bool isPlayer = (playerID == PhotonNetwork.player.ID);
 
-        string part1 = TT.white(getPositionString(whichPlace)) + ": ";
-        string part2 = isPlayer ? TT.realBlue("YOU") : NetplayManager.getExternalName(playerID);
-        string part3 = spacer + TT.white("(") + TT.white(getPlayerScore(playerID)+" boxes") + TT.white(")");
+        string placeText = TT.white(getPositionString(whichPlace)) + ": ";
+        string nameText = isPlayer ? TT.realBlue("YOU") : NetplayManager.getExternalName(playerID);
+        string scoreText = spacer + TT.white("(") + TT.white(getPlayerScore(playerID)+" boxes") + TT.white(")");
 
-        string totalString = part1 + part2 + part3;
-        return totalString;
+        return placeText + nameText + scoreText;
     }
 
     public static void dumpScoreStrings()
@@ -212,9 +211,7 @@ public class Game_Scavenge : MonoBehaviour
             return false;
         }
 
-        bool output = (bool)PhotonNetwork.room.customProperties[roomFlag];
-
-        return output;
+        return (bool)PhotonNetwork.room.customProperties[roomFlag];
     }
 
     public static bool active
@@ -234,7 +231,7 @@ public class Game_Scavenge : MonoBehaviour
                 return false;
             }
 
-            if (NetplayDispatcher.predictedServerMode != 3)
+            if (NetplayDispatcher.predictedServerMode != NetplayDispatcher.MODE_PLAYING)
             {
                 return false;
             }
@@ -360,7 +357,7 @@ public class Game_Scavenge : MonoBehaviour
         if (coll != null)
         {
             Debug.Log(" Despawning coin " + coll);
-            collPoints = (int)coll.networkValue;
+            collPoints = coll.networkValue;
             coll.despawnRespawn(true, false);
             collectedIDs.Add(objectID);
         }
@@ -378,14 +375,14 @@ public class Game_Scavenge : MonoBehaviour
             }
         }
 
-        string part1 = TT.green(NetplayManager.getExternalName(ownerID, local));
-        string part2 = TT.blue(" +" + collPoints);
-        string part3 = TT.white("1");
+        string nameText = TT.green(NetplayManager.getExternalName(ownerID, local));
+        string pointsText = TT.blue(" +" + collPoints);
+        string totalText = TT.white("1");
         if (playerScores.ContainsKey(ownerID))
         {
-            part3 = TT.white(string.Empty + playerScores[ownerID]);
+            totalText = TT.white(string.Empty + playerScores[ownerID]);
         }
-        string broadcastString = part1 + part2 + " = " + part3;
+        string broadcastString = nameText + pointsText + " = " + totalText;
 
         NetplayChatBox.addLine(broadcastString);
 
@@ -420,7 +417,7 @@ public class Game_Scavenge : MonoBehaviour
     {
         if (!initOverride)
         {
-            if (NetplayDispatcher.predictedServerMode != 3)
+            if (NetplayDispatcher.predictedServerMode != NetplayDispatcher.MODE_PLAYING)
             {
                 return;
             }
@@ -433,7 +430,7 @@ public class Game_Scavenge : MonoBehaviour
 
     public static void addPlayerScore(int inPlayer, int inScore)
     {
-        if (NetplayDispatcher.predictedServerMode != 3)
+        if (NetplayDispatcher.predictedServerMode != NetplayDispatcher.MODE_PLAYING)
         {
             return;
         }

@@ -832,7 +832,7 @@ public class Motorcycle_Controller : MonoBehaviour
             return;
         }
 
-        if (Screen_Manager.loadInFrames > -1) {
+        if (Screen_Manager.loadInTimer > -1) {
             return;
         }
 
@@ -2013,7 +2013,7 @@ public class Motorcycle_Controller : MonoBehaviour
         if (!RaceManager.isTutorialRace)
             return;
 
-        if (Screen_Manager.loadInFrames > -1) {
+        if (Screen_Manager.loadInTimer > -1) {
             return;
         }
 

@@ -143,27 +143,26 @@ public class Screen_Manager : MonoBehaviour
 		}
 		
 		CamSmoothFollow.self.transform.parent = null;
-		GameObject rot = GameObject.Find( "xx_named_Garage_Container" );
-		if( rot != null )
+		GameObject garageContainer = GameObject.Find( "xx_named_Garage_Container" );
+		if( garageContainer != null )
 		{
-			rot.transform.GetChild( 0 ).gameObject.SetActive( true );
+			garageContainer.transform.GetChild( 0 ).gameObject.SetActive( true );
 		}
 		
 		if( CamEffects.currentCamera != null )
 		{
-			if( rot != null )
+			if( garageContainer != null )
 			{
-				CamEffects.currentCamera.transform.position = rot.transform.position;
+				CamEffects.currentCamera.transform.position = garageContainer.transform.position;
 			}
 			CamEffects.currentCamera.enabled = false;
 		}
 		
 		StateManager.carSelectOpen();
 		
-		RaceHandler[] r = GameObject.FindObjectsOfType<RaceHandler>();
-		foreach( RaceHandler rr in r )
+		foreach( RaceHandler race in GameObject.FindObjectsOfType<RaceHandler>() )
 		{
-			rr.setTriggers( false, false );
+			race.setTriggers( false, false );
 		}
 		
 		NetplayDispatcher.playerSkippedCountdown = true;
@@ -205,7 +204,7 @@ public class Screen_Manager : MonoBehaviour
 		
 		CamEffects.currentCamera.enabled = false;
 		
-		loadInFrames = -1;
+		loadInTimer = -1;
 		GameManager.Instance.hideAllPrefabs();
 		Moo_Select.show();
 	}
@@ -241,15 +240,15 @@ public class Screen_Manager : MonoBehaviour
 		Moo_Detect.show();
 	}
 
-	public static float loadInFrames = -1;
+	public static float loadInTimer = -1;
 	public void ShowHud( bool reloadHud = true )
 	{
 		mobileHUD_handler.refresh();
 
-		GameObject rot = GameObject.Find( "xx_named_Garage_Container" );
-		if( rot != null )
+		GameObject garageContainer = GameObject.Find( "xx_named_Garage_Container" );
+		if( garageContainer != null )
 		{
-			rot.transform.GetChild( 0 ).gameObject.SetActive( false );
+			garageContainer.transform.GetChild( 0 ).gameObject.SetActive( false );
 		}
 
 		if( reloadHud || firstTime )
@@ -288,33 +287,33 @@ public class Screen_Manager : MonoBehaviour
 			Moo_Detect.self.updateShadowDistance();
 		}
 
-		loadInFrames = 2.8f;
+		loadInTimer = 2.8f;
 		firstTime = false;
 	}
 	bool firstTime = true;
 
 	void Update()
 	{
-		if( loadInFrames > -1 )
+		if( loadInTimer > -1 )
 		{
-			loadInFrames -= Time.deltaTime;
-			if( loadInFrames <= -1 )
+			loadInTimer -= Time.deltaTime;
+			if( loadInTimer <= -1 )
 			{
-				loadInFrames = -1;
+				loadInTimer = -1;
 			}
 		}
 
-		if( debugTimer > 0 )
+		if( introEndTimer > 0 )
 		{
-			debugTimer -= Time.deltaTime;
-			if( debugTimer <= 0 )
+			introEndTimer -= Time.deltaTime;
+			if( introEndTimer <= 0 )
 			{
-				debugTimer = 0;
+				introEndTimer = 0;
 				StateManager.evalIntroClosed();
 				ShowHud( false );
 			}
 		}
 	}
 	public static bool initialTimeFix = false;
-	public static float debugTimer = 0;
+	public static float introEndTimer = 0;
 }
