@@ -210,7 +210,7 @@ public class CarMain : MonoBehaviour
             vandalismTimer = 1.4f;
             vandalismCount++;
             FenceCollider.pendingHit = false;
-            SimpleBonusHandler.Instance.registerStunt (6, vandalismCount);
+            SimpleBonusHandler.Instance.registerStunt (SimpleBonusHandler.ID_VANDAL, vandalismCount);
         }
 
         if (vandalismTimer > 0f)
@@ -227,7 +227,7 @@ public class CarMain : MonoBehaviour
                 {
                     CheevieManager.setCheevieUnlocked (CheevieManager.CHEEVIE_TYPES.VANDALISM_2);
                 }
-                SimpleBonusHandler.Instance.finishedJump (6);
+                SimpleBonusHandler.Instance.finishedJump (SimpleBonusHandler.ID_VANDAL);
                 vandalismTimer = 0f;
                 vandalismCount = 0;
             }
@@ -243,7 +243,7 @@ public class CarMain : MonoBehaviour
                 currentDriftLength = 0;
             }
             currentDriftLength += (thisTransform.position - lastCarPosition).magnitude;
-            SimpleBonusHandler.Instance.registerStunt (3, currentDriftLength);
+            SimpleBonusHandler.Instance.registerStunt (SimpleBonusHandler.ID_DRIFT, currentDriftLength);
         }
         else if (lastDrifting)
         {
@@ -263,7 +263,7 @@ public class CarMain : MonoBehaviour
             {
                 CheevieManager.setCheevieUnlocked (CheevieManager.CHEEVIE_TYPES.DRIFT_4);
             }
-            SimpleBonusHandler.Instance.finishedJump (3);
+            SimpleBonusHandler.Instance.finishedJump (SimpleBonusHandler.ID_DRIFT);
         }
 
         lastDrifting = noSlip;
@@ -279,7 +279,7 @@ public class CarMain : MonoBehaviour
                 currentBoostLength = 0;
             }
             currentBoostLength += (thisTransform.position - lastCarPosition).magnitude;
-            SimpleBonusHandler.Instance.registerStunt (4, currentBoostLength);
+            SimpleBonusHandler.Instance.registerStunt (SimpleBonusHandler.ID_BOOST, currentBoostLength);
         }
         else if (lastBoosting)
         {
@@ -295,7 +295,7 @@ public class CarMain : MonoBehaviour
             {
                 CheevieManager.setCheevieUnlocked (CheevieManager.CHEEVIE_TYPES.BOOST_3);
             }
-            SimpleBonusHandler.Instance.finishedJump (4);
+            SimpleBonusHandler.Instance.finishedJump (SimpleBonusHandler.ID_BOOST);
         }
 
         lastBoosting = boostDistance;
@@ -309,7 +309,7 @@ public class CarMain : MonoBehaviour
                 jumpStuntActive = jumpDistanceTimer > 15;
                 if (jumpStuntActive)
                 {
-                    SimpleBonusHandler.Instance.registerStunt (0, jumpDistanceTimer);
+                    SimpleBonusHandler.Instance.registerStunt (SimpleBonusHandler.ID_LENGTH, jumpDistanceTimer);
                 }
 
                 if (jumpDistanceTimer > 25 && MissionManager.currentMission != null)
@@ -334,7 +334,7 @@ public class CarMain : MonoBehaviour
                     {
                         CheevieManager.setCheevieUnlocked (CheevieManager.CHEEVIE_TYPES.JUMP_2);
                     }
-                    SimpleBonusHandler.Instance.finishedJump (0);
+                    SimpleBonusHandler.Instance.finishedJump (SimpleBonusHandler.ID_LENGTH);
                     jumpStuntActive = false;
                 }
 
@@ -353,7 +353,7 @@ public class CarMain : MonoBehaviour
                 {
                     CheevieManager.setCheevieUnlocked (CheevieManager.CHEEVIE_TYPES.JUMP_2);
                 }
-                SimpleBonusHandler.Instance.finishedJump (0);
+                SimpleBonusHandler.Instance.finishedJump (SimpleBonusHandler.ID_LENGTH);
                 jumpStuntActive = false;
             }
 
@@ -369,7 +369,7 @@ public class CarMain : MonoBehaviour
                 glideStuntActive = glideDistanceTimer > 15;
                 if (glideStuntActive)
                 {
-                    SimpleBonusHandler.Instance.registerStunt (5, glideDistanceTimer);
+                    SimpleBonusHandler.Instance.registerStunt (SimpleBonusHandler.ID_GLIDE, glideDistanceTimer);
                 }
                 if (glideDistanceTimer > 25 && MissionManager.currentMission != null)
                 {
@@ -392,7 +392,7 @@ public class CarMain : MonoBehaviour
                     {
                         CheevieManager.setCheevieUnlocked (CheevieManager.CHEEVIE_TYPES.FLY_2);
                     }
-                    SimpleBonusHandler.Instance.finishedJump (5);
+                    SimpleBonusHandler.Instance.finishedJump (SimpleBonusHandler.ID_GLIDE);
                     glideStuntActive = false;
                 }
 
@@ -411,7 +411,7 @@ public class CarMain : MonoBehaviour
                 {
                     CheevieManager.setCheevieUnlocked (CheevieManager.CHEEVIE_TYPES.FLY_2);
                 }
-                SimpleBonusHandler.Instance.finishedJump (5);
+                SimpleBonusHandler.Instance.finishedJump (SimpleBonusHandler.ID_GLIDE);
                 glideStuntActive = false;
             }
 
@@ -434,7 +434,7 @@ public class CarMain : MonoBehaviour
                 {
                     highestJumpHeight = height;
                 }
-                SimpleBonusHandler.Instance.registerStunt (1, highestJumpHeight);
+                SimpleBonusHandler.Instance.registerStunt (SimpleBonusHandler.ID_AIR, highestJumpHeight);
             }
         }
         if (isWheelOnGround || deconstructed)
@@ -450,14 +450,14 @@ public class CarMain : MonoBehaviour
                 {
                     CheevieManager.setCheevieUnlocked (CheevieManager.CHEEVIE_TYPES.BIGAIR_2);
                 }
-                SimpleBonusHandler.Instance.finishedJump (1);
+                SimpleBonusHandler.Instance.finishedJump (SimpleBonusHandler.ID_AIR);
             }
             jumpStartHeight = thisTransform.position.y;
             highestJumpHeight = 0f;
             if (justInAir)
             {
                 justInAir = false;
-                SimpleBonusHandler.Instance.finishedJump (2);
+                SimpleBonusHandler.Instance.finishedJump (SimpleBonusHandler.ID_ROLL);
             }
         }
 
@@ -470,7 +470,7 @@ public class CarMain : MonoBehaviour
         {
             if (flipPos == 4)
             {
-                SimpleBonusHandler.Instance.registerStunt (2, 1f);
+                SimpleBonusHandler.Instance.registerStunt (SimpleBonusHandler.ID_ROLL, 1f);
             }
             flipPos = 1;
         }
@@ -478,7 +478,7 @@ public class CarMain : MonoBehaviour
         {
             if (flipPos == 3)
             {
-                SimpleBonusHandler.Instance.registerStunt (2, 1f);
+                SimpleBonusHandler.Instance.registerStunt (SimpleBonusHandler.ID_ROLL, 1f);
             }
             flipPos = 2;
         }
@@ -504,7 +504,7 @@ public class CarMain : MonoBehaviour
             flipped = false;
             if (barrelRollPos == 4)
             {
-                SimpleBonusHandler.Instance.registerStunt (2, 1f);
+                SimpleBonusHandler.Instance.registerStunt (SimpleBonusHandler.ID_ROLL, 1f);
             }
             barrelRollPos = 1;
         }
@@ -513,7 +513,7 @@ public class CarMain : MonoBehaviour
             flipped = false;
             if (barrelRollPos == 3)
             {
-                SimpleBonusHandler.Instance.registerStunt (2, 1f);
+                SimpleBonusHandler.Instance.registerStunt (SimpleBonusHandler.ID_ROLL, 1f);
             }
             barrelRollPos = 2;
         }
