@@ -234,11 +234,11 @@ public class CarMain : MonoBehaviour
         }
 
         //Drifting
-        bool noSlip = myController.drifting;
+        bool isDrifting = myController.drifting;
 
-        if (!deconstructed && noSlip)
+        if (!deconstructed && isDrifting)
         {
-            if (noSlip && (!lastDrifting))
+            if (isDrifting && (!lastDrifting))
             {
                 currentDriftLength = 0;
             }
@@ -266,15 +266,15 @@ public class CarMain : MonoBehaviour
             SimpleBonusHandler.Instance.finishedJump (SimpleBonusHandler.ID_DRIFT);
         }
 
-        lastDrifting = noSlip;
+        lastDrifting = isDrifting;
 
 
         //Boosting
-        bool boostDistance = myController.boosting;
+        bool isBoosting = myController.boosting;
 
-        if (!deconstructed && boostDistance)
+        if (!deconstructed && isBoosting)
         {
-            if (boostDistance && (!lastBoosting))
+            if (isBoosting && (!lastBoosting))
             {
                 currentBoostLength = 0;
             }
@@ -298,7 +298,7 @@ public class CarMain : MonoBehaviour
             SimpleBonusHandler.Instance.finishedJump (SimpleBonusHandler.ID_BOOST);
         }
 
-        lastBoosting = boostDistance;
+        lastBoosting = isBoosting;
 
         //JUMP DISTANCE
         if (isAllWheelsInAir && !deconstructed)
@@ -788,14 +788,14 @@ public class CarMain : MonoBehaviour
             DOWN = backwardButton ? 1f : DOWN;
         }
 
-        float pitch = Vector3.Dot(body.velocity, body.transform.forward);
+        float forwardSpeed = Vector3.Dot(body.velocity, body.transform.forward);
 
         float UPi = UP;
         float DOWNi = DOWN;
 
         float localCarAngularVelocitySqrMagnitude = body.angularVelocity.magnitude;
 
-        if (pitch > 0.1f)
+        if (forwardSpeed > 0.1f)
         {
             if (DOWN > 0)
             {//brake
