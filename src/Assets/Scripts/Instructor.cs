@@ -431,7 +431,7 @@ public class Instructor : MonoBehaviour
 		
 		if(doHideStuff && RaceManager.lastRace != null)
 		{
-			for(int i = 1; i < 6; i++)
+			for(int i = 1; i < RaceManager.MAX_COMPETITORS; i++)
 			{
 				if(anchorSprites[i] == null)
 					continue;
@@ -480,8 +480,8 @@ public class Instructor : MonoBehaviour
 					{
 						int adjustedLap = curLap + 1;
 						
-						if(adjustedLap > 3)
-							adjustedLap = 3;
+						if(adjustedLap > RaceManager.MAX_LAPS)
+							adjustedLap = RaceManager.MAX_LAPS;
 						
 						if(curLap != lastLap && curLap == 2 && lastLap != -1)
 						{
@@ -489,7 +489,7 @@ public class Instructor : MonoBehaviour
 							flash(" ", false, false);
 							flash(" ", false, false);
 							flash(TT.red("LAST LAP!"));
-							adjustedLap = 3;
+							adjustedLap = RaceManager.MAX_LAPS;
 						}
 						
 						if(Moo_MissionStart.doingIntro)
@@ -505,7 +505,7 @@ public class Instructor : MonoBehaviour
 							}
 							else
 							{
-								lbl_RIGHT.text = "LAP " + adjustedLap + "/" + 3;
+								lbl_RIGHT.text = "LAP " + adjustedLap + "/" + RaceManager.MAX_LAPS;
 							}
 						}
 						if(lbl_RIGHT.gameObject.activeSelf != !doHideStuff)
@@ -531,7 +531,7 @@ public class Instructor : MonoBehaviour
 							}
 							else
 							{
-								lbl_LEFT.text = "POS " + adjustedPlace + "/" + 6;
+								lbl_LEFT.text = "POS " + adjustedPlace + "/" + RaceManager.MAX_COMPETITORS;
 							}
 						}
 						if(lbl_LEFT.gameObject.activeSelf != !doHideStuff)
@@ -546,7 +546,7 @@ public class Instructor : MonoBehaviour
 					if(anchorSprites[0].gameObject.activeSelf)
 						anchorSprites[0].gameObject.SetActive(false);
 					
-					for(int i = 1; i < 6; i++)
+					for(int i = 1; i < RaceManager.MAX_COMPETITORS; i++)
 					{
 						if(markerSprites[i] == null)
 							continue;
@@ -669,7 +669,7 @@ public class Instructor : MonoBehaviour
 
 		if(NetplayManager.onlineMode)
 		{
-			bool didFinish = NetplayDispatcher.predictedServerMode >= 4;
+			bool didFinish = NetplayDispatcher.predictedServerMode >= NetplayDispatcher.MODE_PLAYINGBUFFER;
 		
 			serverTime = NetplayDispatcher.modeTimeLeft * 0.001f;
 			
