@@ -338,7 +338,7 @@ public class Instructor : MonoBehaviour
 		}
 	}
 	
-	int ffc;
+	int updateUICount;
 	
 	public static bool forceTick;
 
@@ -347,7 +347,7 @@ public class Instructor : MonoBehaviour
 
 	public void UpdateUI()
 	{
-		ffc++;
+		updateUICount++;
 		bool doHideStuff = false;
 
 		if(ClearSettings.inScreenieMode)
@@ -571,24 +571,24 @@ public class Instructor : MonoBehaviour
 							
 						}
 
-						bool lastOne = !doHideStuff && !RaceManager.isTutorialRace && (doAnimate || anchorSprites[i].showTime > 0) && Motorcycle_Controller.playerCar.competitor.doShowMarkers;
+						bool showMarker = !doHideStuff && !RaceManager.isTutorialRace && (doAnimate || anchorSprites[i].showTime > 0) && Motorcycle_Controller.playerCar.competitor.doShowMarkers;
 							
-						if(markerSprites[i].enabled != lastOne)
+						if(markerSprites[i].enabled != showMarker)
 						{
-							markerSprites[i].enabled = lastOne;
+							markerSprites[i].enabled = showMarker;
 						}
 						
-						if(markerSprites[i].gameObject.activeSelf != lastOne)
+						if(markerSprites[i].gameObject.activeSelf != showMarker)
 						{
-							markerSprites[i].gameObject.SetActive(lastOne);
+							markerSprites[i].gameObject.SetActive(showMarker);
 						}
 						
-						if(anchorSprites[i].enabled != lastOne)
+						if(anchorSprites[i].enabled != showMarker)
 						{
-							anchorSprites[i].enabled = lastOne;
+							anchorSprites[i].enabled = showMarker;
 						}
 						
-						if(lastOne)
+						if(showMarker)
 						{
 							float realA = Mathf.Clamp01(anchorSprites[i].showTime);
 							
@@ -775,7 +775,7 @@ public class Instructor : MonoBehaviour
 						lbl_LEFT.gameObject.SetActive(true);
 				}
 				
-				int csPl = MissionManager.numCompleteMissions;
+				int completeMissions = MissionManager.numCompleteMissions;
 
 				if(MissionManager.currentMission == null && RaceManager.currentRace == null)
 				{
