@@ -79,7 +79,7 @@ public class mobileHUD_handler : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        bool goWendy = false;
+        bool showButton = false;
 
         if (GameManager.resetAllButtons)
         {
@@ -130,34 +130,34 @@ public class mobileHUD_handler : MonoBehaviour
 				}
 				break;
 			case mobileHUD_handler.hudButtons.left:
-                goWendy = !CarMain.accelerometerControls;
-                if (gameObject.activeSelf != goWendy)
+                showButton = !CarMain.accelerometerControls;
+                if (gameObject.activeSelf != showButton)
                 {
-                    gameObject.SetActive(goWendy);
+                    gameObject.SetActive(showButton);
                 }
 				break;
 			
 			case mobileHUD_handler.hudButtons.right:
-                goWendy = !CarMain.accelerometerControls;
-                if (gameObject.activeSelf != goWendy)
+                showButton = !CarMain.accelerometerControls;
+                if (gameObject.activeSelf != showButton)
                 {
-                    gameObject.SetActive(goWendy);
+                    gameObject.SetActive(showButton);
                 }
 				break;
 			
 			case mobileHUD_handler.hudButtons.handbrake:
-                goWendy = !CarMain.accelerometerControls;
-                if (gameObject.activeSelf != goWendy)
+                showButton = !CarMain.accelerometerControls;
+                if (gameObject.activeSelf != showButton)
                 {
-                    gameObject.SetActive(goWendy);
+                    gameObject.SetActive(showButton);
                 }
 				break;
 			
 			case mobileHUD_handler.hudButtons.handbrake_tilt:
-                goWendy = CarMain.accelerometerControls;
-                if (gameObject.activeSelf != goWendy)
+                showButton = CarMain.accelerometerControls;
+                if (gameObject.activeSelf != showButton)
                 {
-                    gameObject.SetActive(goWendy);
+                    gameObject.SetActive(showButton);
                 }
 				break;
 			
@@ -222,11 +222,11 @@ public class mobileHUD_handler : MonoBehaviour
     {
         if (originalSender != this) {
 
-            bool spWendy = true;
+            bool speedAllows = true;
             if (doubleNotifyRequiresSpeed) {
-                spWendy = (Motorcycle_Controller.playerCar) && (Motorcycle_Controller.playerCar.speedPercentClamped > 0.1f);
+                speedAllows = (Motorcycle_Controller.playerCar) && (Motorcycle_Controller.playerCar.speedPercentClamped > 0.1f);
             }
-            if (spWendy)
+            if (speedAllows)
             {
                 OnPress(state);
             }
