@@ -142,31 +142,31 @@ public class VehicleManager : MonoBehaviour
 	public static GameObject lastCar = null;
 
 
-    public static GameObject spawnAndEnableCar(Motorcycle_Controller mo, bool doEnableGameObject,bool isAI,bool isInTeam,bool isPlayerTeam, bool isRemoteNetworkVehicle, int vehicleID)
+    public static GameObject spawnAndEnableCar(Motorcycle_Controller inController, bool doEnableGameObject,bool isAI,bool isInTeam,bool isPlayerTeam, bool isRemoteNetworkVehicle, int vehicleID)
     {
-        return spawnAndEnableCar(mo.gameObject, doEnableGameObject, isAI, isInTeam, isPlayerTeam, isRemoteNetworkVehicle, vehicleID);
+        return spawnAndEnableCar(inController.gameObject, doEnableGameObject, isAI, isInTeam, isPlayerTeam, isRemoteNetworkVehicle, vehicleID);
     }
 
     public static GameObject spawnAndEnableCar(GameObject go,bool doEnableGameObject,bool isAI,bool isInTeam,bool isPlayerTeam, bool isRemoteNetworkVehicle, int vehicleID)
     {
-        GameObject mn;
+        GameObject car;
 
         if (NetplayManager.onlineAndInRoom && !NetplayManager.holdingForGarage)
         {
-            mn = (GameObject)PhotonNetwork.Instantiate(go.name, Vector3.zero, Quaternion.identity, 0);
+            car = PhotonNetwork.Instantiate(go.name, Vector3.zero, Quaternion.identity, 0);
         }
         else
         {
-            mn = (GameObject)GameObject.Instantiate(go);
+            car = GameObject.Instantiate(go);
         }
 
-        lastCar = mn;
-        ObjectHide tObjHide = mn.GetComponent<ObjectHide>();
+        lastCar = car;
+        ObjectHide tObjHide = car.GetComponent<ObjectHide>();
         if (tObjHide != null) tObjHide.enabled = false;
         if (tObjHide != null) DestroyImmediate(tObjHide);
 
 
-        Motorcycle_Controller mc = mn.GetComponent<Motorcycle_Controller>();
+        Motorcycle_Controller mc = car.GetComponent<Motorcycle_Controller>();
         mc.isAI = isAI;
         mc.isInTeam = isInTeam;
         mc.isPlayerTeam = isPlayerTeam;
@@ -175,8 +175,8 @@ public class VehicleManager : MonoBehaviour
         mc.vehicleID = vehicleID;
         configureVehicleStartup(mc);
 
-        mn.gameObject.SetActive(doEnableGameObject);
-        return mn;
+        car.gameObject.SetActive(doEnableGameObject);
+        return car;
     }
 	
 	public static void configureVehicleStartup(Motorcycle_Controller inController)
@@ -238,12 +238,12 @@ public class VehicleManager : MonoBehaviour
 			}
 		}
 		
-		string newString = "PL";
-		if(inController.isAI) newString = "AI";
-		if(inController.remoteNetworkVehicle) newString = "OL";
-		if(inController.isInTeam) newString = "OT";
+		string roleTag = "PL";
+		if(inController.isAI) roleTag = "AI";
+		if(inController.remoteNetworkVehicle) roleTag = "OL";
+		if(inController.isInTeam) roleTag = "OT";
 		
-		inController.name = "car_"+newString+"_" + inController.name;
+		inController.name = "car_"+roleTag+"_" + inController.name;
 	}
 
 
