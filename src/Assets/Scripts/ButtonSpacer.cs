@@ -23,7 +23,7 @@ public class ButtonSpacer : MonoBehaviour {
 
         for (int i = 1; i < LevelManager.maxLevels; i++)
         {
-            GameObject myObj = (GameObject)Instantiate(initialButton.gameObject);
+            GameObject myObj = Instantiate(initialButton.gameObject);
             myObj.transform.parent = initialButton.transform.parent;
             myObj.transform.localPosition = initialButton.transform.localPosition;
             myObj.transform.localScale = initialButton.transform.localScale;
