@@ -99,10 +99,10 @@ public class CStartPlayer : CObject
             MissionStarter.SetCurrent(this, myMission);
         }
 
-		float forwards = lastPlayerX - _thisTransform.position.x;
-		float sideways = lastPlayerZ - _thisTransform.position.z;
+		float toPlayerX = lastPlayerX - _thisTransform.position.x;
+		float toPlayerZ = lastPlayerZ - _thisTransform.position.z;
 
-		float targetAngle = Mathf.Atan2(forwards, sideways);
+		float targetAngle = Mathf.Atan2(toPlayerX, toPlayerZ);
 
 		targetAngle *= Mathf.Rad2Deg;
 		targetAngle = fixAngle(targetAngle);
@@ -118,7 +118,7 @@ public class CStartPlayer : CObject
 				0
 			);
 
-		float dist = new Vector2(sideways, forwards).magnitude;
+		float dist = new Vector2(toPlayerZ, toPlayerX).magnitude;
 
 		float midDist = (_minDistance+_maxDistance)*0.5f;
 		int state = 3;

@@ -10,9 +10,9 @@ public class CZombie : CObject
 	{
 		base.Start();
 
-		SkinnedMeshRenderer sme = GetComponentInChildren<SkinnedMeshRenderer>();
+		SkinnedMeshRenderer skinnedMesh = GetComponentInChildren<SkinnedMeshRenderer>();
 
-		if( sme != null )
+		if( skinnedMesh != null )
 		{
 			int targetID = UnityEngine.Random.Range(0,materialList.Length-2);
 
@@ -28,7 +28,7 @@ public class CZombie : CObject
 				transform.localScale = Vector3.one * 1.8f;
             }
 
-			sme.sharedMaterial = materialList[targetID];
+			skinnedMesh.sharedMaterial = materialList[targetID];
 		}
 	}
 
@@ -265,10 +265,10 @@ public class CZombie : CObject
 			_body.angularVelocity *= 0.1f;
 		}
 
-		float forwards = lastPlayerX - _body.position.x;
-		float sideways = lastPlayerZ - _body.position.z;
+		float toPlayerX = lastPlayerX - _body.position.x;
+		float toPlayerZ = lastPlayerZ - _body.position.z;
 
-		float targetAngle = Mathf.Atan2(forwards, sideways);
+		float targetAngle = Mathf.Atan2(toPlayerX, toPlayerZ);
 
 		targetAngle *= Mathf.Rad2Deg;
 		targetAngle = fixAngle( targetAngle );
@@ -343,7 +343,7 @@ public class CZombie : CObject
 			inSweetSpot = false;
 			inAttackSpot = false;
 
-			float distance = sideways*sideways + forwards*forwards;
+			float distance = toPlayerZ*toPlayerZ + toPlayerX*toPlayerX;
 
 			if ( distance > _minDistance && distance < _maxDistance )
 			{
@@ -501,16 +501,16 @@ public class CZombie : CObject
 				if (bangObject != null)
 				{
 					GetComponent<AudioSource>().Play();
-					var fce = bangObject.GetComponent<FenceCollider>();
+					var fence = bangObject.GetComponent<FenceCollider>();
 
-					if (fce != null)
+					if (fence != null)
 					{
-						fce.OnCollisionEnter(null);
+						fence.OnCollisionEnter(null);
 
 
-						if (fce != null && fce.GetComponent<Rigidbody>() != null && fce.GetComponent<Rigidbody>().isKinematic == false)
+						if (fence != null && fence.GetComponent<Rigidbody>() != null && fence.GetComponent<Rigidbody>().isKinematic == false)
 						{
-							fce.GetComponent<Rigidbody>().AddForceAtPosition(transform.forward * 50, bangPoint);
+							fence.GetComponent<Rigidbody>().AddForceAtPosition(transform.forward * 50, bangPoint);
 						}
 					}
 
