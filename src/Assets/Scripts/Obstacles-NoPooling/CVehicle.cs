@@ -180,16 +180,13 @@ public class CVehicle : CObject
 		}
 		
 
-		float actualFarThresh = thresh_far;
-		float actualMedThresh = thresh_mid;
-
-		if (toTarget.sqrMagnitude > actualFarThresh)
+		if (toTarget.sqrMagnitude > thresh_far)
 		{
 			highQualitySubState = false;
 
 			return CObjectManager.shouldDebugEverything;
 		}
-		if (toTarget.sqrMagnitude > actualMedThresh)
+		if (toTarget.sqrMagnitude > thresh_mid)
 		{
 			highQualitySubState = false;
 			return true;
