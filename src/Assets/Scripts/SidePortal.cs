@@ -10,11 +10,11 @@ public class SidePortal : MonoBehaviour
 	public bool matchY;
 	public bool matchZ;
 	///////////////////////
-	Vector3 pv = Vector3.zero;
+	Vector3 playerPos = Vector3.zero;
 	
 	bool doUpdate = false;
-	Transform pt;
-	Transform mt;
+	Transform playerTransform;
+	Transform myTransform;
 	
 	void FixedUpdate()
 	{
@@ -22,16 +22,16 @@ public class SidePortal : MonoBehaviour
 		{
 			if(Motorcycle_Controller.playerCar != null)
 			{
-				if(mt == null)
+				if(myTransform == null)
 				{
-					mt = transform;
+					myTransform = transform;
 				}
 				
-				pt = Motorcycle_Controller.playerCar.transform;
-				pv = pt.position;
+				playerTransform = Motorcycle_Controller.playerCar.transform;
+				playerPos = playerTransform.position;
 				
-				float diffX = Mathf.Abs(pv.x - mt.position.x);
-				float diffZ = Mathf.Abs(pv.z - mt.position.z);
+				float diffX = Mathf.Abs(playerPos.x - myTransform.position.x);
+				float diffZ = Mathf.Abs(playerPos.z - myTransform.position.z);
 				
 				doUpdate = false;
 				
@@ -47,21 +47,21 @@ public class SidePortal : MonoBehaviour
 	{
 		if(!doUpdate) return;
 		
-		Vector3 tv = mt.position;
+		Vector3 newPos = myTransform.position;
 		if(	matchX)
 		{
-			tv.z = pt.position.z + offsetVector.z;
+			newPos.z = playerTransform.position.z + offsetVector.z;
 		}
 		if(	matchY)
 		{
-			tv.y = pt.position.y + offsetVector.y;
+			newPos.y = playerTransform.position.y + offsetVector.y;
 		}
 		if(	matchZ)
 		{
-			tv.x = pt.position.x + offsetVector.x;
+			newPos.x = playerTransform.position.x + offsetVector.x;
 		}
 		
-		transform.position = tv;
+		transform.position = newPos;
 		
 	}
 }
