@@ -69,10 +69,10 @@ public class MonitorJoint : MonoBehaviour
             {
                 for(int i=0;i<transform.childCount;i++)
                 {
-                    Transform nem = transform.GetChild(i);
-                    if (nem.name.IndexOf("_wide") > -1)
+                    Transform child = transform.GetChild(i);
+                    if (child.name.IndexOf("_wide") > -1)
                     {
-                        Destroy(nem.gameObject);
+                        Destroy(child.gameObject);
                     }
                 }
             }
