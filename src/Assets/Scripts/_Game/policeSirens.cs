@@ -48,17 +48,17 @@ public class policeSirens : MonoBehaviour
     }
     private bool checkIfAI()
     {
-        Transform m_myParent = transform.parent;
+        Transform parent = transform.parent;
 
-        while (m_myParent)
+        while (parent)
         {
-            Motorcycle_Controller m2 = m_myParent.GetComponent<Motorcycle_Controller>();
+            Motorcycle_Controller controller = parent.GetComponent<Motorcycle_Controller>();
 
-            if (m2)
+            if (controller)
             {
-                return m2.isAI;
+                return controller.isAI;
             }
-            m_myParent = m_myParent.parent;
+            parent = parent.parent;
         }
 
         return true;
