@@ -47,16 +47,16 @@ public class IAS_Handler : MonoBehaviour {
             if ((isBackScreen && IAS_Manager.Instance.Backscreen_IASReady)
                 || (!isBackScreen && IAS_Manager.Instance.Main_IASReady))
             {
-                int backscreenID = 1;
+                int adID = 1;
 
                 if (isBackScreen)
                 {
-                    backscreenID = backScreenID;
+                    adID = backScreenID;
                 }
 
                 if (url == defaultURL)
                 {
-                    url = IAS_Manager.Instance.GetAdURL(backscreenID, isBackScreen);
+                    url = IAS_Manager.Instance.GetAdURL(adID, isBackScreen);
                 }
             }
         }
@@ -87,20 +87,18 @@ public class IAS_Handler : MonoBehaviour {
 
         if (adPending)
         {
-            int backscreenID = 1;
+            int adID = 1;
 
             if (isBackScreen)
             {
-                backscreenID = backScreenID;
+                adID = backScreenID;
             }
 
-            if (IAS_Manager.Instance.GetAdTexture(backscreenID, isBackScreen) != null)
+            if (IAS_Manager.Instance.GetAdTexture(adID, isBackScreen) != null)
             {
-                url = IAS_Manager.Instance.GetAdURL(backscreenID, isBackScreen);
+                url = IAS_Manager.Instance.GetAdURL(adID, isBackScreen);
 
-                Texture my_tex = IAS_Manager.Instance.GetAdTexture(backscreenID, isBackScreen);
-
-                setTexture(my_tex);
+                setTexture(IAS_Manager.Instance.GetAdTexture(adID, isBackScreen));
             }
         }
         
