@@ -1008,7 +1008,7 @@ public class AIHandler : MonoBehaviour
     }
 
 	public void doDebug(){
-		NavGPS.doSub();
+		NavGPS.showTrail();
 		debugMode = true;
 	}
 

@@ -31,7 +31,7 @@ public class AIGPSHandler : MonoBehaviour
 
     Vector3 GPSHeightAdjustment = new Vector3(0, 10, 0);
 
-	public void doSub()
+	public void showTrail()
 	{
 		GPSTrail.enabled = true;
 	}
