@@ -793,7 +793,7 @@ public class CarMain : MonoBehaviour
         float UPi = UP;
         float DOWNi = DOWN;
 
-        float localCarAngularVelocitySqrMagnitude = body.angularVelocity.magnitude;
+        float angularSpeed = body.angularVelocity.magnitude;
 
         if (forwardSpeed > 0.1f)
         {
