@@ -23,10 +23,10 @@ public class TruckAxle : MonoBehaviour
         }
         if (isBeam)
         {
-            Vector3 t = transform.localEulerAngles;
+            Vector3 lastAngles = transform.localEulerAngles;
 
             transform.LookAt(rotationTarget.transform, upRotation);
-            transform.localEulerAngles = new Vector3(transform.localEulerAngles.x, t.y, t.z);
+            transform.localEulerAngles = new Vector3(transform.localEulerAngles.x, lastAngles.y, lastAngles.z);
         }
     }
 }
