@@ -338,7 +338,7 @@ public class Instructor : MonoBehaviour
 		}
 	}
 	
-	int ffc;
+	int updateUICount;
 	
 	public static bool forceTick;
 
@@ -347,7 +347,7 @@ public class Instructor : MonoBehaviour
 
 	public void UpdateUI()
 	{
-		ffc++;
+		updateUICount++;
 		bool doHideStuff = false;
 
 		if(ClearSettings.inScreenieMode)
@@ -431,7 +431,7 @@ public class Instructor : MonoBehaviour
 		
 		if(doHideStuff && RaceManager.lastRace != null)
 		{
-			for(int i = 1; i < 6; i++)
+			for(int i = 1; i < RaceManager.MAX_COMPETITORS; i++)
 			{
 				if(anchorSprites[i] == null)
 					continue;
@@ -480,8 +480,8 @@ public class Instructor : MonoBehaviour
 					{
 						int adjustedLap = curLap + 1;
 						
-						if(adjustedLap > 3)
-							adjustedLap = 3;
+						if(adjustedLap > RaceManager.MAX_LAPS)
+							adjustedLap = RaceManager.MAX_LAPS;
 						
 						if(curLap != lastLap && curLap == 2 && lastLap != -1)
 						{
@@ -489,7 +489,7 @@ public class Instructor : MonoBehaviour
 							flash(" ", false, false);
 							flash(" ", false, false);
 							flash(TT.red("LAST LAP!"));
-							adjustedLap = 3;
+							adjustedLap = RaceManager.MAX_LAPS;
 						}
 						
 						if(Moo_MissionStart.doingIntro)
@@ -505,7 +505,7 @@ public class Instructor : MonoBehaviour
 							}
 							else
 							{
-								lbl_RIGHT.text = "LAP " + adjustedLap + "/" + 3;
+								lbl_RIGHT.text = "LAP " + adjustedLap + "/" + RaceManager.MAX_LAPS;
 							}
 						}
 						if(lbl_RIGHT.gameObject.activeSelf != !doHideStuff)
@@ -531,7 +531,7 @@ public class Instructor : MonoBehaviour
 							}
 							else
 							{
-								lbl_LEFT.text = "POS " + adjustedPlace + "/" + 6;
+								lbl_LEFT.text = "POS " + adjustedPlace + "/" + RaceManager.MAX_COMPETITORS;
 							}
 						}
 						if(lbl_LEFT.gameObject.activeSelf != !doHideStuff)
@@ -546,7 +546,7 @@ public class Instructor : MonoBehaviour
 					if(anchorSprites[0].gameObject.activeSelf)
 						anchorSprites[0].gameObject.SetActive(false);
 					
-					for(int i = 1; i < 6; i++)
+					for(int i = 1; i < RaceManager.MAX_COMPETITORS; i++)
 					{
 						if(markerSprites[i] == null)
 							continue;
@@ -571,24 +571,24 @@ public class Instructor : MonoBehaviour
 							
 						}
 
-						bool lastOne = !doHideStuff && !RaceManager.isTutorialRace && (doAnimate || anchorSprites[i].showTime > 0) && Motorcycle_Controller.playerCar.competitor.doShowMarkers;
+						bool showMarker = !doHideStuff && !RaceManager.isTutorialRace && (doAnimate || anchorSprites[i].showTime > 0) && Motorcycle_Controller.playerCar.competitor.doShowMarkers;
 							
-						if(markerSprites[i].enabled != lastOne)
+						if(markerSprites[i].enabled != showMarker)
 						{
-							markerSprites[i].enabled = lastOne;
+							markerSprites[i].enabled = showMarker;
 						}
 						
-						if(markerSprites[i].gameObject.activeSelf != lastOne)
+						if(markerSprites[i].gameObject.activeSelf != showMarker)
 						{
-							markerSprites[i].gameObject.SetActive(lastOne);
+							markerSprites[i].gameObject.SetActive(showMarker);
 						}
 						
-						if(anchorSprites[i].enabled != lastOne)
+						if(anchorSprites[i].enabled != showMarker)
 						{
-							anchorSprites[i].enabled = lastOne;
+							anchorSprites[i].enabled = showMarker;
 						}
 						
-						if(lastOne)
+						if(showMarker)
 						{
 							float realA = Mathf.Clamp01(anchorSprites[i].showTime);
 							
@@ -669,7 +669,7 @@ public class Instructor : MonoBehaviour
 
 		if(NetplayManager.onlineMode)
 		{
-			bool didFinish = NetplayDispatcher.predictedServerMode >= 4;
+			bool didFinish = NetplayDispatcher.predictedServerMode >= NetplayDispatcher.MODE_PLAYINGBUFFER;
 		
 			serverTime = NetplayDispatcher.modeTimeLeft * 0.001f;
 			
@@ -775,7 +775,7 @@ public class Instructor : MonoBehaviour
 						lbl_LEFT.gameObject.SetActive(true);
 				}
 				
-				int csPl = MissionManager.numCompleteMissions;
+				int completeMissions = MissionManager.numCompleteMissions;
 
 				if(MissionManager.currentMission == null && RaceManager.currentRace == null)
 				{
