@@ -39,7 +39,7 @@ public class StartTests : WorldTest
 		World.Boot();
 		Assert.True(World.ToGarage());
 		Screen_Manager.Instance.GotoLoadingGameScene(false);
-		Assert.True(World.RunUntil(() => GameManager.Instance.ass.isDone));
+		Assert.True(World.RunUntil(() => GameManager.Instance.loadOperation.isDone));
 		Assert.Equal(Screen_Manager.SCENE_NAME_DRIFTCITY, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 	}
 }

@@ -21,7 +21,7 @@ public class GameManager : MonoBehaviour
 	public bool combosEnabled = true;
 
 	// the scene load started by loadScene; LoadingScroller shows its progress
-	public AsyncOperation ass;
+	public AsyncOperation loadOperation;
 	string loadingSceneName;
 
 	// HUD prefabs shown through displayPrefab, under the NGUI root
@@ -65,7 +65,7 @@ public class GameManager : MonoBehaviour
 	public void loadScene( string inSceneName )
 	{
 		loadingSceneName = inSceneName;
-		ass = SceneManager.LoadSceneAsync( inSceneName );
+		loadOperation = SceneManager.LoadSceneAsync( inSceneName );
 	}
 
 	void sceneLoaded( Scene inScene, LoadSceneMode inMode )

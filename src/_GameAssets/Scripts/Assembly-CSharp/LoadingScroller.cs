@@ -8,8 +8,8 @@ public class LoadingScroller : MonoBehaviour {
 	
 	void Update () {
 		
-		if(GameManager.Instance.ass != null && slidey != null){
-			slidey.value = GameManager.Instance.ass.progress;
+		if(GameManager.Instance.loadOperation != null && slidey != null){
+			slidey.value = GameManager.Instance.loadOperation.progress;
 		}
 		
 		
