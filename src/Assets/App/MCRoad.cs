@@ -320,8 +320,7 @@ namespace MeshCore {
 			get
 			{
 				tempTransform.rotation = endRotation;
-				Quaternion endRotationInverted = tempTransform.rotation * transform.rotation;
-				return endRotationInverted;
+				return tempTransform.rotation * transform.rotation;
 			}
 		}
 
@@ -588,9 +587,7 @@ namespace MeshCore {
 			spineForwards = new List<Vector3>();
 			for (int i = 0; i < lengthSegs + 1; i++)
 			{
-				float num = (float)i;
-				float num2 = (float)lengthSegs;
-				float time = num / num2;
+				float time = (float)i / lengthSegs;
 				Vector3 working = currentBezier.pointAtTime(time);
 				if( i == lengthSegs - 1 )
 				{
@@ -671,7 +668,7 @@ namespace MeshCore {
 			////////////////////////////////
 			// This is pretty much the same as it was, except (for rows) we need a number of rows
 			float depth = lengthSegs;
-			float percent = (float)iSegment / (float)depth;
+			float percent = iSegment / depth;
 			if( percent > 1 ) percent = 1;
 			float inverse_percent = 1-percent;
 			float working_Bank = percent * bankEnd + inverse_percent * bankStart;
@@ -1052,8 +1049,7 @@ namespace MeshCore {
 			}
 			else
 			{
-				int curSegment = iSegment;
-				pos = spineSegs[curSegment];
+				pos = spineSegs[iSegment];
 				baked_pos = pos;
 				rot = Quaternion.Lerp(startRotation, endRotation, inverse_percent);
 				Vector3 futSegment = spineSegs[iSegment + 1] - spineSegs[iSegment];
@@ -1074,8 +1070,7 @@ namespace MeshCore {
 
 			}
 			Vector3 loopRight2 = forward;
-			Vector3 loopUp2 = up;
-			Vector3 working = baked_pos + (loopUp2 * offset_height);
+			Vector3 working = baked_pos + (up * offset_height);
 			baked_pos = working + (loopRight2 * offset);
 
 
@@ -1472,7 +1467,7 @@ namespace MeshCore {
 					GameObject newLight;
 					if( prototypeLight != null )
 					{
-						newLight = (GameObject)Instantiate(prototypeLight);
+						newLight = Instantiate(prototypeLight);
 						newLight.name = "roadLight_"+prototypeLight.name;
 					}
 					else
@@ -1923,7 +1918,7 @@ namespace MeshCore {
 						if( i2 % tunnelRingSpacing == tunnelRingOffset )
 						{
 							float depth3 = lengthSegs;
-							float percent3 = (float)i2 / (float)depth3;
+							float percent3 = i2 / depth3;
 							if( percent3 > 1 ) percent3 = 1;
 							float inverse_percent3 = 1-percent3;
 							float ringLength = percent3 * tunnelRingLengthEnd + inverse_percent3 * tunnelRingLengthStart;
@@ -2872,7 +2867,7 @@ namespace MeshCore {
 				}
 				else
 				{
-					triggerObject.layer = (1<<((int)sideColliderLayer));
+					triggerObject.layer = (1<<sideColliderLayer);
 				}
 
 				if( inheritTagFromParent )
@@ -2897,9 +2892,7 @@ namespace MeshCore {
 				triggerObject.transform.position = transform.position;
 				triggerObject.transform.rotation = transform.rotation;
 
-				Renderer r1 = triggerObject.GetComponent<Renderer>();
-				Renderer r2 = GetComponent<Renderer>();
-				r1.sharedMaterial = r2.sharedMaterial;
+				triggerObject.GetComponent<Renderer>().sharedMaterial = GetComponent<Renderer>().sharedMaterial;
 			}
 			else
 			{
