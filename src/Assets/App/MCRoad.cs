@@ -342,10 +342,10 @@ namespace MeshCore {
 		}
 		public void updateIDs()
 		{
-			MCRoad work = findLowest(this);
-			Debug.Log("First road in chain = " + work);
-			work.myID = 0;
-			work.getIDFromPrevious();
+			MCRoad firstRoad = findLowest(this);
+			Debug.Log("First road in chain = " + firstRoad);
+			firstRoad.myID = 0;
+			firstRoad.getIDFromPrevious();
 		}
 		public void getIDFromPrevious()
 		{
@@ -1715,8 +1715,8 @@ namespace MeshCore {
 			for( int i = 0; i < strips.Count; i++ )
 			{
 				bool lastI = (i == (strips.Count-1));
-				int work = UVSlide ? i % UVSlideScale : 0;
-				int work2 = UVSlide ? UVSlideScale : 0;
+				int slideIdx = UVSlide ? i % UVSlideScale : 0;
+				int slideScale = UVSlide ? UVSlideScale : 0;
 				for( int c2 = 0; c2 < strips[i].Count; c2++ )
 				{
 					bool atEnd = (c2 == strips[i].Count-1);
@@ -1790,7 +1790,7 @@ namespace MeshCore {
 							if( !skinDouble_Lane && isCarriageWayLeft ) { skipMiddle = -1; }
 
 							float LorR = isCarriageWayLeft ? 1 : -1;
-							z = RoadUVs.setUV(z,uvs,skin_Lane,false,skinRotate_Lane, skipMiddle, skinWidth_Lane * LorR, work, work2);
+							z = RoadUVs.setUV(z,uvs,skin_Lane,false,skinRotate_Lane, skipMiddle, skinWidth_Lane * LorR, slideIdx, slideScale);
 						} else if( isCenter || isCenterTwo ) {
 							if( isCenter ) {
 								z = RoadUVs.setUV(z,uvs,skin_Center,false,skinRotate_Center, 0, skinWidth_Center);
@@ -1808,8 +1808,8 @@ namespace MeshCore {
 
 			if( hasTunnel )
 			{
-				int workAngle = 0;
-				int worldAngle = 0;
+				int slideIdx = 0;
+				int slideScale = 0;
 				for( int i = 0; i < numTunnelSegments; i++ )
 				{
 					int nextWorkingTunnelSegment = (i+1) % numTunnelSegments;
@@ -1826,15 +1826,15 @@ namespace MeshCore {
 					int workr3 = c+2;
 					int workr4 = c+3;
 					for( int i2 = 0; i2 < N-1; i2++ ) {
-						workAngle = UVSlide ? i2 % UVSlideScale : 0;
-						worldAngle = UVSlide ? UVSlideScale : 0;
+						slideIdx = UVSlide ? i2 % UVSlideScale : 0;
+						slideScale = UVSlide ? UVSlideScale : 0;
 						workr1 = c;
 						workr2 = c+1;
 						workr3 = c+2;
 						workr4 = c+3;
 
 						triC = RoadUVs.setTri(c,triC,tris,true);
-						z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, workAngle, worldAngle);
+						z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, slideIdx, slideScale);
 						verts[workr1] = tunnelStrips[nextWorkingTunnelSegment][i2];
 						c++;
 						verts[workr2] = tunnelStrips[nextWorkingTunnelSegment][i2+1];
@@ -1851,7 +1851,7 @@ namespace MeshCore {
 
 
 						triC = RoadUVs.setTri(c,triC,tris,true);
-						z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, workAngle, worldAngle);
+						z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, slideIdx, slideScale);
 						verts[workr1] = tunnelStripsOuter[i][i2];
 						c++;
 						verts[workr2] = tunnelStripsOuter[i][i2+1];
@@ -1862,8 +1862,8 @@ namespace MeshCore {
 						c++;
 						startV+=2;
 					}
-					workAngle = UVSlide ? 1 % UVSlideScale : 0;
-					worldAngle = UVSlide ? UVSlideScale : 0;
+					slideIdx = UVSlide ? 1 % UVSlideScale : 0;
+					slideScale = UVSlide ? UVSlideScale : 0;
 					//Inner
 					workr1 = c;
 					workr2 = c+1;
@@ -1871,7 +1871,7 @@ namespace MeshCore {
 					workr4 = c+3;
 
 					triC = RoadUVs.setTri(c,triC,tris,true);
-					z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, workAngle, worldAngle);
+					z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, slideIdx, slideScale);
 					verts[workr1] = tunnelStrips[i][0];
 					c++;
 					verts[workr2] = tunnelStripsOuter[i][0];
@@ -1888,7 +1888,7 @@ namespace MeshCore {
 					workr4 = c+3;
 
 					triC = RoadUVs.setTri(c,triC,tris,false);
-					z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, workAngle, worldAngle);
+					z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, slideIdx, slideScale);
 					verts[workr1] = tunnelStrips[i][N-1];
 					c++;
 					verts[workr2] = tunnelStripsOuter[i][N-1];
@@ -1903,8 +1903,8 @@ namespace MeshCore {
 
 			// Rings!
 			if( hasTunnelRings ) {
-				int workAngle = 0;
-				int worldAngle = 0;
+				int slideIdx = 0;
+				int slideScale = 0;
 				for( int i = 0; i < tunnelRingSegments; i++ )
 				{
 					int nextWorkingTunnelSegment = (i+1) % tunnelRingSegments;
@@ -1923,8 +1923,8 @@ namespace MeshCore {
 							float inverse_percent3 = 1-percent3;
 							float ringLength = percent3 * tunnelRingLengthEnd + inverse_percent3 * tunnelRingLengthStart;
 
-							workAngle = UVSlide ? i2 % UVSlideScale : 0;
-							worldAngle = UVSlide ? UVSlideScale : 0;
+							slideIdx = UVSlide ? i2 % UVSlideScale : 0;
+							slideScale = UVSlide ? UVSlideScale : 0;
 							Vector3 ringDir = Vector3.zero;
 							Vector3 ringDir2 = Vector3.zero;
 							Vector3 ringNextDir = Vector3.zero;
@@ -1969,7 +1969,7 @@ namespace MeshCore {
 							workr4 = c+3;
 
 							triC = RoadUVs.setTri(c,triC,tris,true);
-							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,false,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, workAngle, worldAngle);
+							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,false,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, slideIdx, slideScale);
 							// 1,2,3,4 block back then going around
 							verts[workr1] = left_Outer;
 							c++;
@@ -1988,7 +1988,7 @@ namespace MeshCore {
 
 
 							triC = RoadUVs.setTri(c,triC,tris,true);
-							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,true,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, workAngle, worldAngle);
+							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,true,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, slideIdx, slideScale);
 							// 1,2,3,4 block back then going around
 							verts[workr1] = left_Outer_2;
 							c++;
@@ -2006,7 +2006,7 @@ namespace MeshCore {
 							workr4 = c+3;
 
 							triC = RoadUVs.setTri(c,triC,tris,false);
-							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,true,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, workAngle, worldAngle);
+							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,true,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, slideIdx, slideScale);
 							// 1,2,3,4 block back then going around
 							verts[workr1] = left_Outer_2;
 							c++;
@@ -2024,7 +2024,7 @@ namespace MeshCore {
 							workr4 = c+3;
 
 							triC = RoadUVs.setTri(c,triC,tris,false);
-							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,false,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, workAngle, worldAngle);
+							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,false,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, slideIdx, slideScale);
 							// 1,2,3,4 block back then going around
 							verts[workr1] = left_Inner_2;
 							c++;
@@ -2040,8 +2040,8 @@ namespace MeshCore {
 				}
 			}
 			if( hasTunnelBeams ) {
-				int workAngle = 0;
-				int worldAngle = 0;
+				int slideIdx = 0;
+				int slideScale = 0;
 				for( int i = 0; i < tunnelBeamSegments; i++ ) {
 					// grab 4 beam strips
 					// link each one separately
@@ -2051,8 +2051,8 @@ namespace MeshCore {
 					int workr3 = c+2;
 					int workr4 = c+3;
 					for( int i2 = 0; i2 < N-1; i2++ ) {
-						workAngle = UVSlide ? i2 % UVSlideScale : 0;
-						worldAngle = UVSlide ? UVSlideScale : 0;
+						slideIdx = UVSlide ? i2 % UVSlideScale : 0;
+						slideScale = UVSlide ? UVSlideScale : 0;
 
 
 						Vector3 B_L1 = beamStripsBL[i][i2];
@@ -2071,7 +2071,7 @@ namespace MeshCore {
 							workr3 = c+2;
 							workr4 = c+3;
 							triC = RoadUVs.setTri(c,triC,tris,false);
-							z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, workAngle, worldAngle);
+							z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, slideIdx, slideScale);
 							verts[workr1] = B_L1;
 							c++;
 							verts[workr2] = T_L1;
@@ -2089,7 +2089,7 @@ namespace MeshCore {
 							workr3 = c+2;
 							workr4 = c+3;
 							triC = RoadUVs.setTri(c,triC,tris,true);
-							z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,false,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, workAngle, worldAngle);
+							z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,false,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, slideIdx, slideScale);
 							verts[workr1] = B_L2;
 							c++;
 							verts[workr2] = T_L2;
@@ -2106,7 +2106,7 @@ namespace MeshCore {
 						workr3 = c+2;
 						workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,false);
-						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, workAngle, worldAngle);
+						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, slideIdx, slideScale);
 						verts[workr1] = T_L1;
 						c++;
 						verts[workr2] = T_L2;
@@ -2122,7 +2122,7 @@ namespace MeshCore {
 						workr3 = c+2;
 						workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,true);
-						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,false,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, workAngle, worldAngle);
+						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,false,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, slideIdx, slideScale);
 						verts[workr1] = B_L1;
 						c++;
 						verts[workr2] = B_L2;
@@ -2138,7 +2138,7 @@ namespace MeshCore {
 						workr3 = c+2;
 						workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,false);
-						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, workAngle, worldAngle);
+						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, slideIdx, slideScale);
 						verts[workr1] = B_L1;
 						c++;
 						verts[workr2] = B_L2;
@@ -2154,7 +2154,7 @@ namespace MeshCore {
 						workr3 = c+2;
 						workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,false);
-						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, workAngle, worldAngle);
+						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, slideIdx, slideScale);
 						verts[workr1] = T_R1;
 						c++;
 						verts[workr2] = T_R2;
@@ -2197,15 +2197,15 @@ namespace MeshCore {
 					{
 						int off = numSegs_CenterLeft+1;
 						int off2 = numSegs_CenterLeft;
-						int work = UVSlide ? i % UVSlideScale : 0;
-						int work2 = UVSlide ? UVSlideScale : 0;
+						int slideIdx = UVSlide ? i % UVSlideScale : 0;
+						int slideScale = UVSlide ? UVSlideScale : 0;
 
 						int workr1 = c;
 						int workr2 = c+1;
 						int workr3 = c+2;
 						int workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,skinFlip_Bottom_Normals);
-						z = RoadUVs.setUV(z,uvs,skin_Bottom,false,skinRotate_Bottom, 0, 1, work, work2);
+						z = RoadUVs.setUV(z,uvs,skin_Bottom,false,skinRotate_Bottom, 0, 1, slideIdx, slideScale);
 						verts[workr1] = strips[i][off];
 						c++;
 						verts[workr2] = strips[i+1][off];
@@ -2221,15 +2221,15 @@ namespace MeshCore {
 					{
 						int off = strips[i].Count-numSegs_CenterRight-1;
 						int off2 = strips[i].Count-numSegs_CenterRight-2;
-						int work = UVSlide ? i % UVSlideScale : 0;
-						int work2 = UVSlide ? UVSlideScale : 0;
+						int slideIdx = UVSlide ? i % UVSlideScale : 0;
+						int slideScale = UVSlide ? UVSlideScale : 0;
 
 						int workr1 = c;
 						int workr2 = c+1;
 						int workr3 = c+2;
 						int workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,skinFlip_Bottom_Normals);
-						z = RoadUVs.setUV(z,uvs,skin_Bottom,false,skinRotate_Bottom, 0, 1, work, work2);
+						z = RoadUVs.setUV(z,uvs,skin_Bottom,false,skinRotate_Bottom, 0, 1, slideIdx, slideScale);
 						verts[workr1] = strips[i][off];
 						c++;
 						verts[workr2] = strips[i+1][off];
@@ -2247,15 +2247,15 @@ namespace MeshCore {
 					{
 						int off = seg__CenterRight  - numSegs_CenterLeft;
 						int off2 = numSegs_CenterLeft;
-						int work = UVSlide ? i % UVSlideScale : 0;
-						int work2 = UVSlide ? UVSlideScale : 0;
+						int slideIdx = UVSlide ? i % UVSlideScale : 0;
+						int slideScale = UVSlide ? UVSlideScale : 0;
 
 						int workr1 = c;
 						int workr2 = c+1;
 						int workr3 = c+2;
 						int workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,true);
-						z = RoadUVs.setUV(z,uvs,skin_Center,false,skinRotate_Center, 0, 1, work, work2);
+						z = RoadUVs.setUV(z,uvs,skin_Center,false,skinRotate_Center, 0, 1, slideIdx, slideScale);
 						verts[workr1] = strips[i][off];
 						c++;
 						verts[workr2] = strips[i+1][off];
@@ -2271,15 +2271,15 @@ namespace MeshCore {
 					{
 						int off = strips[i].Count-numSegs_CenterRight-1;
 						int off2 = seg__CenterRight+numSegs_CenterRight;
-						int work = UVSlide ? i % UVSlideScale : 0;
-						int work2 = UVSlide ? UVSlideScale : 0;
+						int slideIdx = UVSlide ? i % UVSlideScale : 0;
+						int slideScale = UVSlide ? UVSlideScale : 0;
 
 						int workr1 = c;
 						int workr2 = c+1;
 						int workr3 = c+2;
 						int workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,true);
-						z = RoadUVs.setUV(z,uvs,skin_Center,false,skinRotate_Center, 0, 1, work, work2);
+						z = RoadUVs.setUV(z,uvs,skin_Center,false,skinRotate_Center, 0, 1, slideIdx, slideScale);
 						verts[workr1] = strips[i][off];
 						c++;
 						verts[workr2] = strips[i+1][off];
@@ -2537,14 +2537,14 @@ namespace MeshCore {
 					if( startLoop == 7 ) workList = 1;
 					for( int i = 0; i < N-1; i++ )
 					{
-						int workAngle = UVSlide ? i % UVSlideScale : 0;
-						int worldAngle = UVSlide ? UVSlideScale : 0;
+						int slideIdx = UVSlide ? i % UVSlideScale : 0;
+						int slideScale = UVSlide ? UVSlideScale : 0;
 						int workr1 = c;
 						int workr2 = c+1;
 						int workr3 = c+2;
 						int workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,invertNormals);
-						z = RoadUVs.setUV(z,uvs,skin_Barrier,false,skinRotate_Barrier, 0, 1, workAngle, worldAngle);
+						z = RoadUVs.setUV(z,uvs,skin_Barrier,false,skinRotate_Barrier, 0, 1, slideIdx, slideScale);
 						verts[workr1] = buildList2[workList][i];
 						c++;
 						verts[workr2] = buildList2[workList][i+1];
