@@ -916,11 +916,11 @@ namespace MeshCore {
 			}
 
 
-			if( inTYPE == TYPE_TUNNEL_MID_8 )
+			if( inTYPE == TYPE_TUNNEL_MID_10 )
 			{
 				float workPct = (float)hLine / tunnelBeamSegments;
 				float angle = workPct * Mathf.PI * 2;
-				if( !tunnelBeamFlatTop && inTYPE == TYPE_TUNNEL_MID_8 ) angle += (1f/tunnelBeamSegments) * Mathf.PI*2*0.5f;
+				if( !tunnelBeamFlatTop && inTYPE == TYPE_TUNNEL_MID_10 ) angle += (1f/tunnelBeamSegments) * Mathf.PI*2*0.5f;
 				angle += working_tunnelBeamRotation  * Mathf.Deg2Rad;
 				angle *= -1;
 
@@ -965,7 +965,7 @@ namespace MeshCore {
 				offset_height = offset_height + working_tunnelBeamOffsetY;
 			}
 			int texMod = hLine;
-			if( inTYPE == TYPE_TRIGGER_BOTTOM_8 )
+			if( inTYPE == TYPE_TRIGGER_BOTTOM_11 )
 			{
 				for( int i= 0; i < texMod; i++ ) {
 					offset += side * working_trigger_width;
@@ -973,7 +973,7 @@ namespace MeshCore {
 				offset += side * working_trigger_offset;
 				offset_height = working_trigger_bottom;
 			}
-			if( inTYPE == TYPE_TRIGGER_TOP_9 )
+			if( inTYPE == TYPE_TRIGGER_TOP_12 )
 			{
 				for( int i= 0; i < texMod; i++ ) {
 					offset += side * working_trigger_width;
@@ -982,7 +982,7 @@ namespace MeshCore {
 				offset_height = working_trigger_top;
 			}
 			int texMod2 = hLine;
-			if( inTYPE == TYPE_BARRIER_BOTTOMS_10 || inTYPE == TYPE_POST_BOTTOM_14 || inTYPE == TYPE_LIGHTS_SIDE_24 )
+			if( inTYPE == TYPE_BARRIER_BOTTOMS_14 || inTYPE == TYPE_POST_BOTTOM_16 || inTYPE == TYPE_LIGHTS_SIDE_24 )
 			{
 				for( int i= 0; i < texMod2; i++ ) {
 					offset += side * working_barrier_width_bottom;
@@ -990,7 +990,7 @@ namespace MeshCore {
 				offset += side * working_barrier_offset;
 				offset_height = working_barrier_height_bottom;
 			}
-			if( inTYPE == TYPE_BARRIER_TOPS_11 || inTYPE == TYPE_POST_TOP_16 )
+			if( inTYPE == TYPE_BARRIER_TOPS_15 || inTYPE == TYPE_POST_TOP_18 )
 			{
 				for( int i= 0; i < texMod2; i++ ) {
 					offset += side * working_barrier_width_top;
@@ -998,22 +998,22 @@ namespace MeshCore {
 				offset += side * working_barrier_offset;
 				offset_height = working_barrier_height_top;
 			}
-			if(  inTYPE == TYPE_SUPPORTS_BOTTOM_18 || inTYPE == TYPE_SUPPORTS_TOP_20 )
+			if(  inTYPE == TYPE_SUPPORTS_BOTTOM_20 || inTYPE == TYPE_SUPPORTS_TOP_22 )
 			{
 				offset = 0;
 				offset_height = working_ground_height + working_middleSupportsOffset;
 
-				if( inTYPE == TYPE_SUPPORTS_BOTTOM_18 && !middleSupportsVertical )
+				if( inTYPE == TYPE_SUPPORTS_BOTTOM_20 && !middleSupportsVertical )
 				{
 					offset_height -= middleSupportHeight;
 				}
 			}
-			if( inTYPE == TYPE_POST_BOTTOM_14 )
+			if( inTYPE == TYPE_POST_BOTTOM_16 )
 			{
 				offset += side * working_post_offset;
 				offset_height = working_post_height_bottom;
 			}
-			if( inTYPE == TYPE_POST_TOP_16 )
+			if( inTYPE == TYPE_POST_TOP_18 )
 			{
 				offset += side * working_post_offset;
 				offset_height += working_post_height_top;
@@ -1101,7 +1101,7 @@ namespace MeshCore {
 						myLights[currentLight].transform.rotation = workQuat;
 					}
 			}
-			else if( inTYPE == TYPE_SUPPORTS_BOTTOM_18 || inTYPE == TYPE_SUPPORTS_TOP_20 )
+			else if( inTYPE == TYPE_SUPPORTS_BOTTOM_20 || inTYPE == TYPE_SUPPORTS_TOP_22 )
 			{
 				float halfSuppWidth = middleSupportWidth * 0.5f;
 				float halfSuppDepth = middleSupportWidth * 0.5f;
@@ -1113,7 +1113,7 @@ namespace MeshCore {
 				Vector3 bake4 = baked_pos;
 
 
-				if( inTYPE == TYPE_SUPPORTS_BOTTOM_18 && middleSupportsVertical ) {
+				if( inTYPE == TYPE_SUPPORTS_BOTTOM_20 && middleSupportsVertical ) {
 					baked_pos += (-1 * Vector3.up * middleSupportHeight);
 					float bottomHeight = baked_pos.y;
 					bake1 += tempTransform.right * -halfSuppWidth + tempTransform.forward * -halfSuppDepth;
@@ -1138,7 +1138,7 @@ namespace MeshCore {
 				whichList.Add(bake4);
 
 			}
-			else if( inTYPE == TYPE_POST_BOTTOM_14 || inTYPE == TYPE_POST_TOP_16 )
+			else if( inTYPE == TYPE_POST_BOTTOM_16 || inTYPE == TYPE_POST_TOP_18 )
 			{
 				float postWidthHalf = postWidth * 0.5f;
 				Vector3 workpos = baked_pos + tempTransform.right * -postWidthHalf + tempTransform.forward * -postWidthHalf;
@@ -1301,7 +1301,7 @@ namespace MeshCore {
 				rightBarrierBottoms.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,false,rightBarrierBottoms[i],TYPE_BARRIER_BOTTOMS_10);
+					doSideStrip(i,c,false,rightBarrierBottoms[i],TYPE_BARRIER_BOTTOMS_14);
 				}
 			}
 			for( int i = 0; i < 2; i++ )
@@ -1309,7 +1309,7 @@ namespace MeshCore {
 				rightBarrierTops.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,false,rightBarrierTops[i],TYPE_BARRIER_TOPS_11);
+					doSideStrip(i,c,false,rightBarrierTops[i],TYPE_BARRIER_TOPS_15);
 				}
 			}
 			for( int i = 0; i < 2; i++ )
@@ -1317,7 +1317,7 @@ namespace MeshCore {
 				leftBarrierBottoms.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,true,leftBarrierBottoms[i],TYPE_BARRIER_BOTTOMS_10);
+					doSideStrip(i,c,true,leftBarrierBottoms[i],TYPE_BARRIER_BOTTOMS_14);
 				}
 			}
 			for( int i = 0; i < 2; i++ )
@@ -1325,7 +1325,7 @@ namespace MeshCore {
 				leftBarrierTops.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,true,leftBarrierTops[i],TYPE_BARRIER_TOPS_11);
+					doSideStrip(i,c,true,leftBarrierTops[i],TYPE_BARRIER_TOPS_15);
 				}
 			}
 
@@ -1393,13 +1393,13 @@ namespace MeshCore {
 					for( int c = 0; c < spineSegs.Count; c++ )
 					{
 						tunnelFlag = 0;
-						doSideStrip(i,c,false,beamStripsBL[i], TYPE_TUNNEL_MID_8);
+						doSideStrip(i,c,false,beamStripsBL[i], TYPE_TUNNEL_MID_10);
 						tunnelFlag = 1;
-						doSideStrip(i,c,false,beamStripsBR[i], TYPE_TUNNEL_MID_8);
+						doSideStrip(i,c,false,beamStripsBR[i], TYPE_TUNNEL_MID_10);
 						tunnelFlag = 2;
-						doSideStrip(i,c,false,beamStripsTL[i], TYPE_TUNNEL_MID_8);
+						doSideStrip(i,c,false,beamStripsTL[i], TYPE_TUNNEL_MID_10);
 						tunnelFlag = 3;
-						doSideStrip(i,c,false,beamStripsTR[i], TYPE_TUNNEL_MID_8);
+						doSideStrip(i,c,false,beamStripsTR[i], TYPE_TUNNEL_MID_10);
 					}
 				}
 			}
@@ -1408,13 +1408,13 @@ namespace MeshCore {
 			for( int i = 0; i < spineSegs.Count; i++ )
 			{
 				if( leftBarrierPosts ) {
-					doSideStrip(0,i,true,leftRightPostBottomsTops, TYPE_POST_BOTTOM_14);
-					doSideStrip(0,i,true,leftRightPostBottomsTops, TYPE_POST_TOP_16);
+					doSideStrip(0,i,true,leftRightPostBottomsTops, TYPE_POST_BOTTOM_16);
+					doSideStrip(0,i,true,leftRightPostBottomsTops, TYPE_POST_TOP_18);
 					numCubes++;
 				}
 				if( rightBarrierPosts ) {
-					doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_POST_BOTTOM_14);
-					doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_POST_TOP_16);
+					doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_POST_BOTTOM_16);
+					doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_POST_TOP_18);
 					numCubes++;
 				}
 				if( hasMiddleSupports )
@@ -1422,8 +1422,8 @@ namespace MeshCore {
 					if( middleSupportSpacing < 1 ) middleSupportSpacing = 1;
 					if( middleSupportOffset >= middleSupportSpacing ) middleSupportOffset = middleSupportSpacing - 1;
 					if( i % middleSupportSpacing == middleSupportOffset ) {
-						doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_SUPPORTS_BOTTOM_18);
-						doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_SUPPORTS_TOP_20);
+						doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_SUPPORTS_BOTTOM_20);
+						doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_SUPPORTS_TOP_22);
 						numCubes++;
 					}
 				}
@@ -1505,7 +1505,7 @@ namespace MeshCore {
 				rightTriggerBottoms.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,false,rightTriggerBottoms[i],TYPE_TRIGGER_BOTTOM_8);
+					doSideStrip(i,c,false,rightTriggerBottoms[i],TYPE_TRIGGER_BOTTOM_11);
 				}
 			}
 			for( int i = 0; i < 2; i++ )
@@ -1513,7 +1513,7 @@ namespace MeshCore {
 				rightTriggerTops.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,false,rightTriggerTops[i],TYPE_TRIGGER_TOP_9);
+					doSideStrip(i,c,false,rightTriggerTops[i],TYPE_TRIGGER_TOP_12);
 				}
 			}
 			for( int i = 0; i < 2; i++ )
@@ -1521,7 +1521,7 @@ namespace MeshCore {
 				leftTriggerBottoms.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,true,leftTriggerBottoms[i],TYPE_TRIGGER_BOTTOM_8);
+					doSideStrip(i,c,true,leftTriggerBottoms[i],TYPE_TRIGGER_BOTTOM_11);
 				}
 			}
 			for( int i = 0; i < 2; i++ )
@@ -1529,7 +1529,7 @@ namespace MeshCore {
 				leftTriggerTops.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,true,leftTriggerTops[i],TYPE_TRIGGER_TOP_9);
+					doSideStrip(i,c,true,leftTriggerTops[i],TYPE_TRIGGER_TOP_12);
 				}
 			}
 		}
@@ -2915,15 +2915,15 @@ namespace MeshCore {
 		public static int TYPE_TUNNEL_OUTER_7 = 7;
 		public static int TYPE_TUNNELRING_INNER_8 = 8;
 		public static int TYPE_TUNNELRING_OUTER_9 = 9;
-		public static int TYPE_TUNNEL_MID_8 = 10;
-		public static int TYPE_TRIGGER_BOTTOM_8 = 11;
-		public static int TYPE_TRIGGER_TOP_9 = 12;
-		public static int TYPE_BARRIER_BOTTOMS_10 = 14;
-		public static int TYPE_BARRIER_TOPS_11 = 15;
-		public static int TYPE_POST_BOTTOM_14 = 16;
-		public static int TYPE_POST_TOP_16 = 18;
-		public static int TYPE_SUPPORTS_BOTTOM_18 = 20;
-		public static int TYPE_SUPPORTS_TOP_20 = 22;
+		public static int TYPE_TUNNEL_MID_10 = 10;
+		public static int TYPE_TRIGGER_BOTTOM_11 = 11;
+		public static int TYPE_TRIGGER_TOP_12 = 12;
+		public static int TYPE_BARRIER_BOTTOMS_14 = 14;
+		public static int TYPE_BARRIER_TOPS_15 = 15;
+		public static int TYPE_POST_BOTTOM_16 = 16;
+		public static int TYPE_POST_TOP_18 = 18;
+		public static int TYPE_SUPPORTS_BOTTOM_20 = 20;
+		public static int TYPE_SUPPORTS_TOP_22 = 22;
 		public static int TYPE_LIGHTS_SIDE_24 = 24;
 	}
 }
