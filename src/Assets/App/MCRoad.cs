@@ -937,10 +937,10 @@ namespace MeshCore {
 				float yoff3 = workThickSin *(offset + working_tunnelBeamDepth);
 
 
-				if( tunnelFlag == 0 ) { offset = xoff; offset_height = yoff; }
-				else if( tunnelFlag == 1 ) { offset = xoff2; offset_height = yoff2; }
+				if( tunnelBeamCorner == 0 ) { offset = xoff; offset_height = yoff; }
+				else if( tunnelBeamCorner == 1 ) { offset = xoff2; offset_height = yoff2; }
 
-				if( tunnelFlag == 2 || tunnelFlag == 3 ) // flatten the beams
+				if( tunnelBeamCorner == 2 || tunnelBeamCorner == 3 ) // flatten the beams
 				{
 					Vector2 beamHalf1 = new Vector2(xoff, yoff);
 					Vector2 beamHalf2 = new Vector2(xoff2, yoff2);
@@ -956,8 +956,8 @@ namespace MeshCore {
 					Vector2 beamHalf1_FlatTop = beamHalf1 + beamThreeFourthsFromCenter;
 					Vector2 beamHalf2_FlatTop = beamHalf2 + beamThreeFourthsFromCenter;
 
-					if( tunnelFlag == 2 ) { offset = beamHalf1_FlatTop.x; offset_height = beamHalf1_FlatTop.y; }
-					if( tunnelFlag == 3 ) { offset = beamHalf2_FlatTop.x; offset_height = beamHalf2_FlatTop.y; }
+					if( tunnelBeamCorner == 2 ) { offset = beamHalf1_FlatTop.x; offset_height = beamHalf1_FlatTop.y; }
+					if( tunnelBeamCorner == 3 ) { offset = beamHalf2_FlatTop.x; offset_height = beamHalf2_FlatTop.y; }
 				}
 
 
@@ -1392,13 +1392,13 @@ namespace MeshCore {
 					beamStripsTR.Add(new List<Vector3>());
 					for( int c = 0; c < spineSegs.Count; c++ )
 					{
-						tunnelFlag = 0;
+						tunnelBeamCorner = 0;
 						doSideStrip(i,c,false,beamStripsBL[i], TYPE_TUNNEL_MID_10);
-						tunnelFlag = 1;
+						tunnelBeamCorner = 1;
 						doSideStrip(i,c,false,beamStripsBR[i], TYPE_TUNNEL_MID_10);
-						tunnelFlag = 2;
+						tunnelBeamCorner = 2;
 						doSideStrip(i,c,false,beamStripsTL[i], TYPE_TUNNEL_MID_10);
-						tunnelFlag = 3;
+						tunnelBeamCorner = 3;
 						doSideStrip(i,c,false,beamStripsTR[i], TYPE_TUNNEL_MID_10);
 					}
 				}
@@ -2905,7 +2905,7 @@ namespace MeshCore {
 		}
 
 		private static int TYPE_CENTER_0;
-		public static int tunnelFlag;
+		public static int tunnelBeamCorner;
 		private static int TYPE_GROUNDSEAM_1 = 1;
 		private static int TYPE_SPLITMIDDLE_2 = 2;
 		private static int TYPE_LANE_3 = 3;
