@@ -2558,7 +2558,7 @@ namespace MeshCore {
 				}
 
 				// Build caps
-				bool leftTrue = false;
+				bool flipCap = false;
 				int work1 = c;
 				int work2 = c+1;
 				int work3 = c+2;
@@ -2569,9 +2569,9 @@ namespace MeshCore {
 					work2 = c+1;
 					work3 = c+2;
 					work4 = c+3;
-					leftTrue = false;
+					flipCap = false;
 					z = RoadUVs.setUV(z,uvs,skin_Barrier,false,skinRotate_Barrier, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris,leftTrue);
+					triC = RoadUVs.setTri(c,triC,tris,flipCap);
 					verts[work1] = leftBarrierBottoms[0][0];
 					c++;
 					verts[work2] = leftBarrierTops[0][0];
@@ -2587,9 +2587,9 @@ namespace MeshCore {
 					work2 = c+1;
 					work3 = c+2;
 					work4 = c+3;
-					leftTrue = true;
+					flipCap = true;
 					z = RoadUVs.setUV(z,uvs,skin_Barrier,false,skinRotate_Barrier, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris,leftTrue);
+					triC = RoadUVs.setTri(c,triC,tris,flipCap);
 					verts[work1] = rightBarrierBottoms[0][0];
 					c++;
 					verts[work2] = rightBarrierTops[0][0];
@@ -2607,9 +2607,9 @@ namespace MeshCore {
 					work2 = c+1;
 					work3 = c+2;
 					work4 = c+3;
-					leftTrue = true;
+					flipCap = true;
 					z = RoadUVs.setUV(z,uvs,skin_Barrier,false,skinRotate_Barrier, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris,leftTrue);
+					triC = RoadUVs.setTri(c,triC,tris,flipCap);
 					verts[work1] = leftBarrierBottoms[0][endSegment];
 					c++;
 					verts[work2] = leftBarrierTops[0][endSegment];
@@ -2625,9 +2625,9 @@ namespace MeshCore {
 					work2 = c+1;
 					work3 = c+2;
 					work4 = c+3;
-					leftTrue = false;
+					flipCap = false;
 					z = RoadUVs.setUV(z,uvs,skin_Barrier,false,skinRotate_Barrier, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris,leftTrue);
+					triC = RoadUVs.setTri(c,triC,tris,flipCap);
 					verts[work1] = rightBarrierBottoms[0][endSegment];
 					c++;
 					verts[work2] = rightBarrierTops[0][endSegment];
@@ -2681,9 +2681,9 @@ namespace MeshCore {
 					colliderTris += ((N-1) * 2 * 3 * 8 + 24)/2; // (N-1) rows, 2 tris, 3 verts per tri, 8 quads, +12 for caps
 				}
 				c = 0; z = 0; triC = 0;
-				Vector3[] verts2 = new Vector3[colliderUVs];
+				Vector3[] triggerVerts = new Vector3[colliderUVs];
 				uvs = new Vector2[colliderUVs];
-				int[] tris2 = new int[colliderTris];
+				int[] triggerTris = new int[colliderTris];
 				for( int build = 0; build < 8; build++ )
 				{
 					bool invertNormals = false;
@@ -2741,101 +2741,101 @@ namespace MeshCore {
 							int workr2 = c+1;
 							int workr3 = c+2;
 							int workr4 = c+3;
-							triC = RoadUVs.setTri(c,triC,tris2,invertNormals);
+							triC = RoadUVs.setTri(c,triC,triggerTris,invertNormals);
 							z = RoadUVs.setUV(z,uvs,skin_Trigger,false,skinRotate_Trigger, 0, 1);
-							verts2[workr1] = buildList[workList][i];
+							triggerVerts[workr1] = buildList[workList][i];
 							c++;
-							verts2[workr2] = buildList2[workList2][i];
+							triggerVerts[workr2] = buildList2[workList2][i];
 							c++;
-							verts2[workr3] = buildList2[workList2][i+1];
+							triggerVerts[workr3] = buildList2[workList2][i+1];
 							c++;
-							verts2[workr4] = buildList[workList][i+1];
+							triggerVerts[workr4] = buildList[workList][i+1];
 							c++;
 						}
 					}
 				}
 				// Build caps
-				bool leftTrue2 = false;
-				int work12 = c;
-				int work22 = c+1;
-				int work32 = c+2;
-				int work42 = c+3;
+				bool flipCap = false;
+				int work1 = c;
+				int work2 = c+1;
+				int work3 = c+2;
+				int work4 = c+3;
 				if( useSideColliderLeft )
 				{
-					work12 = c;
-					work22 = c+1;
-					work32 = c+2;
-					work42 = c+3;
-					leftTrue2 = false;
+					work1 = c;
+					work2 = c+1;
+					work3 = c+2;
+					work4 = c+3;
+					flipCap = false;
 					z = RoadUVs.setUV(z,uvs,skin_Trigger,false,skinRotate_Trigger, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris2,leftTrue2);
-					verts2[work12] = leftTriggerBottoms[0][0];
+					triC = RoadUVs.setTri(c,triC,triggerTris,flipCap);
+					triggerVerts[work1] = leftTriggerBottoms[0][0];
 					c++;
-					verts2[work22] = leftTriggerTops[0][0];
+					triggerVerts[work2] = leftTriggerTops[0][0];
 					c++;
-					verts2[work32] = leftTriggerTops[1][0];
+					triggerVerts[work3] = leftTriggerTops[1][0];
 					c++;
-					verts2[work42] = leftTriggerBottoms[1][0];
+					triggerVerts[work4] = leftTriggerBottoms[1][0];
 					c++;
 				}
 				if( useSideColliderRight )
 				{
-					work12 = c;
-					work22 = c+1;
-					work32 = c+2;
-					work42 = c+3;
-					leftTrue2 = true;
+					work1 = c;
+					work2 = c+1;
+					work3 = c+2;
+					work4 = c+3;
+					flipCap = true;
 					z = RoadUVs.setUV(z,uvs,skin_Trigger,false,skinRotate_Trigger, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris2,leftTrue2);
-					verts2[work12] = rightTriggerBottoms[0][0];
+					triC = RoadUVs.setTri(c,triC,triggerTris,flipCap);
+					triggerVerts[work1] = rightTriggerBottoms[0][0];
 					c++;
-					verts2[work22] = rightTriggerTops[0][0];
+					triggerVerts[work2] = rightTriggerTops[0][0];
 					c++;
-					verts2[work32] = rightTriggerTops[1][0];
+					triggerVerts[work3] = rightTriggerTops[1][0];
 					c++;
-					verts2[work42] = rightTriggerBottoms[1][0];
+					triggerVerts[work4] = rightTriggerBottoms[1][0];
 					c++;
 				}
 
-				int endSegment2 = N-1;
+				int endSegment = N-1;
 				if( useSideColliderLeft )
 				{
-					work12 = c;
-					work22 = c+1;
-					work32 = c+2;
-					work42 = c+3;
-					leftTrue2 = true;
+					work1 = c;
+					work2 = c+1;
+					work3 = c+2;
+					work4 = c+3;
+					flipCap = true;
 					z = RoadUVs.setUV(z,uvs,skin_Trigger,false,skinRotate_Trigger, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris2,leftTrue2);
-					verts2[work12] = leftTriggerBottoms[0][endSegment2];
+					triC = RoadUVs.setTri(c,triC,triggerTris,flipCap);
+					triggerVerts[work1] = leftTriggerBottoms[0][endSegment];
 					c++;
-					verts2[work22] = leftTriggerTops[0][endSegment2];
+					triggerVerts[work2] = leftTriggerTops[0][endSegment];
 					c++;
-					verts2[work32] = leftTriggerTops[1][endSegment2];
+					triggerVerts[work3] = leftTriggerTops[1][endSegment];
 					c++;
-					verts2[work42] = leftTriggerBottoms[1][endSegment2];
+					triggerVerts[work4] = leftTriggerBottoms[1][endSegment];
 					c++;
 				}
 				if( useSideColliderRight )
 				{ 
-					work12 = c;
-					work22 = c+1;
-					work32 = c+2;
-					work42 = c+3;
-					leftTrue2 = false;
+					work1 = c;
+					work2 = c+1;
+					work3 = c+2;
+					work4 = c+3;
+					flipCap = false;
 					z = RoadUVs.setUV(z,uvs,skin_Trigger,false,skinRotate_Trigger, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris2,leftTrue2);
-					verts2[work12] = rightTriggerBottoms[0][endSegment2];
+					triC = RoadUVs.setTri(c,triC,triggerTris,flipCap);
+					triggerVerts[work1] = rightTriggerBottoms[0][endSegment];
 					c++;
-					verts2[work22] = rightTriggerTops[0][endSegment2];
+					triggerVerts[work2] = rightTriggerTops[0][endSegment];
 					c++;
-					verts2[work32] = rightTriggerTops[1][endSegment2];
+					triggerVerts[work3] = rightTriggerTops[1][endSegment];
 					c++;
-					verts2[work42] = rightTriggerBottoms[1][endSegment2];
+					triggerVerts[work4] = rightTriggerBottoms[1][endSegment];
 					c++;
 				}
-				triggerMesh.vertices = verts2;
-				triggerMesh.triangles = tris2;
+				triggerMesh.vertices = triggerVerts;
+				triggerMesh.triangles = triggerTris;
 				triggerMesh.name = "trig_ "+timestampTotalSeconds;
 				triggerMesh.uv = uvs;
 				triggerMesh.RecalculateBounds();
