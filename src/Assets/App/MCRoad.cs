@@ -1629,24 +1629,23 @@ namespace MeshCore {
 				newMesh.name = "road_"+timestampTotalSeconds;
 			}
 			int N = spineSegs.Count;
-			int numVerts = 0;
+			int numFaces = 0;
 			int numTris = 0;
-			numVerts += numSegs_CenterLeft*(spineSegs.Count-1);
-			numVerts += numSegs_CenterRight*(spineSegs.Count-1);
+			numFaces += numSegs_CenterLeft*(spineSegs.Count-1);
+			numFaces += numSegs_CenterRight*(spineSegs.Count-1);
 			if( skinDouble_Bottom )
 			{
-				numVerts += numSegs_CenterLeft*(spineSegs.Count-1);
-				numVerts += numSegs_CenterRight*(spineSegs.Count-1);
+				numFaces += numSegs_CenterLeft*(spineSegs.Count-1);
+				numFaces += numSegs_CenterRight*(spineSegs.Count-1);
 			}
-			numVerts += numSegs_LaneLeft*(spineSegs.Count-1);
-			numVerts += numSegs_LaneRight*(spineSegs.Count-1);
-			numVerts += numSegs_SidewalkLeft*(spineSegs.Count-1);
-			numVerts += numSegs_SidewalkRight*(spineSegs.Count-1);
-			numVerts += numSegs_GroundLeft*(spineSegs.Count-1);
-			numVerts += numSegs_GroundRight*(spineSegs.Count-1);
-			int numFaces = numVerts;
+			numFaces += numSegs_LaneLeft*(spineSegs.Count-1);
+			numFaces += numSegs_LaneRight*(spineSegs.Count-1);
+			numFaces += numSegs_SidewalkLeft*(spineSegs.Count-1);
+			numFaces += numSegs_SidewalkRight*(spineSegs.Count-1);
+			numFaces += numSegs_GroundLeft*(spineSegs.Count-1);
+			numFaces += numSegs_GroundRight*(spineSegs.Count-1);
 			numTris = numFaces * 2;
-			int numUVs = numVerts * 4;
+			int numUVs = numFaces * 4;
 			int numTriVerts = numTris * 3;
 			int c = 0; // faces processed
 			int z = 0; // uvs processed
@@ -2657,7 +2656,7 @@ namespace MeshCore {
 			}
 			GetComponent<MeshFilter>().mesh = newMesh;
 			lastMesh = newMesh;
-			lastNumFaces = numVerts;
+			lastNumFaces = numFaces;
 			lastNumTris = numTris;
 			lastNumVerts = numUVs;
 
