@@ -73,17 +73,17 @@ Competitor : MonoBehaviour {
 		{
 			racingModified = true;
 
-			EVP.VehicleController nC1 = GetComponent<EVP.VehicleController>();
-			if (nC1 != null)
+			EVP.VehicleController vehicleController = GetComponent<EVP.VehicleController>();
+			if (vehicleController != null)
 			{
-				originalMotorPerformance = nC1.maxDriveForce;
+				originalMotorPerformance = vehicleController.maxDriveForce;
 			}
 
-			BikeControl nC2 = GetComponent<BikeControl>() ;
-			if (nC2 != null)
+			BikeControl bikeControl = GetComponent<BikeControl>() ;
+			if (bikeControl != null)
 			{
 				racingModified = true;
-				originalMotorPerformance = nC2.bikeSetting.bikePower;
+				originalMotorPerformance = bikeControl.bikeSetting.bikePower;
 			}
 		}
 
@@ -513,8 +513,8 @@ Competitor : MonoBehaviour {
 	{
 		if (myController.boostFuel > 0.1f && myController.isGrounded && !isFlashing && !myController.doingCinematic && !isReversing && _timeSinceReverse > 4)
 		{
-			int trTrigger = 6 + myCharacter*3;
-			if (targetID > trTrigger)
+			int nosAfterWaypoint = 6 + myCharacter*3;
+			if (targetID > nosAfterWaypoint)
 			{
 				myController.useNos (false, false, false, false, false);
 			}
@@ -875,15 +875,15 @@ Competitor : MonoBehaviour {
 	{
 		disabledColliders = new List<Collider> ();
 		colliderWasTrigger = new List<bool> ();
-		foreach (Transform ttt in inTransform)
+		foreach (Transform child in inTransform)
 		{
-			if (ttt.GetComponent<Collider>() != null)
+			if (child.GetComponent<Collider>() != null)
 			{
-				colliderWasTrigger.Add (ttt.GetComponent<Collider>().isTrigger);
-				disabledColliders.Add (ttt.GetComponent<Collider>());
-				ttt.GetComponent<Collider>().isTrigger = true;
+				colliderWasTrigger.Add (child.GetComponent<Collider>().isTrigger);
+				disabledColliders.Add (child.GetComponent<Collider>());
+				child.GetComponent<Collider>().isTrigger = true;
 			}
-			disableCollisions(ttt);
+			disableCollisions(child);
 		}
 
 	}
@@ -1491,13 +1491,13 @@ Competitor : MonoBehaviour {
 			if (currentWeapon == WeaponType.weapon_none)
 			{
 				// do a sphere detect
-				CObject non = CObjectManager.findNearestPickup (base.gameObject, m_AI_bonus_check_radius);
+				CObject nearestPickup = CObjectManager.findNearestPickup (base.gameObject, m_AI_bonus_check_radius);
 				
-				if (non != null)
+				if (nearestPickup != null)
 				{
-					if (non.reservedTime < Time.time || non == myReservedObject)
+					if (nearestPickup.reservedTime < Time.time || nearestPickup == myReservedObject)
 					{
-						Vector3 tPos = _transform.InverseTransformPoint(non.transform.position);
+						Vector3 tPos = _transform.InverseTransformPoint(nearestPickup.transform.position);
 						if (Mathf.Abs(tPos.y) < 6 && tPos.z > forwardCheckDist && tPos.z < m_AI_bonus_check_radius)
 						{
 							if (tPos.x < -1.4f && tPos.x > -m_AI_bonus_check_side_distance)
@@ -1512,14 +1512,14 @@ Competitor : MonoBehaviour {
 								_nav_rightTurnIsForPickup = true;
 							}
 
-							myReservedObject = non;
+							myReservedObject = nearestPickup;
 							myReservedObject.lastReservedBy = myID;
 							myReservedObject.reservedTime = Time.time + 0.25f;
 						}
 					}
 				}
 				
-				if (myReservedObject != non || myReservedObject == null || non == null)
+				if (myReservedObject != nearestPickup || myReservedObject == null || nearestPickup == null)
 				{
 					if (myReservedObject != null)
 					{
@@ -1974,9 +1974,9 @@ Competitor : MonoBehaviour {
 		{
 			if (Motorcycle_Controller.playerCar != null)
 			{
-				float inDi = (Motorcycle_Controller.playerCar.transform.position - _transform.position).sqrMagnitude;
+				float playerDistSquare = (Motorcycle_Controller.playerCar.transform.position - _transform.position).sqrMagnitude;
 
-				m_AI_near_player = inDi < (m_AI_player_distance_threshold * m_AI_player_distance_threshold);
+				m_AI_near_player = playerDistSquare < (m_AI_player_distance_threshold * m_AI_player_distance_threshold);
 			}
 		}
 		else
@@ -1994,14 +1994,14 @@ Competitor : MonoBehaviour {
 		{
 			if (m_AIEnabled)
 			{
-				float wantedPosition = RaceManager.getPositionForCompetitor(myID);
+				float racePosition = RaceManager.getPositionForCompetitor(myID);
 
-				float myPosition = RaceManager.getPositionForCompetitor(0);
+				float playerRacePosition = RaceManager.getPositionForCompetitor(0);
 
-				cachedPosition = wantedPosition;
+				cachedPosition = racePosition;
 				
 				
-				float posDiff = myPosition-wantedPosition;
+				float posDiff = playerRacePosition-racePosition;
 
 
 				if (posDiff  > myOffset)
