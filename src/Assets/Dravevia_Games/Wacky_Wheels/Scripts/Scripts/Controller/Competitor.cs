@@ -443,7 +443,7 @@ Competitor : MonoBehaviour {
 
 				if (_currentWeapon == WeaponType.weapon_missile)
 				{
-					_currentWeaponObject = PoolManager.make ("weapon_missile").GetComponent<Weapon> () as Weapon;
+					_currentWeaponObject = PoolManager.make ("weapon_missile").GetComponent<Weapon> ();
 
 					_currentWeaponObject.GetComponent<Renderer>().enabled = false;
 
@@ -453,7 +453,7 @@ Competitor : MonoBehaviour {
 				}
 				if (_currentWeapon == WeaponType.weapon_cannon)
 				{
-					_currentWeaponObject = PoolManager.make ("weapon_cannon").GetComponent<Weapon> () as Weapon;
+					_currentWeaponObject = PoolManager.make ("weapon_cannon").GetComponent<Weapon> ();
 					_currentWeaponObject.GetComponent<Renderer>().enabled = false;
 					weapon_detail_cannon.gameObject.SetActive (true);
 					if (isPlayerVehicle && !m_finishedRace) myHud.showWeaponIcon(WeaponType.weapon_cannon);
@@ -461,7 +461,7 @@ Competitor : MonoBehaviour {
 				}
 				if (_currentWeapon == WeaponType.weapon_stopsign)
 				{
-					_currentWeaponObject = PoolManager.make ("weapon_stopsign").GetComponent<Weapon> () as Weapon;
+					_currentWeaponObject = PoolManager.make ("weapon_stopsign").GetComponent<Weapon> ();
 					_currentWeaponObject.gameObject.SetActive (false);
 					weapon_detail_stopsign.gameObject.SetActive (true);
 					if (isPlayerVehicle && !m_finishedRace) myHud.showWeaponIcon(WeaponType.weapon_stopsign);
@@ -469,7 +469,7 @@ Competitor : MonoBehaviour {
 				}
 				if (_currentWeapon == WeaponType.weapon_oilslick)
 				{
-					_currentWeaponObject = PoolManager.make ("weapon_oilslick").GetComponent<Weapon> () as Weapon;
+					_currentWeaponObject = PoolManager.make ("weapon_oilslick").GetComponent<Weapon> ();
 					_currentWeaponObject.gameObject.SetActive (false);
 					weapon_detail_oilslick.gameObject.SetActive (true);
 					if (isPlayerVehicle && !m_finishedRace) myHud.showWeaponIcon(WeaponType.weapon_oilslick);
@@ -2120,13 +2120,13 @@ Competitor : MonoBehaviour {
 		{
 			if (beacon4 == null)
 			{
-				beacon4 = (GameObject)GameObject.Instantiate (VehicleManager.self.marker4Prefab);
+				beacon4 = GameObject.Instantiate (VehicleManager.self.marker4Prefab);
 				beacon4.transform.parent = null;
 			}
 
 			if (beacon5 == null)
 			{
-				beacon5 = (GameObject)GameObject.Instantiate (VehicleManager.self.marker5Prefab);
+				beacon5 = GameObject.Instantiate (VehicleManager.self.marker5Prefab);
 				beacon4.transform.parent = null;
 			}
 		}
