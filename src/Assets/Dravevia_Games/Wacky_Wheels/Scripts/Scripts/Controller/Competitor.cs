@@ -106,7 +106,7 @@ Competitor : MonoBehaviour {
 		cachedVehicleAngles = new List<float> ();
 		cachedVehicleTransforms = new List<Transform> ();
 
-		for (int i = 0; i < 6; i++)
+		for (int i = 0; i < RaceManager.MAX_COMPETITORS; i++)
 		{
 			cachedVehicleAngles.Add (-1);
 			cachedVehicleDistances.Add (-1);
@@ -131,7 +131,7 @@ Competitor : MonoBehaviour {
 	void updatePercent() {
 		if(RaceManager.lastRace != null) {
 			int wayCount = RaceManager.lastRace.highestWaypointIndex;
-			float lapPoints = wayCount * 3;
+			float lapPoints = wayCount * RaceManager.MAX_LAPS;
 			float myPoints = currentID;
 			percentFinished = myPoints / lapPoints;
 			if(isPlayerVehicle) {
@@ -718,7 +718,7 @@ Competitor : MonoBehaviour {
 
 		setWaypoint (inRecalcCurrentIndex ? currentID : targetID, errFact, loc);
 
-		if (!m_finishedRace && currentLap == 3)
+		if (!m_finishedRace && currentLap == RaceManager.MAX_LAPS)
 		{
 			finishRace();
 		}
@@ -1835,7 +1835,7 @@ Competitor : MonoBehaviour {
 		{
 			m_finishedRace = true;
 
-			currentID += RaceManager.lastRace.highestWaypointIndex * (6-RaceManager.getPositionForCompetitor (myID))*100;
+			currentID += RaceManager.lastRace.highestWaypointIndex * (RaceManager.MAX_COMPETITORS-RaceManager.getPositionForCompetitor (myID))*100;
 
 			targetID = currentID + 1;
 			setWaypoint (currentID);
