@@ -746,7 +746,7 @@ Competitor : MonoBehaviour {
 
 
 	public int ffc = 0;
-	public void swl(Motorcycle_Controller inController, int inWaypoint, int inLap = 0)
+	public void setWaypointAndRestore(Motorcycle_Controller inController, int inWaypoint, int inLap = 0)
 	{
 		inController.competitor.setWaypoint (inWaypoint);
 		inController.nativeRestore ();
@@ -2069,7 +2069,7 @@ Competitor : MonoBehaviour {
 			{
 				return false;
 			}
-			if (showMakersOverride) return true;
+			if (showMarkersOverride) return true;
 
 			if (!RaceManager.doneBoostExample)
 			{
@@ -2096,12 +2096,12 @@ Competitor : MonoBehaviour {
 				return false;
 			}
 
-			showMakersOverride = true;
+			showMarkersOverride = true;
 			return true;
 		}
 	}
 
-	bool showMakersOverride = true;
+	bool showMarkersOverride = true;
 
 	private float lastOffsetUpdateTime = -1;
 
