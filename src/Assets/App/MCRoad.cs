@@ -320,8 +320,7 @@ namespace MeshCore {
 			get
 			{
 				tempTransform.rotation = endRotation;
-				Quaternion endRotationInverted = tempTransform.rotation * transform.rotation;
-				return endRotationInverted;
+				return tempTransform.rotation * transform.rotation;
 			}
 		}
 
@@ -343,10 +342,10 @@ namespace MeshCore {
 		}
 		public void updateIDs()
 		{
-			MCRoad work = findLowest(this);
-			Debug.Log("First road in chain = " + work);
-			work.myID = 0;
-			work.getIDFromPrevious();
+			MCRoad firstRoad = findLowest(this);
+			Debug.Log("First road in chain = " + firstRoad);
+			firstRoad.myID = 0;
+			firstRoad.getIDFromPrevious();
 		}
 		public void getIDFromPrevious()
 		{
@@ -588,9 +587,7 @@ namespace MeshCore {
 			spineForwards = new List<Vector3>();
 			for (int i = 0; i < lengthSegs + 1; i++)
 			{
-				float num = (float)i;
-				float num2 = (float)lengthSegs;
-				float time = num / num2;
+				float time = (float)i / lengthSegs;
 				Vector3 working = currentBezier.pointAtTime(time);
 				if( i == lengthSegs - 1 )
 				{
@@ -671,7 +668,7 @@ namespace MeshCore {
 			////////////////////////////////
 			// This is pretty much the same as it was, except (for rows) we need a number of rows
 			float depth = lengthSegs;
-			float percent = (float)iSegment / (float)depth;
+			float percent = iSegment / depth;
 			if( percent > 1 ) percent = 1;
 			float inverse_percent = 1-percent;
 			float working_Bank = percent * bankEnd + inverse_percent * bankStart;
@@ -919,11 +916,11 @@ namespace MeshCore {
 			}
 
 
-			if( inTYPE == TYPE_TUNNEL_MID_8 )
+			if( inTYPE == TYPE_TUNNEL_MID_10 )
 			{
 				float workPct = (float)hLine / tunnelBeamSegments;
 				float angle = workPct * Mathf.PI * 2;
-				if( !tunnelBeamFlatTop && inTYPE == TYPE_TUNNEL_MID_8 ) angle += (1f/tunnelBeamSegments) * Mathf.PI*2*0.5f;
+				if( !tunnelBeamFlatTop && inTYPE == TYPE_TUNNEL_MID_10 ) angle += (1f/tunnelBeamSegments) * Mathf.PI*2*0.5f;
 				angle += working_tunnelBeamRotation  * Mathf.Deg2Rad;
 				angle *= -1;
 
@@ -940,10 +937,10 @@ namespace MeshCore {
 				float yoff3 = workThickSin *(offset + working_tunnelBeamDepth);
 
 
-				if( tunnelFlag == 0 ) { offset = xoff; offset_height = yoff; }
-				else if( tunnelFlag == 1 ) { offset = xoff2; offset_height = yoff2; }
+				if( tunnelBeamCorner == 0 ) { offset = xoff; offset_height = yoff; }
+				else if( tunnelBeamCorner == 1 ) { offset = xoff2; offset_height = yoff2; }
 
-				if( tunnelFlag == 2 || tunnelFlag == 3 ) // flatten the beams
+				if( tunnelBeamCorner == 2 || tunnelBeamCorner == 3 ) // flatten the beams
 				{
 					Vector2 beamHalf1 = new Vector2(xoff, yoff);
 					Vector2 beamHalf2 = new Vector2(xoff2, yoff2);
@@ -959,8 +956,8 @@ namespace MeshCore {
 					Vector2 beamHalf1_FlatTop = beamHalf1 + beamThreeFourthsFromCenter;
 					Vector2 beamHalf2_FlatTop = beamHalf2 + beamThreeFourthsFromCenter;
 
-					if( tunnelFlag == 2 ) { offset = beamHalf1_FlatTop.x; offset_height = beamHalf1_FlatTop.y; }
-					if( tunnelFlag == 3 ) { offset = beamHalf2_FlatTop.x; offset_height = beamHalf2_FlatTop.y; }
+					if( tunnelBeamCorner == 2 ) { offset = beamHalf1_FlatTop.x; offset_height = beamHalf1_FlatTop.y; }
+					if( tunnelBeamCorner == 3 ) { offset = beamHalf2_FlatTop.x; offset_height = beamHalf2_FlatTop.y; }
 				}
 
 
@@ -968,7 +965,7 @@ namespace MeshCore {
 				offset_height = offset_height + working_tunnelBeamOffsetY;
 			}
 			int texMod = hLine;
-			if( inTYPE == TYPE_TRIGGER_BOTTOM_8 )
+			if( inTYPE == TYPE_TRIGGER_BOTTOM_11 )
 			{
 				for( int i= 0; i < texMod; i++ ) {
 					offset += side * working_trigger_width;
@@ -976,7 +973,7 @@ namespace MeshCore {
 				offset += side * working_trigger_offset;
 				offset_height = working_trigger_bottom;
 			}
-			if( inTYPE == TYPE_TRIGGER_TOP_9 )
+			if( inTYPE == TYPE_TRIGGER_TOP_12 )
 			{
 				for( int i= 0; i < texMod; i++ ) {
 					offset += side * working_trigger_width;
@@ -985,7 +982,7 @@ namespace MeshCore {
 				offset_height = working_trigger_top;
 			}
 			int texMod2 = hLine;
-			if( inTYPE == TYPE_BARRIER_BOTTOMS_10 || inTYPE == TYPE_POST_BOTTOM_14 || inTYPE == TYPE_LIGHTS_SIDE_24 )
+			if( inTYPE == TYPE_BARRIER_BOTTOMS_14 || inTYPE == TYPE_POST_BOTTOM_16 || inTYPE == TYPE_LIGHTS_SIDE_24 )
 			{
 				for( int i= 0; i < texMod2; i++ ) {
 					offset += side * working_barrier_width_bottom;
@@ -993,7 +990,7 @@ namespace MeshCore {
 				offset += side * working_barrier_offset;
 				offset_height = working_barrier_height_bottom;
 			}
-			if( inTYPE == TYPE_BARRIER_TOPS_11 || inTYPE == TYPE_POST_TOP_16 )
+			if( inTYPE == TYPE_BARRIER_TOPS_15 || inTYPE == TYPE_POST_TOP_18 )
 			{
 				for( int i= 0; i < texMod2; i++ ) {
 					offset += side * working_barrier_width_top;
@@ -1001,22 +998,22 @@ namespace MeshCore {
 				offset += side * working_barrier_offset;
 				offset_height = working_barrier_height_top;
 			}
-			if(  inTYPE == TYPE_SUPPORTS_BOTTOM_18 || inTYPE == TYPE_SUPPORTS_TOP_20 )
+			if(  inTYPE == TYPE_SUPPORTS_BOTTOM_20 || inTYPE == TYPE_SUPPORTS_TOP_22 )
 			{
 				offset = 0;
 				offset_height = working_ground_height + working_middleSupportsOffset;
 
-				if( inTYPE == TYPE_SUPPORTS_BOTTOM_18 && !middleSupportsVertical )
+				if( inTYPE == TYPE_SUPPORTS_BOTTOM_20 && !middleSupportsVertical )
 				{
 					offset_height -= middleSupportHeight;
 				}
 			}
-			if( inTYPE == TYPE_POST_BOTTOM_14 )
+			if( inTYPE == TYPE_POST_BOTTOM_16 )
 			{
 				offset += side * working_post_offset;
 				offset_height = working_post_height_bottom;
 			}
-			if( inTYPE == TYPE_POST_TOP_16 )
+			if( inTYPE == TYPE_POST_TOP_18 )
 			{
 				offset += side * working_post_offset;
 				offset_height += working_post_height_top;
@@ -1052,8 +1049,7 @@ namespace MeshCore {
 			}
 			else
 			{
-				int curSegment = iSegment;
-				pos = spineSegs[curSegment];
+				pos = spineSegs[iSegment];
 				baked_pos = pos;
 				rot = Quaternion.Lerp(startRotation, endRotation, inverse_percent);
 				Vector3 futSegment = spineSegs[iSegment + 1] - spineSegs[iSegment];
@@ -1074,8 +1070,7 @@ namespace MeshCore {
 
 			}
 			Vector3 loopRight2 = forward;
-			Vector3 loopUp2 = up;
-			Vector3 working = baked_pos + (loopUp2 * offset_height);
+			Vector3 working = baked_pos + (up * offset_height);
 			baked_pos = working + (loopRight2 * offset);
 
 
@@ -1106,7 +1101,7 @@ namespace MeshCore {
 						myLights[currentLight].transform.rotation = workQuat;
 					}
 			}
-			else if( inTYPE == TYPE_SUPPORTS_BOTTOM_18 || inTYPE == TYPE_SUPPORTS_TOP_20 )
+			else if( inTYPE == TYPE_SUPPORTS_BOTTOM_20 || inTYPE == TYPE_SUPPORTS_TOP_22 )
 			{
 				float halfSuppWidth = middleSupportWidth * 0.5f;
 				float halfSuppDepth = middleSupportWidth * 0.5f;
@@ -1118,7 +1113,7 @@ namespace MeshCore {
 				Vector3 bake4 = baked_pos;
 
 
-				if( inTYPE == TYPE_SUPPORTS_BOTTOM_18 && middleSupportsVertical ) {
+				if( inTYPE == TYPE_SUPPORTS_BOTTOM_20 && middleSupportsVertical ) {
 					baked_pos += (-1 * Vector3.up * middleSupportHeight);
 					float bottomHeight = baked_pos.y;
 					bake1 += tempTransform.right * -halfSuppWidth + tempTransform.forward * -halfSuppDepth;
@@ -1143,7 +1138,7 @@ namespace MeshCore {
 				whichList.Add(bake4);
 
 			}
-			else if( inTYPE == TYPE_POST_BOTTOM_14 || inTYPE == TYPE_POST_TOP_16 )
+			else if( inTYPE == TYPE_POST_BOTTOM_16 || inTYPE == TYPE_POST_TOP_18 )
 			{
 				float postWidthHalf = postWidth * 0.5f;
 				Vector3 workpos = baked_pos + tempTransform.right * -postWidthHalf + tempTransform.forward * -postWidthHalf;
@@ -1306,7 +1301,7 @@ namespace MeshCore {
 				rightBarrierBottoms.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,false,rightBarrierBottoms[i],TYPE_BARRIER_BOTTOMS_10);
+					doSideStrip(i,c,false,rightBarrierBottoms[i],TYPE_BARRIER_BOTTOMS_14);
 				}
 			}
 			for( int i = 0; i < 2; i++ )
@@ -1314,7 +1309,7 @@ namespace MeshCore {
 				rightBarrierTops.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,false,rightBarrierTops[i],TYPE_BARRIER_TOPS_11);
+					doSideStrip(i,c,false,rightBarrierTops[i],TYPE_BARRIER_TOPS_15);
 				}
 			}
 			for( int i = 0; i < 2; i++ )
@@ -1322,7 +1317,7 @@ namespace MeshCore {
 				leftBarrierBottoms.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,true,leftBarrierBottoms[i],TYPE_BARRIER_BOTTOMS_10);
+					doSideStrip(i,c,true,leftBarrierBottoms[i],TYPE_BARRIER_BOTTOMS_14);
 				}
 			}
 			for( int i = 0; i < 2; i++ )
@@ -1330,7 +1325,7 @@ namespace MeshCore {
 				leftBarrierTops.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,true,leftBarrierTops[i],TYPE_BARRIER_TOPS_11);
+					doSideStrip(i,c,true,leftBarrierTops[i],TYPE_BARRIER_TOPS_15);
 				}
 			}
 
@@ -1397,14 +1392,14 @@ namespace MeshCore {
 					beamStripsTR.Add(new List<Vector3>());
 					for( int c = 0; c < spineSegs.Count; c++ )
 					{
-						tunnelFlag = 0;
-						doSideStrip(i,c,false,beamStripsBL[i], TYPE_TUNNEL_MID_8);
-						tunnelFlag = 1;
-						doSideStrip(i,c,false,beamStripsBR[i], TYPE_TUNNEL_MID_8);
-						tunnelFlag = 2;
-						doSideStrip(i,c,false,beamStripsTL[i], TYPE_TUNNEL_MID_8);
-						tunnelFlag = 3;
-						doSideStrip(i,c,false,beamStripsTR[i], TYPE_TUNNEL_MID_8);
+						tunnelBeamCorner = 0;
+						doSideStrip(i,c,false,beamStripsBL[i], TYPE_TUNNEL_MID_10);
+						tunnelBeamCorner = 1;
+						doSideStrip(i,c,false,beamStripsBR[i], TYPE_TUNNEL_MID_10);
+						tunnelBeamCorner = 2;
+						doSideStrip(i,c,false,beamStripsTL[i], TYPE_TUNNEL_MID_10);
+						tunnelBeamCorner = 3;
+						doSideStrip(i,c,false,beamStripsTR[i], TYPE_TUNNEL_MID_10);
 					}
 				}
 			}
@@ -1413,13 +1408,13 @@ namespace MeshCore {
 			for( int i = 0; i < spineSegs.Count; i++ )
 			{
 				if( leftBarrierPosts ) {
-					doSideStrip(0,i,true,leftRightPostBottomsTops, TYPE_POST_BOTTOM_14);
-					doSideStrip(0,i,true,leftRightPostBottomsTops, TYPE_POST_TOP_16);
+					doSideStrip(0,i,true,leftRightPostBottomsTops, TYPE_POST_BOTTOM_16);
+					doSideStrip(0,i,true,leftRightPostBottomsTops, TYPE_POST_TOP_18);
 					numCubes++;
 				}
 				if( rightBarrierPosts ) {
-					doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_POST_BOTTOM_14);
-					doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_POST_TOP_16);
+					doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_POST_BOTTOM_16);
+					doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_POST_TOP_18);
 					numCubes++;
 				}
 				if( hasMiddleSupports )
@@ -1427,8 +1422,8 @@ namespace MeshCore {
 					if( middleSupportSpacing < 1 ) middleSupportSpacing = 1;
 					if( middleSupportOffset >= middleSupportSpacing ) middleSupportOffset = middleSupportSpacing - 1;
 					if( i % middleSupportSpacing == middleSupportOffset ) {
-						doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_SUPPORTS_BOTTOM_18);
-						doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_SUPPORTS_TOP_20);
+						doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_SUPPORTS_BOTTOM_20);
+						doSideStrip(0,i,false,leftRightPostBottomsTops, TYPE_SUPPORTS_TOP_22);
 						numCubes++;
 					}
 				}
@@ -1472,7 +1467,7 @@ namespace MeshCore {
 					GameObject newLight;
 					if( prototypeLight != null )
 					{
-						newLight = (GameObject)Instantiate(prototypeLight);
+						newLight = Instantiate(prototypeLight);
 						newLight.name = "roadLight_"+prototypeLight.name;
 					}
 					else
@@ -1510,7 +1505,7 @@ namespace MeshCore {
 				rightTriggerBottoms.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,false,rightTriggerBottoms[i],TYPE_TRIGGER_BOTTOM_8);
+					doSideStrip(i,c,false,rightTriggerBottoms[i],TYPE_TRIGGER_BOTTOM_11);
 				}
 			}
 			for( int i = 0; i < 2; i++ )
@@ -1518,7 +1513,7 @@ namespace MeshCore {
 				rightTriggerTops.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,false,rightTriggerTops[i],TYPE_TRIGGER_TOP_9);
+					doSideStrip(i,c,false,rightTriggerTops[i],TYPE_TRIGGER_TOP_12);
 				}
 			}
 			for( int i = 0; i < 2; i++ )
@@ -1526,7 +1521,7 @@ namespace MeshCore {
 				leftTriggerBottoms.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,true,leftTriggerBottoms[i],TYPE_TRIGGER_BOTTOM_8);
+					doSideStrip(i,c,true,leftTriggerBottoms[i],TYPE_TRIGGER_BOTTOM_11);
 				}
 			}
 			for( int i = 0; i < 2; i++ )
@@ -1534,7 +1529,7 @@ namespace MeshCore {
 				leftTriggerTops.Add (new List<Vector3>());
 				for( int c = 0; c < spineSegs.Count; c++ )
 				{
-					doSideStrip(i,c,true,leftTriggerTops[i],TYPE_TRIGGER_TOP_9);
+					doSideStrip(i,c,true,leftTriggerTops[i],TYPE_TRIGGER_TOP_12);
 				}
 			}
 		}
@@ -1634,24 +1629,23 @@ namespace MeshCore {
 				newMesh.name = "road_"+timestampTotalSeconds;
 			}
 			int N = spineSegs.Count;
-			int numVerts = 0;
+			int numFaces = 0;
 			int numTris = 0;
-			numVerts += numSegs_CenterLeft*(spineSegs.Count-1);
-			numVerts += numSegs_CenterRight*(spineSegs.Count-1);
+			numFaces += numSegs_CenterLeft*(spineSegs.Count-1);
+			numFaces += numSegs_CenterRight*(spineSegs.Count-1);
 			if( skinDouble_Bottom )
 			{
-				numVerts += numSegs_CenterLeft*(spineSegs.Count-1);
-				numVerts += numSegs_CenterRight*(spineSegs.Count-1);
+				numFaces += numSegs_CenterLeft*(spineSegs.Count-1);
+				numFaces += numSegs_CenterRight*(spineSegs.Count-1);
 			}
-			numVerts += numSegs_LaneLeft*(spineSegs.Count-1);
-			numVerts += numSegs_LaneRight*(spineSegs.Count-1);
-			numVerts += numSegs_SidewalkLeft*(spineSegs.Count-1);
-			numVerts += numSegs_SidewalkRight*(spineSegs.Count-1);
-			numVerts += numSegs_GroundLeft*(spineSegs.Count-1);
-			numVerts += numSegs_GroundRight*(spineSegs.Count-1);
-			int numFaces = numVerts;
+			numFaces += numSegs_LaneLeft*(spineSegs.Count-1);
+			numFaces += numSegs_LaneRight*(spineSegs.Count-1);
+			numFaces += numSegs_SidewalkLeft*(spineSegs.Count-1);
+			numFaces += numSegs_SidewalkRight*(spineSegs.Count-1);
+			numFaces += numSegs_GroundLeft*(spineSegs.Count-1);
+			numFaces += numSegs_GroundRight*(spineSegs.Count-1);
 			numTris = numFaces * 2;
-			int numUVs = numVerts * 4;
+			int numUVs = numFaces * 4;
 			int numTriVerts = numTris * 3;
 			int c = 0; // faces processed
 			int z = 0; // uvs processed
@@ -1720,8 +1714,8 @@ namespace MeshCore {
 			for( int i = 0; i < strips.Count; i++ )
 			{
 				bool lastI = (i == (strips.Count-1));
-				int work = UVSlide ? i % UVSlideScale : 0;
-				int work2 = UVSlide ? UVSlideScale : 0;
+				int slideIdx = UVSlide ? i % UVSlideScale : 0;
+				int slideScale = UVSlide ? UVSlideScale : 0;
 				for( int c2 = 0; c2 < strips[i].Count; c2++ )
 				{
 					bool atEnd = (c2 == strips[i].Count-1);
@@ -1795,7 +1789,7 @@ namespace MeshCore {
 							if( !skinDouble_Lane && isCarriageWayLeft ) { skipMiddle = -1; }
 
 							float LorR = isCarriageWayLeft ? 1 : -1;
-							z = RoadUVs.setUV(z,uvs,skin_Lane,false,skinRotate_Lane, skipMiddle, skinWidth_Lane * LorR, work, work2);
+							z = RoadUVs.setUV(z,uvs,skin_Lane,false,skinRotate_Lane, skipMiddle, skinWidth_Lane * LorR, slideIdx, slideScale);
 						} else if( isCenter || isCenterTwo ) {
 							if( isCenter ) {
 								z = RoadUVs.setUV(z,uvs,skin_Center,false,skinRotate_Center, 0, skinWidth_Center);
@@ -1813,8 +1807,8 @@ namespace MeshCore {
 
 			if( hasTunnel )
 			{
-				int workAngle = 0;
-				int worldAngle = 0;
+				int slideIdx = 0;
+				int slideScale = 0;
 				for( int i = 0; i < numTunnelSegments; i++ )
 				{
 					int nextWorkingTunnelSegment = (i+1) % numTunnelSegments;
@@ -1831,15 +1825,15 @@ namespace MeshCore {
 					int workr3 = c+2;
 					int workr4 = c+3;
 					for( int i2 = 0; i2 < N-1; i2++ ) {
-						workAngle = UVSlide ? i2 % UVSlideScale : 0;
-						worldAngle = UVSlide ? UVSlideScale : 0;
+						slideIdx = UVSlide ? i2 % UVSlideScale : 0;
+						slideScale = UVSlide ? UVSlideScale : 0;
 						workr1 = c;
 						workr2 = c+1;
 						workr3 = c+2;
 						workr4 = c+3;
 
 						triC = RoadUVs.setTri(c,triC,tris,true);
-						z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, workAngle, worldAngle);
+						z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, slideIdx, slideScale);
 						verts[workr1] = tunnelStrips[nextWorkingTunnelSegment][i2];
 						c++;
 						verts[workr2] = tunnelStrips[nextWorkingTunnelSegment][i2+1];
@@ -1856,7 +1850,7 @@ namespace MeshCore {
 
 
 						triC = RoadUVs.setTri(c,triC,tris,true);
-						z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, workAngle, worldAngle);
+						z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, slideIdx, slideScale);
 						verts[workr1] = tunnelStripsOuter[i][i2];
 						c++;
 						verts[workr2] = tunnelStripsOuter[i][i2+1];
@@ -1867,8 +1861,8 @@ namespace MeshCore {
 						c++;
 						startV+=2;
 					}
-					workAngle = UVSlide ? 1 % UVSlideScale : 0;
-					worldAngle = UVSlide ? UVSlideScale : 0;
+					slideIdx = UVSlide ? 1 % UVSlideScale : 0;
+					slideScale = UVSlide ? UVSlideScale : 0;
 					//Inner
 					workr1 = c;
 					workr2 = c+1;
@@ -1876,7 +1870,7 @@ namespace MeshCore {
 					workr4 = c+3;
 
 					triC = RoadUVs.setTri(c,triC,tris,true);
-					z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, workAngle, worldAngle);
+					z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, slideIdx, slideScale);
 					verts[workr1] = tunnelStrips[i][0];
 					c++;
 					verts[workr2] = tunnelStripsOuter[i][0];
@@ -1893,7 +1887,7 @@ namespace MeshCore {
 					workr4 = c+3;
 
 					triC = RoadUVs.setTri(c,triC,tris,false);
-					z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, workAngle, worldAngle);
+					z = RoadUVs.setUV(z,uvs,skin_Tunnel,flipTextures,skinRotate_Tunnel, 0, skinWidth_Tunnel, slideIdx, slideScale);
 					verts[workr1] = tunnelStrips[i][N-1];
 					c++;
 					verts[workr2] = tunnelStripsOuter[i][N-1];
@@ -1908,8 +1902,8 @@ namespace MeshCore {
 
 			// Rings!
 			if( hasTunnelRings ) {
-				int workAngle = 0;
-				int worldAngle = 0;
+				int slideIdx = 0;
+				int slideScale = 0;
 				for( int i = 0; i < tunnelRingSegments; i++ )
 				{
 					int nextWorkingTunnelSegment = (i+1) % tunnelRingSegments;
@@ -1923,13 +1917,13 @@ namespace MeshCore {
 						if( i2 % tunnelRingSpacing == tunnelRingOffset )
 						{
 							float depth3 = lengthSegs;
-							float percent3 = (float)i2 / (float)depth3;
+							float percent3 = i2 / depth3;
 							if( percent3 > 1 ) percent3 = 1;
 							float inverse_percent3 = 1-percent3;
 							float ringLength = percent3 * tunnelRingLengthEnd + inverse_percent3 * tunnelRingLengthStart;
 
-							workAngle = UVSlide ? i2 % UVSlideScale : 0;
-							worldAngle = UVSlide ? UVSlideScale : 0;
+							slideIdx = UVSlide ? i2 % UVSlideScale : 0;
+							slideScale = UVSlide ? UVSlideScale : 0;
 							Vector3 ringDir = Vector3.zero;
 							Vector3 ringDir2 = Vector3.zero;
 							Vector3 ringNextDir = Vector3.zero;
@@ -1974,7 +1968,7 @@ namespace MeshCore {
 							workr4 = c+3;
 
 							triC = RoadUVs.setTri(c,triC,tris,true);
-							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,false,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, workAngle, worldAngle);
+							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,false,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, slideIdx, slideScale);
 							// 1,2,3,4 block back then going around
 							verts[workr1] = left_Outer;
 							c++;
@@ -1993,7 +1987,7 @@ namespace MeshCore {
 
 
 							triC = RoadUVs.setTri(c,triC,tris,true);
-							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,true,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, workAngle, worldAngle);
+							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,true,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, slideIdx, slideScale);
 							// 1,2,3,4 block back then going around
 							verts[workr1] = left_Outer_2;
 							c++;
@@ -2011,7 +2005,7 @@ namespace MeshCore {
 							workr4 = c+3;
 
 							triC = RoadUVs.setTri(c,triC,tris,false);
-							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,true,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, workAngle, worldAngle);
+							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,true,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, slideIdx, slideScale);
 							// 1,2,3,4 block back then going around
 							verts[workr1] = left_Outer_2;
 							c++;
@@ -2029,7 +2023,7 @@ namespace MeshCore {
 							workr4 = c+3;
 
 							triC = RoadUVs.setTri(c,triC,tris,false);
-							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,false,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, workAngle, worldAngle);
+							z = RoadUVs.setUV(z,uvs,skin_TunnelRings,false,skinRotate_TunnelRings, 0, skinWidth_TunnelRings, slideIdx, slideScale);
 							// 1,2,3,4 block back then going around
 							verts[workr1] = left_Inner_2;
 							c++;
@@ -2045,8 +2039,8 @@ namespace MeshCore {
 				}
 			}
 			if( hasTunnelBeams ) {
-				int workAngle = 0;
-				int worldAngle = 0;
+				int slideIdx = 0;
+				int slideScale = 0;
 				for( int i = 0; i < tunnelBeamSegments; i++ ) {
 					// grab 4 beam strips
 					// link each one separately
@@ -2056,8 +2050,8 @@ namespace MeshCore {
 					int workr3 = c+2;
 					int workr4 = c+3;
 					for( int i2 = 0; i2 < N-1; i2++ ) {
-						workAngle = UVSlide ? i2 % UVSlideScale : 0;
-						worldAngle = UVSlide ? UVSlideScale : 0;
+						slideIdx = UVSlide ? i2 % UVSlideScale : 0;
+						slideScale = UVSlide ? UVSlideScale : 0;
 
 
 						Vector3 B_L1 = beamStripsBL[i][i2];
@@ -2076,7 +2070,7 @@ namespace MeshCore {
 							workr3 = c+2;
 							workr4 = c+3;
 							triC = RoadUVs.setTri(c,triC,tris,false);
-							z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, workAngle, worldAngle);
+							z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, slideIdx, slideScale);
 							verts[workr1] = B_L1;
 							c++;
 							verts[workr2] = T_L1;
@@ -2094,7 +2088,7 @@ namespace MeshCore {
 							workr3 = c+2;
 							workr4 = c+3;
 							triC = RoadUVs.setTri(c,triC,tris,true);
-							z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,false,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, workAngle, worldAngle);
+							z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,false,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, slideIdx, slideScale);
 							verts[workr1] = B_L2;
 							c++;
 							verts[workr2] = T_L2;
@@ -2111,7 +2105,7 @@ namespace MeshCore {
 						workr3 = c+2;
 						workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,false);
-						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, workAngle, worldAngle);
+						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, slideIdx, slideScale);
 						verts[workr1] = T_L1;
 						c++;
 						verts[workr2] = T_L2;
@@ -2127,7 +2121,7 @@ namespace MeshCore {
 						workr3 = c+2;
 						workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,true);
-						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,false,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, workAngle, worldAngle);
+						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,false,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, slideIdx, slideScale);
 						verts[workr1] = B_L1;
 						c++;
 						verts[workr2] = B_L2;
@@ -2143,7 +2137,7 @@ namespace MeshCore {
 						workr3 = c+2;
 						workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,false);
-						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, workAngle, worldAngle);
+						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, slideIdx, slideScale);
 						verts[workr1] = B_L1;
 						c++;
 						verts[workr2] = B_L2;
@@ -2159,7 +2153,7 @@ namespace MeshCore {
 						workr3 = c+2;
 						workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,false);
-						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, workAngle, worldAngle);
+						z = RoadUVs.setUV(z,uvs,skin_TunnelBeams,true,skinRotate_TunnelBeams, 0, skinWidth_TunnelBeams, slideIdx, slideScale);
 						verts[workr1] = T_R1;
 						c++;
 						verts[workr2] = T_R2;
@@ -2202,15 +2196,15 @@ namespace MeshCore {
 					{
 						int off = numSegs_CenterLeft+1;
 						int off2 = numSegs_CenterLeft;
-						int work = UVSlide ? i % UVSlideScale : 0;
-						int work2 = UVSlide ? UVSlideScale : 0;
+						int slideIdx = UVSlide ? i % UVSlideScale : 0;
+						int slideScale = UVSlide ? UVSlideScale : 0;
 
 						int workr1 = c;
 						int workr2 = c+1;
 						int workr3 = c+2;
 						int workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,skinFlip_Bottom_Normals);
-						z = RoadUVs.setUV(z,uvs,skin_Bottom,false,skinRotate_Bottom, 0, 1, work, work2);
+						z = RoadUVs.setUV(z,uvs,skin_Bottom,false,skinRotate_Bottom, 0, 1, slideIdx, slideScale);
 						verts[workr1] = strips[i][off];
 						c++;
 						verts[workr2] = strips[i+1][off];
@@ -2226,15 +2220,15 @@ namespace MeshCore {
 					{
 						int off = strips[i].Count-numSegs_CenterRight-1;
 						int off2 = strips[i].Count-numSegs_CenterRight-2;
-						int work = UVSlide ? i % UVSlideScale : 0;
-						int work2 = UVSlide ? UVSlideScale : 0;
+						int slideIdx = UVSlide ? i % UVSlideScale : 0;
+						int slideScale = UVSlide ? UVSlideScale : 0;
 
 						int workr1 = c;
 						int workr2 = c+1;
 						int workr3 = c+2;
 						int workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,skinFlip_Bottom_Normals);
-						z = RoadUVs.setUV(z,uvs,skin_Bottom,false,skinRotate_Bottom, 0, 1, work, work2);
+						z = RoadUVs.setUV(z,uvs,skin_Bottom,false,skinRotate_Bottom, 0, 1, slideIdx, slideScale);
 						verts[workr1] = strips[i][off];
 						c++;
 						verts[workr2] = strips[i+1][off];
@@ -2252,15 +2246,15 @@ namespace MeshCore {
 					{
 						int off = seg__CenterRight  - numSegs_CenterLeft;
 						int off2 = numSegs_CenterLeft;
-						int work = UVSlide ? i % UVSlideScale : 0;
-						int work2 = UVSlide ? UVSlideScale : 0;
+						int slideIdx = UVSlide ? i % UVSlideScale : 0;
+						int slideScale = UVSlide ? UVSlideScale : 0;
 
 						int workr1 = c;
 						int workr2 = c+1;
 						int workr3 = c+2;
 						int workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,true);
-						z = RoadUVs.setUV(z,uvs,skin_Center,false,skinRotate_Center, 0, 1, work, work2);
+						z = RoadUVs.setUV(z,uvs,skin_Center,false,skinRotate_Center, 0, 1, slideIdx, slideScale);
 						verts[workr1] = strips[i][off];
 						c++;
 						verts[workr2] = strips[i+1][off];
@@ -2276,15 +2270,15 @@ namespace MeshCore {
 					{
 						int off = strips[i].Count-numSegs_CenterRight-1;
 						int off2 = seg__CenterRight+numSegs_CenterRight;
-						int work = UVSlide ? i % UVSlideScale : 0;
-						int work2 = UVSlide ? UVSlideScale : 0;
+						int slideIdx = UVSlide ? i % UVSlideScale : 0;
+						int slideScale = UVSlide ? UVSlideScale : 0;
 
 						int workr1 = c;
 						int workr2 = c+1;
 						int workr3 = c+2;
 						int workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,true);
-						z = RoadUVs.setUV(z,uvs,skin_Center,false,skinRotate_Center, 0, 1, work, work2);
+						z = RoadUVs.setUV(z,uvs,skin_Center,false,skinRotate_Center, 0, 1, slideIdx, slideScale);
 						verts[workr1] = strips[i][off];
 						c++;
 						verts[workr2] = strips[i+1][off];
@@ -2542,14 +2536,14 @@ namespace MeshCore {
 					if( startLoop == 7 ) workList = 1;
 					for( int i = 0; i < N-1; i++ )
 					{
-						int workAngle = UVSlide ? i % UVSlideScale : 0;
-						int worldAngle = UVSlide ? UVSlideScale : 0;
+						int slideIdx = UVSlide ? i % UVSlideScale : 0;
+						int slideScale = UVSlide ? UVSlideScale : 0;
 						int workr1 = c;
 						int workr2 = c+1;
 						int workr3 = c+2;
 						int workr4 = c+3;
 						triC = RoadUVs.setTri(c,triC,tris,invertNormals);
-						z = RoadUVs.setUV(z,uvs,skin_Barrier,false,skinRotate_Barrier, 0, 1, workAngle, worldAngle);
+						z = RoadUVs.setUV(z,uvs,skin_Barrier,false,skinRotate_Barrier, 0, 1, slideIdx, slideScale);
 						verts[workr1] = buildList2[workList][i];
 						c++;
 						verts[workr2] = buildList2[workList][i+1];
@@ -2563,7 +2557,7 @@ namespace MeshCore {
 				}
 
 				// Build caps
-				bool leftTrue = false;
+				bool flipCap = false;
 				int work1 = c;
 				int work2 = c+1;
 				int work3 = c+2;
@@ -2574,9 +2568,9 @@ namespace MeshCore {
 					work2 = c+1;
 					work3 = c+2;
 					work4 = c+3;
-					leftTrue = false;
+					flipCap = false;
 					z = RoadUVs.setUV(z,uvs,skin_Barrier,false,skinRotate_Barrier, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris,leftTrue);
+					triC = RoadUVs.setTri(c,triC,tris,flipCap);
 					verts[work1] = leftBarrierBottoms[0][0];
 					c++;
 					verts[work2] = leftBarrierTops[0][0];
@@ -2592,9 +2586,9 @@ namespace MeshCore {
 					work2 = c+1;
 					work3 = c+2;
 					work4 = c+3;
-					leftTrue = true;
+					flipCap = true;
 					z = RoadUVs.setUV(z,uvs,skin_Barrier,false,skinRotate_Barrier, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris,leftTrue);
+					triC = RoadUVs.setTri(c,triC,tris,flipCap);
 					verts[work1] = rightBarrierBottoms[0][0];
 					c++;
 					verts[work2] = rightBarrierTops[0][0];
@@ -2612,9 +2606,9 @@ namespace MeshCore {
 					work2 = c+1;
 					work3 = c+2;
 					work4 = c+3;
-					leftTrue = true;
+					flipCap = true;
 					z = RoadUVs.setUV(z,uvs,skin_Barrier,false,skinRotate_Barrier, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris,leftTrue);
+					triC = RoadUVs.setTri(c,triC,tris,flipCap);
 					verts[work1] = leftBarrierBottoms[0][endSegment];
 					c++;
 					verts[work2] = leftBarrierTops[0][endSegment];
@@ -2630,9 +2624,9 @@ namespace MeshCore {
 					work2 = c+1;
 					work3 = c+2;
 					work4 = c+3;
-					leftTrue = false;
+					flipCap = false;
 					z = RoadUVs.setUV(z,uvs,skin_Barrier,false,skinRotate_Barrier, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris,leftTrue);
+					triC = RoadUVs.setTri(c,triC,tris,flipCap);
 					verts[work1] = rightBarrierBottoms[0][endSegment];
 					c++;
 					verts[work2] = rightBarrierTops[0][endSegment];
@@ -2662,7 +2656,7 @@ namespace MeshCore {
 			}
 			GetComponent<MeshFilter>().mesh = newMesh;
 			lastMesh = newMesh;
-			lastNumFaces = numVerts;
+			lastNumFaces = numFaces;
 			lastNumTris = numTris;
 			lastNumVerts = numUVs;
 
@@ -2686,9 +2680,9 @@ namespace MeshCore {
 					colliderTris += ((N-1) * 2 * 3 * 8 + 24)/2; // (N-1) rows, 2 tris, 3 verts per tri, 8 quads, +12 for caps
 				}
 				c = 0; z = 0; triC = 0;
-				Vector3[] verts2 = new Vector3[colliderUVs];
+				Vector3[] triggerVerts = new Vector3[colliderUVs];
 				uvs = new Vector2[colliderUVs];
-				int[] tris2 = new int[colliderTris];
+				int[] triggerTris = new int[colliderTris];
 				for( int build = 0; build < 8; build++ )
 				{
 					bool invertNormals = false;
@@ -2746,101 +2740,101 @@ namespace MeshCore {
 							int workr2 = c+1;
 							int workr3 = c+2;
 							int workr4 = c+3;
-							triC = RoadUVs.setTri(c,triC,tris2,invertNormals);
+							triC = RoadUVs.setTri(c,triC,triggerTris,invertNormals);
 							z = RoadUVs.setUV(z,uvs,skin_Trigger,false,skinRotate_Trigger, 0, 1);
-							verts2[workr1] = buildList[workList][i];
+							triggerVerts[workr1] = buildList[workList][i];
 							c++;
-							verts2[workr2] = buildList2[workList2][i];
+							triggerVerts[workr2] = buildList2[workList2][i];
 							c++;
-							verts2[workr3] = buildList2[workList2][i+1];
+							triggerVerts[workr3] = buildList2[workList2][i+1];
 							c++;
-							verts2[workr4] = buildList[workList][i+1];
+							triggerVerts[workr4] = buildList[workList][i+1];
 							c++;
 						}
 					}
 				}
 				// Build caps
-				bool leftTrue2 = false;
-				int work12 = c;
-				int work22 = c+1;
-				int work32 = c+2;
-				int work42 = c+3;
+				bool flipCap = false;
+				int work1 = c;
+				int work2 = c+1;
+				int work3 = c+2;
+				int work4 = c+3;
 				if( useSideColliderLeft )
 				{
-					work12 = c;
-					work22 = c+1;
-					work32 = c+2;
-					work42 = c+3;
-					leftTrue2 = false;
+					work1 = c;
+					work2 = c+1;
+					work3 = c+2;
+					work4 = c+3;
+					flipCap = false;
 					z = RoadUVs.setUV(z,uvs,skin_Trigger,false,skinRotate_Trigger, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris2,leftTrue2);
-					verts2[work12] = leftTriggerBottoms[0][0];
+					triC = RoadUVs.setTri(c,triC,triggerTris,flipCap);
+					triggerVerts[work1] = leftTriggerBottoms[0][0];
 					c++;
-					verts2[work22] = leftTriggerTops[0][0];
+					triggerVerts[work2] = leftTriggerTops[0][0];
 					c++;
-					verts2[work32] = leftTriggerTops[1][0];
+					triggerVerts[work3] = leftTriggerTops[1][0];
 					c++;
-					verts2[work42] = leftTriggerBottoms[1][0];
+					triggerVerts[work4] = leftTriggerBottoms[1][0];
 					c++;
 				}
 				if( useSideColliderRight )
 				{
-					work12 = c;
-					work22 = c+1;
-					work32 = c+2;
-					work42 = c+3;
-					leftTrue2 = true;
+					work1 = c;
+					work2 = c+1;
+					work3 = c+2;
+					work4 = c+3;
+					flipCap = true;
 					z = RoadUVs.setUV(z,uvs,skin_Trigger,false,skinRotate_Trigger, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris2,leftTrue2);
-					verts2[work12] = rightTriggerBottoms[0][0];
+					triC = RoadUVs.setTri(c,triC,triggerTris,flipCap);
+					triggerVerts[work1] = rightTriggerBottoms[0][0];
 					c++;
-					verts2[work22] = rightTriggerTops[0][0];
+					triggerVerts[work2] = rightTriggerTops[0][0];
 					c++;
-					verts2[work32] = rightTriggerTops[1][0];
+					triggerVerts[work3] = rightTriggerTops[1][0];
 					c++;
-					verts2[work42] = rightTriggerBottoms[1][0];
+					triggerVerts[work4] = rightTriggerBottoms[1][0];
 					c++;
 				}
 
-				int endSegment2 = N-1;
+				int endSegment = N-1;
 				if( useSideColliderLeft )
 				{
-					work12 = c;
-					work22 = c+1;
-					work32 = c+2;
-					work42 = c+3;
-					leftTrue2 = true;
+					work1 = c;
+					work2 = c+1;
+					work3 = c+2;
+					work4 = c+3;
+					flipCap = true;
 					z = RoadUVs.setUV(z,uvs,skin_Trigger,false,skinRotate_Trigger, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris2,leftTrue2);
-					verts2[work12] = leftTriggerBottoms[0][endSegment2];
+					triC = RoadUVs.setTri(c,triC,triggerTris,flipCap);
+					triggerVerts[work1] = leftTriggerBottoms[0][endSegment];
 					c++;
-					verts2[work22] = leftTriggerTops[0][endSegment2];
+					triggerVerts[work2] = leftTriggerTops[0][endSegment];
 					c++;
-					verts2[work32] = leftTriggerTops[1][endSegment2];
+					triggerVerts[work3] = leftTriggerTops[1][endSegment];
 					c++;
-					verts2[work42] = leftTriggerBottoms[1][endSegment2];
+					triggerVerts[work4] = leftTriggerBottoms[1][endSegment];
 					c++;
 				}
 				if( useSideColliderRight )
 				{ 
-					work12 = c;
-					work22 = c+1;
-					work32 = c+2;
-					work42 = c+3;
-					leftTrue2 = false;
+					work1 = c;
+					work2 = c+1;
+					work3 = c+2;
+					work4 = c+3;
+					flipCap = false;
 					z = RoadUVs.setUV(z,uvs,skin_Trigger,false,skinRotate_Trigger, 0, 1);
-					triC = RoadUVs.setTri(c,triC,tris2,leftTrue2);
-					verts2[work12] = rightTriggerBottoms[0][endSegment2];
+					triC = RoadUVs.setTri(c,triC,triggerTris,flipCap);
+					triggerVerts[work1] = rightTriggerBottoms[0][endSegment];
 					c++;
-					verts2[work22] = rightTriggerTops[0][endSegment2];
+					triggerVerts[work2] = rightTriggerTops[0][endSegment];
 					c++;
-					verts2[work32] = rightTriggerTops[1][endSegment2];
+					triggerVerts[work3] = rightTriggerTops[1][endSegment];
 					c++;
-					verts2[work42] = rightTriggerBottoms[1][endSegment2];
+					triggerVerts[work4] = rightTriggerBottoms[1][endSegment];
 					c++;
 				}
-				triggerMesh.vertices = verts2;
-				triggerMesh.triangles = tris2;
+				triggerMesh.vertices = triggerVerts;
+				triggerMesh.triangles = triggerTris;
 				triggerMesh.name = "trig_ "+timestampTotalSeconds;
 				triggerMesh.uv = uvs;
 				triggerMesh.RecalculateBounds();
@@ -2872,7 +2866,7 @@ namespace MeshCore {
 				}
 				else
 				{
-					triggerObject.layer = (1<<((int)sideColliderLayer));
+					triggerObject.layer = (1<<sideColliderLayer);
 				}
 
 				if( inheritTagFromParent )
@@ -2897,9 +2891,7 @@ namespace MeshCore {
 				triggerObject.transform.position = transform.position;
 				triggerObject.transform.rotation = transform.rotation;
 
-				Renderer r1 = triggerObject.GetComponent<Renderer>();
-				Renderer r2 = GetComponent<Renderer>();
-				r1.sharedMaterial = r2.sharedMaterial;
+				triggerObject.GetComponent<Renderer>().sharedMaterial = GetComponent<Renderer>().sharedMaterial;
 			}
 			else
 			{
@@ -2912,7 +2904,7 @@ namespace MeshCore {
 		}
 
 		private static int TYPE_CENTER_0;
-		public static int tunnelFlag;
+		public static int tunnelBeamCorner;
 		private static int TYPE_GROUNDSEAM_1 = 1;
 		private static int TYPE_SPLITMIDDLE_2 = 2;
 		private static int TYPE_LANE_3 = 3;
@@ -2922,15 +2914,15 @@ namespace MeshCore {
 		public static int TYPE_TUNNEL_OUTER_7 = 7;
 		public static int TYPE_TUNNELRING_INNER_8 = 8;
 		public static int TYPE_TUNNELRING_OUTER_9 = 9;
-		public static int TYPE_TUNNEL_MID_8 = 10;
-		public static int TYPE_TRIGGER_BOTTOM_8 = 11;
-		public static int TYPE_TRIGGER_TOP_9 = 12;
-		public static int TYPE_BARRIER_BOTTOMS_10 = 14;
-		public static int TYPE_BARRIER_TOPS_11 = 15;
-		public static int TYPE_POST_BOTTOM_14 = 16;
-		public static int TYPE_POST_TOP_16 = 18;
-		public static int TYPE_SUPPORTS_BOTTOM_18 = 20;
-		public static int TYPE_SUPPORTS_TOP_20 = 22;
+		public static int TYPE_TUNNEL_MID_10 = 10;
+		public static int TYPE_TRIGGER_BOTTOM_11 = 11;
+		public static int TYPE_TRIGGER_TOP_12 = 12;
+		public static int TYPE_BARRIER_BOTTOMS_14 = 14;
+		public static int TYPE_BARRIER_TOPS_15 = 15;
+		public static int TYPE_POST_BOTTOM_16 = 16;
+		public static int TYPE_POST_TOP_18 = 18;
+		public static int TYPE_SUPPORTS_BOTTOM_20 = 20;
+		public static int TYPE_SUPPORTS_TOP_22 = 22;
 		public static int TYPE_LIGHTS_SIDE_24 = 24;
 	}
 }

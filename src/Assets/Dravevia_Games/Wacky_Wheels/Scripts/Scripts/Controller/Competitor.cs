@@ -73,17 +73,17 @@ Competitor : MonoBehaviour {
 		{
 			racingModified = true;
 
-			EVP.VehicleController nC1 = GetComponent<EVP.VehicleController>();
-			if (nC1 != null)
+			EVP.VehicleController vehicleController = GetComponent<EVP.VehicleController>();
+			if (vehicleController != null)
 			{
-				originalMotorPerformance = nC1.maxDriveForce;
+				originalMotorPerformance = vehicleController.maxDriveForce;
 			}
 
-			BikeControl nC2 = GetComponent<BikeControl>() ;
-			if (nC2 != null)
+			BikeControl bikeControl = GetComponent<BikeControl>() ;
+			if (bikeControl != null)
 			{
 				racingModified = true;
-				originalMotorPerformance = nC2.bikeSetting.bikePower;
+				originalMotorPerformance = bikeControl.bikeSetting.bikePower;
 			}
 		}
 
@@ -106,7 +106,7 @@ Competitor : MonoBehaviour {
 		cachedVehicleAngles = new List<float> ();
 		cachedVehicleTransforms = new List<Transform> ();
 
-		for (int i = 0; i < 6; i++)
+		for (int i = 0; i < RaceManager.MAX_COMPETITORS; i++)
 		{
 			cachedVehicleAngles.Add (-1);
 			cachedVehicleDistances.Add (-1);
@@ -131,7 +131,7 @@ Competitor : MonoBehaviour {
 	void updatePercent() {
 		if(RaceManager.lastRace != null) {
 			int wayCount = RaceManager.lastRace.highestWaypointIndex;
-			float lapPoints = wayCount * 3;
+			float lapPoints = wayCount * RaceManager.MAX_LAPS;
 			float myPoints = currentID;
 			percentFinished = myPoints / lapPoints;
 			if(isPlayerVehicle) {
@@ -443,7 +443,7 @@ Competitor : MonoBehaviour {
 
 				if (_currentWeapon == WeaponType.weapon_missile)
 				{
-					_currentWeaponObject = PoolManager.make ("weapon_missile").GetComponent<Weapon> () as Weapon;
+					_currentWeaponObject = PoolManager.make ("weapon_missile").GetComponent<Weapon> ();
 
 					_currentWeaponObject.GetComponent<Renderer>().enabled = false;
 
@@ -453,7 +453,7 @@ Competitor : MonoBehaviour {
 				}
 				if (_currentWeapon == WeaponType.weapon_cannon)
 				{
-					_currentWeaponObject = PoolManager.make ("weapon_cannon").GetComponent<Weapon> () as Weapon;
+					_currentWeaponObject = PoolManager.make ("weapon_cannon").GetComponent<Weapon> ();
 					_currentWeaponObject.GetComponent<Renderer>().enabled = false;
 					weapon_detail_cannon.gameObject.SetActive (true);
 					if (isPlayerVehicle && !m_finishedRace) myHud.showWeaponIcon(WeaponType.weapon_cannon);
@@ -461,7 +461,7 @@ Competitor : MonoBehaviour {
 				}
 				if (_currentWeapon == WeaponType.weapon_stopsign)
 				{
-					_currentWeaponObject = PoolManager.make ("weapon_stopsign").GetComponent<Weapon> () as Weapon;
+					_currentWeaponObject = PoolManager.make ("weapon_stopsign").GetComponent<Weapon> ();
 					_currentWeaponObject.gameObject.SetActive (false);
 					weapon_detail_stopsign.gameObject.SetActive (true);
 					if (isPlayerVehicle && !m_finishedRace) myHud.showWeaponIcon(WeaponType.weapon_stopsign);
@@ -469,7 +469,7 @@ Competitor : MonoBehaviour {
 				}
 				if (_currentWeapon == WeaponType.weapon_oilslick)
 				{
-					_currentWeaponObject = PoolManager.make ("weapon_oilslick").GetComponent<Weapon> () as Weapon;
+					_currentWeaponObject = PoolManager.make ("weapon_oilslick").GetComponent<Weapon> ();
 					_currentWeaponObject.gameObject.SetActive (false);
 					weapon_detail_oilslick.gameObject.SetActive (true);
 					if (isPlayerVehicle && !m_finishedRace) myHud.showWeaponIcon(WeaponType.weapon_oilslick);
@@ -513,8 +513,8 @@ Competitor : MonoBehaviour {
 	{
 		if (myController.boostFuel > 0.1f && myController.isGrounded && !isFlashing && !myController.doingCinematic && !isReversing && _timeSinceReverse > 4)
 		{
-			int trTrigger = 6 + myCharacter*3;
-			if (targetID > trTrigger)
+			int nosAfterWaypoint = 6 + myCharacter*3;
+			if (targetID > nosAfterWaypoint)
 			{
 				myController.useNos (false, false, false, false, false);
 			}
@@ -718,7 +718,7 @@ Competitor : MonoBehaviour {
 
 		setWaypoint (inRecalcCurrentIndex ? currentID : targetID, errFact, loc);
 
-		if (!m_finishedRace && currentLap == 3)
+		if (!m_finishedRace && currentLap == RaceManager.MAX_LAPS)
 		{
 			finishRace();
 		}
@@ -746,7 +746,7 @@ Competitor : MonoBehaviour {
 
 
 	public int ffc = 0;
-	public void swl(Motorcycle_Controller inController, int inWaypoint, int inLap = 0)
+	public void setWaypointAndRestore(Motorcycle_Controller inController, int inWaypoint, int inLap = 0)
 	{
 		inController.competitor.setWaypoint (inWaypoint);
 		inController.nativeRestore ();
@@ -875,15 +875,15 @@ Competitor : MonoBehaviour {
 	{
 		disabledColliders = new List<Collider> ();
 		colliderWasTrigger = new List<bool> ();
-		foreach (Transform ttt in inTransform)
+		foreach (Transform child in inTransform)
 		{
-			if (ttt.GetComponent<Collider>() != null)
+			if (child.GetComponent<Collider>() != null)
 			{
-				colliderWasTrigger.Add (ttt.GetComponent<Collider>().isTrigger);
-				disabledColliders.Add (ttt.GetComponent<Collider>());
-				ttt.GetComponent<Collider>().isTrigger = true;
+				colliderWasTrigger.Add (child.GetComponent<Collider>().isTrigger);
+				disabledColliders.Add (child.GetComponent<Collider>());
+				child.GetComponent<Collider>().isTrigger = true;
 			}
-			disableCollisions(ttt);
+			disableCollisions(child);
 		}
 
 	}
@@ -1491,13 +1491,13 @@ Competitor : MonoBehaviour {
 			if (currentWeapon == WeaponType.weapon_none)
 			{
 				// do a sphere detect
-				CObject non = CObjectManager.findNearestPickup (base.gameObject, m_AI_bonus_check_radius);
+				CObject nearestPickup = CObjectManager.findNearestPickup (base.gameObject, m_AI_bonus_check_radius);
 				
-				if (non != null)
+				if (nearestPickup != null)
 				{
-					if (non.reservedTime < Time.time || non == myReservedObject)
+					if (nearestPickup.reservedTime < Time.time || nearestPickup == myReservedObject)
 					{
-						Vector3 tPos = _transform.InverseTransformPoint(non.transform.position);
+						Vector3 tPos = _transform.InverseTransformPoint(nearestPickup.transform.position);
 						if (Mathf.Abs(tPos.y) < 6 && tPos.z > forwardCheckDist && tPos.z < m_AI_bonus_check_radius)
 						{
 							if (tPos.x < -1.4f && tPos.x > -m_AI_bonus_check_side_distance)
@@ -1512,14 +1512,14 @@ Competitor : MonoBehaviour {
 								_nav_rightTurnIsForPickup = true;
 							}
 
-							myReservedObject = non;
+							myReservedObject = nearestPickup;
 							myReservedObject.lastReservedBy = myID;
 							myReservedObject.reservedTime = Time.time + 0.25f;
 						}
 					}
 				}
 				
-				if (myReservedObject != non || myReservedObject == null || non == null)
+				if (myReservedObject != nearestPickup || myReservedObject == null || nearestPickup == null)
 				{
 					if (myReservedObject != null)
 					{
@@ -1835,7 +1835,7 @@ Competitor : MonoBehaviour {
 		{
 			m_finishedRace = true;
 
-			currentID += RaceManager.lastRace.highestWaypointIndex * (6-RaceManager.getPositionForCompetitor (myID))*100;
+			currentID += RaceManager.lastRace.highestWaypointIndex * (RaceManager.MAX_COMPETITORS-RaceManager.getPositionForCompetitor (myID))*100;
 
 			targetID = currentID + 1;
 			setWaypoint (currentID);
@@ -1974,9 +1974,9 @@ Competitor : MonoBehaviour {
 		{
 			if (Motorcycle_Controller.playerCar != null)
 			{
-				float inDi = (Motorcycle_Controller.playerCar.transform.position - _transform.position).sqrMagnitude;
+				float playerDistSquare = (Motorcycle_Controller.playerCar.transform.position - _transform.position).sqrMagnitude;
 
-				m_AI_near_player = inDi < (m_AI_player_distance_threshold * m_AI_player_distance_threshold);
+				m_AI_near_player = playerDistSquare < (m_AI_player_distance_threshold * m_AI_player_distance_threshold);
 			}
 		}
 		else
@@ -1994,14 +1994,14 @@ Competitor : MonoBehaviour {
 		{
 			if (m_AIEnabled)
 			{
-				float wantedPosition = RaceManager.getPositionForCompetitor(myID);
+				float racePosition = RaceManager.getPositionForCompetitor(myID);
 
-				float myPosition = RaceManager.getPositionForCompetitor(0);
+				float playerRacePosition = RaceManager.getPositionForCompetitor(0);
 
-				cachedPosition = wantedPosition;
+				cachedPosition = racePosition;
 				
 				
-				float posDiff = myPosition-wantedPosition;
+				float posDiff = playerRacePosition-racePosition;
 
 
 				if (posDiff  > myOffset)
@@ -2069,7 +2069,7 @@ Competitor : MonoBehaviour {
 			{
 				return false;
 			}
-			if (showMakersOverride) return true;
+			if (showMarkersOverride) return true;
 
 			if (!RaceManager.doneBoostExample)
 			{
@@ -2096,12 +2096,12 @@ Competitor : MonoBehaviour {
 				return false;
 			}
 
-			showMakersOverride = true;
+			showMarkersOverride = true;
 			return true;
 		}
 	}
 
-	bool showMakersOverride = true;
+	bool showMarkersOverride = true;
 
 	private float lastOffsetUpdateTime = -1;
 
@@ -2120,13 +2120,13 @@ Competitor : MonoBehaviour {
 		{
 			if (beacon4 == null)
 			{
-				beacon4 = (GameObject)GameObject.Instantiate (VehicleManager.self.marker4Prefab);
+				beacon4 = GameObject.Instantiate (VehicleManager.self.marker4Prefab);
 				beacon4.transform.parent = null;
 			}
 
 			if (beacon5 == null)
 			{
-				beacon5 = (GameObject)GameObject.Instantiate (VehicleManager.self.marker5Prefab);
+				beacon5 = GameObject.Instantiate (VehicleManager.self.marker5Prefab);
 				beacon4.transform.parent = null;
 			}
 		}
