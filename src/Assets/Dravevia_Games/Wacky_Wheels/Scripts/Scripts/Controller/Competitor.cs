@@ -2,8 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using EVP;
 
-public class 
-Competitor : MonoBehaviour {
+public class Competitor : MonoBehaviour {
 	public static float playerPercentFinished = 0;
 
 	public int myID;
