@@ -97,8 +97,9 @@ public class CObject : MonoBehaviour {
 	public virtual void PositionChanged(){}//override if we need to re-register (we don't at the moment)
 
 	public Motorcycle_Controller getCarParent(Transform inTransform) {
-		if(inTransform.GetComponent<Motorcycle_Controller>() != null) {
-			return inTransform.GetComponent<Motorcycle_Controller>();
+		Motorcycle_Controller car = inTransform.GetComponent<Motorcycle_Controller>();
+		if(car != null) {
+			return car;
 		}
 		if(inTransform.parent == null) {return null;}
 		return getCarParent(inTransform.parent);
